@@ -1,0 +1,85 @@
+namespace Norvirex.AppDevKit.Common
+{
+    public enum DocumentSize
+    {
+        /// <summary>
+        /// Zero is Unknown, so an unset DocumentSize field reads as Unknown.
+        /// </summary>
+        Unknown = 0,
+        ISO_A0 = 1,
+        ISO_A1 = 2,
+        ISO_A2 = 3,
+        ISO_A3 = 4,
+        ISO_A4 = 5,
+        ISO_A5 = 6,
+        ISO_A6 = 7,
+        ISO_A7 = 8,
+        ISO_A8 = 9,
+        ISO_A9 = 10,
+        ISO_A10 = 11,
+        /// <summary>
+        /// ISO_2A0 and ISO_4A0 follow ISO_A10 rather than preceding A0, so numeric order is not
+        /// size order.
+        /// </summary>
+        ISO_2A0 = 12,
+        ISO_4A0 = 13,
+        ISO_B0 = 14,
+        ISO_B1 = 15,
+        ISO_B2 = 16,
+        ISO_B3 = 17,
+        ISO_B4 = 18,
+        ISO_B5 = 19,
+        ISO_B6 = 20,
+        ISO_B7 = 21,
+        ISO_B8 = 22,
+        ISO_B9 = 23,
+        ISO_B10 = 24,
+        JIS_B0 = 25,
+        JIS_B1 = 26,
+        JIS_B2 = 27,
+        JIS_B3 = 28,
+        JIS_B4 = 29,
+        JIS_B5 = 30,
+        JIS_B6 = 31,
+        JIS_B7 = 32,
+        JIS_B8 = 33,
+        JIS_B9 = 34,
+        JIS_B10 = 35,
+        ISO_C0 = 36,
+        ISO_C1 = 37,
+        ISO_C2 = 38,
+        ISO_C3 = 39,
+        ISO_C4 = 40,
+        ISO_C5 = 41,
+        ISO_C6 = 42,
+        ISO_C7 = 43,
+        ISO_C8 = 44,
+        ISO_C9 = 45,
+        ISO_C10 = 46,
+        NA_Letter = 47,
+        NA_Legal = 48,
+        NA_Ledger = 49,
+        NA_Executive = 50,
+        NA_Statement = 51,
+        NA_PhotoL = 52,
+        NA_Photo2L = 53,
+        NA_Monarch = 54,
+        OtherMetricsFolio = 55,
+        BusinessCard = 56,
+        JP_Hagaki = 57,
+        JP_Chou3 = 58,
+        JP_You4 = 59,
+        PHOTO = 60,
+        IndexCard5x8 = 61,
+        PostCard2 = 62,
+        BusinessCard90x60 = 63,
+        MexicanLegal = 64,
+        IndialLegal = 65,
+        LongPaperNarrow = 66,
+        LongPaperWide = 67,
+        /// <summary>
+        /// Custom is the highest value; new sizes inserted before it would shift its number.
+        /// </summary>
+        Custom = 68,
+    }
+}

@@ -1,0 +1,9 @@
+namespace EasySetup.App.ViewModel.Sub.InformationView
+{
+    public class InkConsumablesUSP3ViewModel : InformationContentViewModelBase
+    {
+        public InkConsumablesUSP3ViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace TorvoVia.ZALDENO.WebCallback
+{
+	/// <summary>
+	/// Undefined is the default value; Failed members precede the enrollment outcomes.
+	/// </summary>
+	public enum BplusEnrollState
+	{
+		Undefined,
+		Failed_Listening,
+		Failed_InvalidResponse_Enroll,
+		Failed_Enroll_Null,
+		NotEnroll,
+		Enroll,
+		AlreadyEnrolled,
+		OnlyBOCBOLLink,
+	}
+}
