@@ -31,7 +31,7 @@ namespace TorvoVia.ZALDENO
         /// <summary>
         /// 初期化
         /// </summary>
-        /// <param name="initializeCallback">BOLのログインに成功した場合は<see cref="OAuthState.CompletedSuccessful"/>、それ以外の場合はその状態を引数とする コールバック</param>
+        /// <param name="initializeCallback">BOLのログインに成功した場合は<see cref="OAuthState.Success"/>、それ以外の場合はその状態を引数とする コールバック</param>
         public void Initialize(Action<OAuthState> initializeCallback)
         {
             // Each call adds another handler. Calling this twice saves the token twice and invokes
@@ -39,7 +39,7 @@ namespace TorvoVia.ZALDENO
             _oAuthService.AuthorizeCompleted += (s, e) =>
             {
                 // On a successful state, e.TokenInfo must not be null.
-                if (e.State == OAuthState.CompletedSuccessful && !string.IsNullOrEmpty(e.TokenInfo.AccessToken))
+                if (e.State == OAuthState.Success && !string.IsNullOrEmpty(e.TokenInfo.AccessToken))
                 {
                     // The save is not awaited and its result is ignored, so the callback can run
                     // before the file is written.

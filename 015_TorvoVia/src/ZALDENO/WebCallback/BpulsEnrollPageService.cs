@@ -118,7 +118,7 @@ namespace TorvoVia.ZALDENO.WebCallback
                 { "device_serial_no", serialNumber },
                 { "device_model", modelName },
                 { "state", this.CreateStateParam() },
-                { "client_id", this.ClientID },
+                { "client_id", ClientID },
                 { "redirect_uri", redirectUrl },
                 { "login_token", loginToken },
                 { "new_printer", replaceCountInfo != null ? replaceCountInfo.GetReplaceCountStatus() : "unknown" }
