@@ -58,7 +58,7 @@ namespace EasySetup.Core
                 {
                     var debugLogInformation = Settings.DebugLogInformation;
 
-                    DebugLog.SetLogFlag(debugLogInformation.Trace, debugLogInformation.Trace, debugLogInformation.Critical);
+                    DebugLog.SetLogFlag(debugLogInformation.Trace, debugLogInformation.Debug, debugLogInformation.Critical);
                 }
             }
 
@@ -135,7 +135,7 @@ namespace EasySetup.Core
             {
                 var debugLogInformation = settings.DebugLogInformation;
 
-                DebugLog.SetLogFlag(debugLogInformation.Trace, debugLogInformation.Trace, debugLogInformation.Critical);
+                DebugLog.SetLogFlag(debugLogInformation.Trace, debugLogInformation.Debug, debugLogInformation.Critical);
             }
         }
     }

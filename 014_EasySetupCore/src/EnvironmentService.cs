@@ -1,4 +1,3 @@
-using EasySetup.Core.Debug.Interface;
 using EasySetup.Core.Log;
 using EasySetup.Core.SettingInformation;
 using Microsoft.Win32;

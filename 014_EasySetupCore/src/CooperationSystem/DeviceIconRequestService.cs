@@ -58,7 +58,7 @@ namespace EasySetup.Core.CooperationSystem
             using (CancellationTokenSource cts = new CancellationTokenSource())
             using (var req = await new HttpService(HttpService.CreateDefaultProxy()).DownloadToFile(url, (p) => { }, cts.Token, filePath))
             {
-                if (req.Result == HttpResultType.OK)
+                if (req.Result == HttpServiceResult.Success)
                 {
                     downloadedIconInfo[url] = filePath;
                     return new DeviceIconRequestResult(url, filePath);

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 using EasySetup.Core.DeviceSearching;
 using EasySetup.Core.Log;
+using EasySetup.Core.SettingInformation;
 using EasySetup.Core.MIB;
 
 namespace EasySetup.Core.CooperationSystem
@@ -82,9 +83,9 @@ namespace EasySetup.Core.CooperationSystem
             var environmentInfo = EnvironmentService.GetEnvironmentInfo();
             // Only an explicit true selects the development server; a null anywhere in the
             // settings chain selects release.
-            var url = string.Format(
+            var url = ApplicationSettings.ServerInformationData.ApplyServerUrlOverwrite(string.Format(
                 ApplicationService.Instance.Settings?.DebugInformation?.ServerInformation?.UseDevelopmentQsgServer == true ? SERVER_URL_FORMAT_FOR_DEVELOPMENT : SERVER_URL_FORMAT_FOR_RELEASE,
-                environmentInfo.CountryCode, environmentInfo.LanguageCode, deviceInfo.ModelNameWithoutVendorName);
+                environmentInfo.CountryCode, environmentInfo.LanguageCode, deviceInfo.ModelNameWithoutVendorName));
 
             // Without a capability, only country, lang, device and redirecttype are sent.
             if (deviceInfo.DeviceSetupGuideCapability != null)

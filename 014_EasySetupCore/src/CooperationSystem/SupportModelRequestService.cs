@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using EasySetup.Core.Log;
+using EasySetup.Core.SettingInformation;
 using static EasySetup.Core.CooperationSystem.ProductInfo;
 
 namespace EasySetup.Core.CooperationSystem
@@ -99,9 +100,9 @@ namespace EasySetup.Core.CooperationSystem
             var environmentInfo = EnvironmentService.GetEnvironmentInfo();
             // Only an explicit true selects the development server; otherwise the release address
             // is used.
-            var url = string.Format(
+            var url = ApplicationSettings.ServerInformationData.ApplyServerUrlOverwrite(string.Format(
                 ApplicationService.Instance.Settings?.DebugInformation?.ServerInformation?.UseDevelopmentCooperationSystemServer == true ? SERVER_URL_FORMAT_FOR_DEVELOPMENT : SERVER_URL_FORMAT_FOR_RELEASE,
-                environmentInfo.CountryCode, environmentInfo.LanguageCode, environmentInfo.OSCode);
+                environmentInfo.CountryCode, environmentInfo.LanguageCode, environmentInfo.OSCode));
             return url;
         }
 

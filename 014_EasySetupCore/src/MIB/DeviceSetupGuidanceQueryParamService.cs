@@ -6,32 +6,6 @@ using System.Threading.Tasks;
 namespace EasySetup.Core.MIB
 {
     /// <summary>
-    /// ParseInstallPanelTypeFromMib maps each MIB value explicitly, so reordering these members
-    /// does not change how device values are read.
-    /// </summary>
-    public enum InstallPanelType
-    {
-        Undefined,
-        Led,
-        Line_1,
-        Cursol_1_8,
-        TP_2_7,
-        TP_3_5,
-        TP_4_3,
-    }
-
-    /// <summary>
-    /// The explicit numbers equal the values the device reports for the cartridge shake setting.
-    /// </summary>
-    public enum CTGShakeType
-    {
-        NO = 0,
-        BK = 1,
-        CL = 2,
-        ALL = 3
-    }
-
-    /// <summary>
     /// Every query degrades to a default instead of throwing: Undefined for the panel, false for
     /// the flags and NO for shake. This happens whether the object is absent or the connection
     /// fails.

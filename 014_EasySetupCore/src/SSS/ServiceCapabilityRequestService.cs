@@ -45,7 +45,7 @@ namespace EasySetup.Core.SSS
                 // unescaped.
                 var sssResult = await sssService.GetServiceCapabilityResponseAsync(Uri.EscapeDataString(modelName), country, lang);
 
-                if (sssResult.Value is not null && sssResult.ResultCode == ResultCode.Normal)
+                if (sssResult.Value is not null && sssResult.ResultCode == ResultCode.Supported)
                 {
                     Dictionary<ServiceCapabilityType, Capability> capabilities = new Dictionary<ServiceCapabilityType, Capability>();
                     foreach (var serviceTypeWithName in serviceDictionary)

@@ -449,6 +449,28 @@ namespace EasySetup.Core.SettingInformation
             public bool UseDevelopmentQsgServer { get; set; }
 
             /// <summary>
+            /// Base address (e.g. http://127.0.0.1:8080/) that replaces the fixed vendor servers;
+            /// the fixed host becomes the first path segment. Empty keeps the fixed servers.
+            /// </summary>
+            [System.Runtime.Serialization.DataMember]
+            public string? ServerUrlOverwrite { get; set; }
+
+            /// <summary>
+            /// Example: https://update.vendor.example/a?b=1 with http://127.0.0.1:8080/ gives
+            /// http://127.0.0.1:8080/update.vendor.example/a?b=1.
+            /// </summary>
+            public static string ApplyServerUrlOverwrite(string url)
+            {
+                var overwrite = ApplicationService.Instance.Settings?.DebugInformation?.ServerInformation?.ServerUrlOverwrite;
+                if (string.IsNullOrEmpty(overwrite))
+                {
+                    return url;
+                }
+                var uri = new Uri(url);
+                return overwrite.TrimEnd('/') + "/" + uri.Host + uri.PathAndQuery;
+            }
+
+            /// <summary>
             /// Sss.Config列挙型の文字列値と対応する。
             /// </summary>
             [System.Runtime.Serialization.DataMember]
