@@ -39,7 +39,7 @@ namespace Norvirex.AppDevKit.Print
         {
             // A new instance means one-sided printing until parsing finds a matching duplex
             // keyword.
-            DuplexType = Duplex.NoDuplexing;
+            DuplexType = Duplex.Simplex;
             // Only a DuplexMode value exactly equal to "Manual" turns this on, so the default
             // stays automatic.
             Manual = false;

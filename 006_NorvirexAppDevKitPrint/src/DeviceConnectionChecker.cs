@@ -45,7 +45,7 @@ namespace Norvirex.AppDevKit.Print
 
             try
             {
-                if (info.ConnectionInfo.Interface == ConnectionType.TcpIp)
+                if (info.ConnectionInfo.Interface == ConnectionType.IPv4Network)
                 {
                     if (NetworkInterface.GetIsNetworkAvailable())
                     {
@@ -76,7 +76,7 @@ namespace Norvirex.AppDevKit.Print
         /// </summary>
         public virtual DeviceValidationStatus ValidateUsbDeviceConnection(DeviceInfo info, out string connectionString)
         {
-            if (info.ConnectionInfo.Interface != ConnectionType.Usb)
+            if (info.ConnectionInfo.Interface != ConnectionType.USB)
             {
                 connectionString = null;
                 return DeviceValidationStatus.UnexpectedFailure;
@@ -156,11 +156,11 @@ namespace Norvirex.AppDevKit.Print
         /// </summary>
         public static DeviceValidationStatus IsDeviceConnected(DeviceInfo info, out string hostName)
         {
-            if (info.ConnectionInfo.Interface == ConnectionType.TcpIp)
+            if (info.ConnectionInfo.Interface == ConnectionType.IPv4Network)
             {
                 return IsNetworkDeviceConnected(info, out hostName);
             }
-            else if (info.ConnectionInfo.Interface == ConnectionType.Usb)
+            else if (info.ConnectionInfo.Interface == ConnectionType.USB)
             {
                 return IsUsbDeviceConnected(info, out hostName);
             }

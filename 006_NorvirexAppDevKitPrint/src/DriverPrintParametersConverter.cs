@@ -137,7 +137,7 @@ namespace Norvirex.AppDevKit.Print
         internal bool ValidatePrintJobParam(PrintJob job, ref string validationDetail)
         {
             bool result = true;
-            if (!_rentanixCapabilities.DuplexSupport && job.PrintDuplex != Duplex.None)
+            if (!_rentanixCapabilities.DuplexSupport && job.PrintDuplex != Duplex.Simplex)
             {
                 validationDetail += string.Format("[PrintDuplex] : {0} is not supported. Check DuplexSupport on PrintCapabilities.", job.PrintDuplex) + Environment.NewLine;
                 result = false;
@@ -435,7 +435,7 @@ namespace Norvirex.AppDevKit.Print
             {
                 // Only automatic duplexing counts. A driver that offers only manual two-sided
                 // printing reports DuplexSupport as false.
-                if (d.DuplexType != Duplex.None && !d.Manual)
+                if (d.DuplexType != Duplex.Simplex && !d.Manual)
                 {
                     return true;
                 }
@@ -794,9 +794,9 @@ namespace Norvirex.AppDevKit.Print
             /// </summary>
             internal static Dictionary<Duplexing, Duplex> DuplexTable = new Dictionary<Duplexing, Duplex>()
             {
-                {Duplexing.OneSided, Duplex.None},
-                {Duplexing.TwoSidedLongEdge, Duplex.Bookbind},
-                {Duplexing.TwoSidedShortEdge, Duplex.Tablet}
+                {Duplexing.OneSided, Duplex.Simplex},
+                {Duplexing.TwoSidedLongEdge, Duplex.FlipOnLongEdge},
+                {Duplexing.TwoSidedShortEdge, Duplex.FlipOnShortEdge}
             };
         }
 

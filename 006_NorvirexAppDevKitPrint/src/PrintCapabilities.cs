@@ -71,7 +71,7 @@ namespace Norvirex.AppDevKit.Print
         /// </summary>
         public PrintCapabilities()
         {
-            MediaSizes = new List<MediaSize> { MediaSize.NA_Letter, MediaSize.ISO_A4 };
+            MediaSizes = new List<MediaSize> { MediaSize.Letter, MediaSize.A4 };
             // Max and Min custom sizes are equal by default, so the custom range allows just one
             // size.
             MaxCustomMediaSize = new RectSize() { Width = 8500, Height = 11000, Unit = MeasurementUnit.Micrometer };

@@ -20,7 +20,7 @@ namespace Norvirex.AppDevKit.Print
 		#region INSTANCE_MEMBERS
 		public PrintPaper()
 		{
-			SizeType = MediaSize.ISO_A4;
+			SizeType = MediaSize.A4;
 			// Null because CustomSize is read only when SizeType is Custom; otherwise it is
 			// ignored.
 			CustomSize = null;

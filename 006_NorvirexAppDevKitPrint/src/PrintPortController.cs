@@ -316,7 +316,7 @@ namespace Norvirex.AppDevKit.Print
                     throw new ArgumentNullException();
                 }
 
-                if (device.ConnectionInfo.Interface == ConnectionType.TcpIp)
+                if (device.ConnectionInfo.Interface == ConnectionType.IPv4Network)
                 {
                     string available_ip;
                     // The socket dials the address this check returns in available_ip, not the
@@ -369,7 +369,7 @@ namespace Norvirex.AppDevKit.Print
                         return true;
                     }
                 }
-                else if (device.ConnectionInfo.Interface == ConnectionType.Usb)
+                else if (device.ConnectionInfo.Interface == ConnectionType.USB)
                 {
                     var sock = new BrUsbPrintSocket();
                     // Cancellation is checked once before the USB open, with no polling during the

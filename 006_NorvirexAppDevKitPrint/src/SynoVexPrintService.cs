@@ -112,7 +112,7 @@ namespace Norvirex.AppDevKit.Print
                 return result;
             }
 
-            if (_deviceInfo.SupportedFunctions.Contains(SupportFunction.Print))
+            if (_deviceInfo.SupportedFunctions.Contains(SupportFunction.RENTANIXPrint))
             {
                 // prefer master data.
                 _SynoVexDeviceSpec = GetPrinterSpecFromMasterData(_deviceInfo);
@@ -122,7 +122,7 @@ namespace Norvirex.AppDevKit.Print
                 {
                     switch (_deviceInfo.ConnectionInfo.Interface)
                     {
-                        case ConnectionType.Network:
+                        case ConnectionType.IPv4Network:
 
                             result = GetPrinterSpecFromNetworkDevice(ipAddressWhenNetwork, _deviceInfo, out _SynoVexDeviceSpec);
                             break;
@@ -313,7 +313,7 @@ namespace Norvirex.AppDevKit.Print
                 var area = paper.GetPrintableArea(_SynoVexDeviceSpec.PrinterSpec.PrinterType, ticket.PagePaper.Borderless ? BrPrintMargin.Borderless : BrPrintMargin.WithMargin);
 
                 RectSize sizeMicron = new RectSize();
-                sizeMicron.Unit = MeasurementUnit.Micron;
+                sizeMicron.Unit = MeasurementUnit.Micrometer;
                 // The paper size is multiplied by 1000 to give microns, and the result is
                 // truncated to an int.
                 sizeMicron.Width = (int)(paper.Width * 1000);
@@ -527,7 +527,7 @@ namespace Norvirex.AppDevKit.Print
                                         WidthPixel = image.Width,
                                         HeightPixel = image.Height,
                                         PageIndex = pageIndex,
-                                        PreviewFileType = FileType.Jpeg,
+                                        PreviewFileType = FileType.JPEG,
                                         PreviewImage = new FileInfo(prevFile.GetAbsolutePath()),
                                         SourceImages = files,
                                         TopSideAngle = (RotateDegree)angle
@@ -702,7 +702,7 @@ namespace Norvirex.AppDevKit.Print
             // no PDL, since only the page image is needed.
             var pParams = SynoVexPrintUtils.GetBrPrintParameters(ticket,
                                                     (int)previewResMax,
-                                                    AppDevKit.Common.Duplex.Off,
+                                                    AppDevKit.Common.Duplex.Simplex,
                                                     contentType,
                                                     1,
                                                     false,
@@ -726,7 +726,7 @@ namespace Norvirex.AppDevKit.Print
                     WidthPixel = bmp.Width,
                     HeightPixel = bmp.Height,
                     PageIndex = 1,
-                    PreviewFileType = FileType.Jpeg,
+                    PreviewFileType = FileType.JPEG,
                     PreviewImage = new FileInfo(bmpFile.GetAbsolutePath()),
                     SourceImages = pages,
                     TopSideAngle = (RotateDegree)angle
@@ -762,7 +762,7 @@ namespace Norvirex.AppDevKit.Print
             }
             // Only network connections pass this point, because CreatePrintClient builds an LPR
             // client only for Network.
-            if (_deviceInfo.ConnectionInfo.Interface != ConnectionType.Network)
+            if (_deviceInfo.ConnectionInfo.Interface != ConnectionType.IPv4Network)
             {
                 throw new InvalidOperationException("This connection is not supported.");
             }
@@ -1549,7 +1549,7 @@ namespace Norvirex.AppDevKit.Print
 
         private IBrPrintClient CreatePrintClient(DeviceInfo deviceInfo, BrPDLDataBlocks pdl, IBrProcessCallback sendCallback)
         {
-            if (deviceInfo.ConnectionInfo.Interface == ConnectionType.Network)
+            if (deviceInfo.ConnectionInfo.Interface == ConnectionType.IPv4Network)
             {
                 BrLprClient.LprContext context = new BrLprClient.LprContext();
                 BrLprReceiveJobCommand command = new BrLprReceiveJobCommand(context, pdl, sendCallback);
@@ -1710,7 +1710,7 @@ namespace Norvirex.AppDevKit.Print
             bool valid = true;
 
             // Duplex key
-            if (!_capabilities.DuplexSupport && (job.PrintDuplex != Duplex.Off))
+            if (!_capabilities.DuplexSupport && (job.PrintDuplex != Duplex.Simplex))
             {
                 validationDetail += string.Format("[PrintDuplex] : {0} is not supported. Check DuplexSupport on PrintCapabilities.",
                                    job.PrintDuplex) + System.Environment.NewLine;
@@ -1770,7 +1770,7 @@ namespace Norvirex.AppDevKit.Print
                 return valid;
             }
 
-            if (!ValidatePrintConstraintForPrintTicket((job.PrintDuplex != Duplex.Off), job.DefaultTicket, ref validationDetail))
+            if (!ValidatePrintConstraintForPrintTicket((job.PrintDuplex != Duplex.Simplex), job.DefaultTicket, ref validationDetail))
             {
                 valid = false;
             }
@@ -1780,7 +1780,7 @@ namespace Norvirex.AppDevKit.Print
             {
                 if (doc.Ticket != null)
                 {
-                    if (!ValidatePrintConstraintForPrintTicket((job.PrintDuplex != Duplex.Off), doc.Ticket, ref validationDetail))
+                    if (!ValidatePrintConstraintForPrintTicket((job.PrintDuplex != Duplex.Simplex), doc.Ticket, ref validationDetail))
                     {
                         valid = false;
                     }
@@ -1990,31 +1990,31 @@ namespace Norvirex.AppDevKit.Print
             // check .jpeg and .jpg file
             if (ext.Equals(".jpeg") || ext.Equals(".jpg"))
             {
-                return _capabilities.PrintableFileTypes.Contains(FileType.Jpeg);
+                return _capabilities.PrintableFileTypes.Contains(FileType.JPEG);
             }
 
             // check .png file
             else if (ext.Equals(".png"))
             {
-                return _capabilities.PrintableFileTypes.Contains(FileType.Png);
+                return _capabilities.PrintableFileTypes.Contains(FileType.PNG);
             }
 
             // check .bmp file
             else if (ext.Equals(".bmp"))
             {
-                return _capabilities.PrintableFileTypes.Contains(FileType.Bitmap);
+                return _capabilities.PrintableFileTypes.Contains(FileType.BMP);
             }
 
             // check .tiff and .tif file
             else if (ext.Equals(".tiff") || ext.Equals(".tif"))
             {
-                return _capabilities.PrintableFileTypes.Contains(FileType.Tiff);
+                return _capabilities.PrintableFileTypes.Contains(FileType.TIFF);
             }
 
             // check .pdf file
             else if (ext.Equals(".pdf"))
             {
-                return _capabilities.PrintableFileTypes.Contains(FileType.XpsDocument);
+                return _capabilities.PrintableFileTypes.Contains(FileType.XPS);
             }
 
             // check .xml file
@@ -2026,7 +2026,7 @@ namespace Norvirex.AppDevKit.Print
             // check .gif file
             else if (ext.Equals(".gif"))
             {
-                return _capabilities.PrintableFileTypes.Contains(FileType.Gif);
+                return _capabilities.PrintableFileTypes.Contains(FileType.GIF);
             }
 
             return false;
@@ -2099,7 +2099,7 @@ namespace Norvirex.AppDevKit.Print
             }
 
             // for duplex print
-            if (job.PrintDuplex != Duplex.Off &&
+            if (job.PrintDuplex != Duplex.Simplex &&
                 pages % 2 != 0)
             {
                 // Duplex needs an even sheet count, so an odd total is padded. For example, 3

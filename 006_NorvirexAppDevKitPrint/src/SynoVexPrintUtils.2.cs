@@ -71,7 +71,7 @@ namespace Norvirex.AppDevKit.Print
             // A spec is produced only for virtual or remote devices that offer printing. In every
             // other case the method returns null.
             if ((IsVirtualDevice(deviceInfo) || IsRemoteDevice(deviceInfo)) &&
-                deviceInfo.SupportedFunctions.Contains(SupportFunction.Print))
+                deviceInfo.SupportedFunctions.Contains(SupportFunction.RENTANIXPrint))
             {
                 // 対応機能
                 var funcs = new List<BrDeviceFunction>
@@ -85,22 +85,22 @@ namespace Norvirex.AppDevKit.Print
                 // no supported size.
                 switch (deviceInfo.Category)
                 {
-                    case DeviceCategory.LaserPrinter:
+                    case DeviceCategory.LaserOrLED:
                         type = BrPrinterModelType.CobraLaser;
                         media = BrMediaSize.A4;
                         break;
 
-                    case DeviceCategory.InkjetPrinter:
+                    case DeviceCategory.Inkjet:
                         type = BrPrinterModelType.CobraInk;
                         media = BrMediaSize.A3;
                         break;
 
-                    case DeviceCategory.MultiPrinter:
+                    case DeviceCategory.MultifunctionDevice:
                         type = BrPrinterModelType.CobraInk;
                         media = BrMediaSize.A3;
                         break;
 
-                    case DeviceCategory.Other:
+                    case DeviceCategory.Unclassified:
                         type = BrPrinterModelType.RendatixLaser;
                         media = BrMediaSize.UNSUPPORTED;
                         break;

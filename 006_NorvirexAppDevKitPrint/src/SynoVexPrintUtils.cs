@@ -505,7 +505,7 @@ namespace Norvirex.AppDevKit.Print
                 BrVerticalAlignment vAlign;
                 switch (scaling.VAlign)
                 {
-                    case VerticalAlignment.Middle:
+                    case VerticalAlignment.Center:
                         vAlign = BrVerticalAlignment.Middle;
                         break;
 
@@ -799,11 +799,11 @@ namespace Norvirex.AppDevKit.Print
 
             // Only laser and inkjet categories are accepted. Any other category clears spec and
             // returns a not-supported error before the PDL is chosen.
-            if (category == DeviceCategory.LaserPrinter)
+            if (category == DeviceCategory.LaserOrLED)
             {
                 spec.PrinterSpec.PrinterType = BrPrinterModelType.CobraLaser;
             }
-            else if (category == DeviceCategory.InkjetPrinter)
+            else if (category == DeviceCategory.Inkjet)
             {
                 spec.PrinterSpec.PrinterType = BrPrinterModelType.CobraInk;
             }
@@ -1322,7 +1322,7 @@ namespace Norvirex.AppDevKit.Print
 
             capabilities.DuplexSupport = spec.PrinterSpec.SupportPrintDuplex;
             capabilities.BorderlessSupport = spec.PrinterSpec.PrinterType == BrPrinterModelType.CobraInk && spec.DeviceType != BrDeviceModelType.CobraPrinter;
-            capabilities.PrintableFileTypes = new List<FileType>{ FileType.PDF, FileType.JPEG, FileType.Bmp };
+            capabilities.PrintableFileTypes = new List<FileType>{ FileType.PDF, FileType.JPEG, FileType.BMP };
             capabilities.MaxCopyCount = 100;
             capabilities.SecurePrintSupport = false;
             capabilities.EconoModeSupport = false;

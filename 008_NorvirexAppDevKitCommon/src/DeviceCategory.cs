@@ -6,6 +6,10 @@ namespace Norvirex.AppDevKit.Common
         LaserOrLED = 1,
         DocumentScanner = 2,
         Thermal = 3,
+        PrinterTypeDevice = 4,
+        MultifunctionDevice = 5,
+        MonochromePrinter = 6,
+        ColorPrinter = 7,
         /// <summary>
         /// Negative values mark categories outside the real device kinds; zero is Inkjet.
         /// </summary>

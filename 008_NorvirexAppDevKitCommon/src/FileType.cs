@@ -17,5 +17,8 @@ namespace Norvirex.AppDevKit.Common
         MULTI_TIFF = 9,
         XPS = 10,
         GIF = 11,
+        FixedPageDocument = 12,
+        Image = 13,
+        ImageRaw = 14,
     }
 }

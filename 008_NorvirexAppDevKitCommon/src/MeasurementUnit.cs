@@ -7,5 +7,6 @@ namespace Norvirex.AppDevKit.Common
     {
         Millimeter  = 0,
         MilliInch   = 1,
+        Micrometer  = 2,
     }
 }

@@ -44,7 +44,7 @@ namespace Norvirex.AppDevKit.Discovery
 
                 // If specified connection type are not Network or USB, process will be ended. 
                 bool interfaceIsSupported = false;
-                List<ConnectionType> supports = new() { ConnectionType.Network, ConnectionType.USB };
+                List<ConnectionType> supports = new() { ConnectionType.IPv4Network, ConnectionType.USB };
                 // At least one requested type must be Network or USB; other types are ignored when
                 // mixed with a supported one.
                 foreach (ConnectionType type in condition.ConnectionTypes)
@@ -67,7 +67,7 @@ namespace Norvirex.AppDevKit.Discovery
                 }
 
                 List<Task> tasks = new();
-                if (condition.ConnectionTypes.Contains(ConnectionType.Network))
+                if (condition.ConnectionTypes.Contains(ConnectionType.IPv4Network))
                 {
                     // With no network available only an error result is reported; USB discovery
                     // still runs if requested.
@@ -423,7 +423,7 @@ namespace Norvirex.AppDevKit.Discovery
             //Task operation for async
             return await Task.Run(() =>
             {
-                if (target.ConnectionInfo.Interface == ConnectionType.Network)
+                if (target.ConnectionInfo.Interface == ConnectionType.IPv4Network)
                 {
                     // Confirms the device is still reachable and resolves the address it answers
                     // on; this may differ from the stored address, which is then replaced.
@@ -607,7 +607,7 @@ namespace Norvirex.AppDevKit.Discovery
             devInfo.SerialNumber = info.SerialNumber;
 
             devInfo.ConnectionInfo = new DeviceConnectionInfo();
-            devInfo.ConnectionInfo.Interface = ConnectionType.Network;
+            devInfo.ConnectionInfo.Interface = ConnectionType.IPv4Network;
             devInfo.ConnectionInfo.Location = info.Location;
             devInfo.ConnectionInfo.IPAddress = info.IPAddress;
             devInfo.ConnectionInfo.NodeName = info.NodeName;
@@ -624,16 +624,16 @@ namespace Norvirex.AppDevKit.Discovery
                     devInfo.Category = DeviceCategory.PrinterTypeDevice;
                     break;
                 case BrPrinterModelType.Scanner:
-                    devInfo.Category = DeviceCategory.ScannerTypeDevice;
+                    devInfo.Category = DeviceCategory.DocumentScanner;
                     break;
                 case BrPrinterModelType.ALL_IN_ONE:
                     devInfo.Category = DeviceCategory.MultifunctionDevice;
                     break;
                 case BrPrinterModelType.Label:
-                    devInfo.Category = DeviceCategory.LabelTypeDevice;
+                    devInfo.Category = DeviceCategory.Thermal;
                     break;
                 default:
-                    devInfo.Category = DeviceCategory.Unknown;
+                    devInfo.Category = DeviceCategory.Unclassified;
                     break;
             }
 
@@ -742,10 +742,10 @@ namespace Norvirex.AppDevKit.Discovery
             switch (info.DeviceType)
             {
                 case BrUsbDeviceType.Printer: devInfo.Category = DeviceCategory.PrinterTypeDevice; break;
-                case BrUsbDeviceType.Scanner: devInfo.Category = DeviceCategory.ScannerTypeDevice; break;
+                case BrUsbDeviceType.Scanner: devInfo.Category = DeviceCategory.DocumentScanner; break;
                 case BrUsbDeviceType.MFDevice: devInfo.Category = DeviceCategory.MultifunctionDevice; break;
-                case BrUsbDeviceType.Label: devInfo.Category = DeviceCategory.LabelTypeDevice; break;
-                case BrUsbDeviceType.Unknown: devInfo.Category = DeviceCategory.Unknown; break;
+                case BrUsbDeviceType.Label: devInfo.Category = DeviceCategory.Thermal; break;
+                case BrUsbDeviceType.Unknown: devInfo.Category = DeviceCategory.Unclassified; break;
             }
 
             // The device is Driverless if any supported function lacks its driver, for example a

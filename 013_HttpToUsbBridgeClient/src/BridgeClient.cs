@@ -25,7 +25,9 @@ namespace HttpToUsbBridgeClient
             CannotLaunchBridge, // Cannod launch HttpToUsbBridge
             BridgeIsNotExist,   // HttpToUsbBridge is not exist
             ApiPortNumOutOfRange, // Portnum is out of range
-            ResetSession //The uirsessionss and device were recreated
+            ResetSession, //The uirsessionss and device were recreated
+            DeviceBusy,
+            DeviceError
 
         }
         public interface IBridgeStub
@@ -57,7 +59,7 @@ namespace HttpToUsbBridgeClient
 
         public void SetBridgeDirPath(string path)
         {
-            _bridgePath = path + "\\HttpToUsbBridge.exe";
+            _bridgePath = Path.Combine(path, _winBridgeName);
         }
 
         /// <summary>
@@ -270,7 +272,13 @@ namespace HttpToUsbBridgeClient
 
             if (message.Contains(startString))
             {
-                result = message.Substring(message.IndexOf(startString), startString.Length + 5);
+                int start = message.IndexOf(startString);
+                int end = start + startString.Length;
+                while (end < message.Length && char.IsDigit(message[end]))
+                {
+                    end++;
+                }
+                result = message.Substring(start, end - start);
             }
 
             return result;

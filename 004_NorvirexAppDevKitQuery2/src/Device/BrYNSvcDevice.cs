@@ -74,7 +74,7 @@ namespace Norvirex.AppDevKit.Query2.Device
 
                 switch (deviceInfo.ConnectionInfo.Interface)
                 {
-                    case Common.ConnectionType.NET:
+                    case Common.ConnectionType.IPv4Network:
                         // Port type 3 is the service's network port. For network devices serial
                         // number plus port type are enough, and the model name is not compared.
                         if (brDeviceInfo.PrinterPortType != 3)

@@ -21,7 +21,7 @@ namespace Norvirex.AppDevKit.Query2.LibraryInterface
         /// </summary>
         public static List<(MIBQueryObject, int)> GetBocLogStatus(DeviceInfo devInfo)
         {
-            if (devInfo.ConnectionInfo.Interface != ConnectionType.Network)
+            if (devInfo.ConnectionInfo.Interface != ConnectionType.IPv4Network)
             {
                 throw new Exception($"Unsupported Interface : {devInfo.ConnectionInfo.Interface}");
             }
@@ -63,12 +63,12 @@ namespace Norvirex.AppDevKit.Query2.LibraryInterface
         /// </summary>
         public static async Task<bool> SetBocLogStatusAsync(DeviceInfo devInfo, bool enableBoCLogStatus)
         {
-            if (devInfo.ConnectionInfo.Interface != ConnectionType.Network)
+            if (devInfo.ConnectionInfo.Interface != ConnectionType.IPv4Network)
             {
                 throw new Exception($"Unsupported Interface : {devInfo.ConnectionInfo.Interface}");
             }
 
-            if (devInfo.SupportedFunctions.Contains(SupportFunction.BrMibViaPhoenix))
+            if (devInfo.SupportedFunctions.Contains(SupportFunction.MibSetViaPhoenix))
             {
                 return await SetBocLogStatusViaPhoenixAsync(devInfo, enableBoCLogStatus);
             }

@@ -46,7 +46,7 @@ namespace EasySetup.Core.DeviceSearching
 
             DiscoverCondition condition = new DiscoverCondition()
             {
-                ConnectionTypes = new List<ConnectionType> { ConnectionType.Network },
+                ConnectionTypes = new List<ConnectionType> { ConnectionType.IPv4Network },
                 SearchAddresses = address,
             };
 
@@ -166,7 +166,7 @@ namespace EasySetup.Core.DeviceSearching
 
         public void DeviceDiscoverCallback(DiscoveryResult result, DeviceInfo device)
         {
-            if (result.State == DiscoveryState.Found)
+            if (result.State == DiscoveryState.Success)
             {
                 FoundDeviceInfo foundInfo = new FoundDeviceInfo(device);
 
@@ -382,7 +382,7 @@ namespace EasySetup.Core.DeviceSearching
         {
             switch (connection)
             {
-                case ConnectionType.Network: return ConnectionTypes.Network;
+                case ConnectionType.IPv4Network: return ConnectionTypes.Network;
                 case ConnectionType.USB: return ConnectionTypes.USB;
                 default: return ConnectionTypes.Undefined;
             }
@@ -392,7 +392,7 @@ namespace EasySetup.Core.DeviceSearching
         {
             switch (connection)
             {
-                case ConnectionTypes.Network: return ConnectionType.Network;
+                case ConnectionTypes.Network: return ConnectionType.IPv4Network;
                 case ConnectionTypes.USB: return ConnectionType.USB;
                 // Undefined and any other value cannot be mapped to a discovery connection type
                 // and throw.

@@ -103,10 +103,10 @@ namespace Norvirex.AppDevKit.Query2.Device.DeviceInfo
                 case DeviceCategory.ColorPrinter:
                     deviceType = DeviceType.ColorPrinter;
                     break;
-                case DeviceCategory.Scanner:
+                case DeviceCategory.DocumentScanner:
                     deviceType = DeviceType.Scanner;
                     break;
-                case DeviceCategory.Unknown:
+                case DeviceCategory.Unclassified:
                 default:
                     deviceType = DeviceType.Unknown;
                     break;

@@ -18,10 +18,9 @@ namespace Norvirex.AppDevKit.Query2.Device.StatusInfo
         }
 
         /// <summary>
-        /// Public and mutable. An offline status gets whatever value this holds at creation time,
-        /// which is 0 until it is assigned.
+        /// Public and mutable. The code of the "Offline" message in the status message resources (011).
         /// </summary>
-        public static int OFFLINE_StatusCode;
+        public static int OFFLINE_StatusCode = 30010;
 
         public int StatusCode { get; }
         public string StatusMessage { get; }

@@ -124,9 +124,9 @@ namespace Norvirex.AppDevKit.Query2.Device.USB
 
             switch (bridgeResultCode)
             {
-                case HttpToUsbBridgeClient.BridgeClient.ResultCode.Success:
+                case HttpToUsbBridgeClient.BridgeClient.ResultCode.NoErrors:
                     break;
-                case HttpToUsbBridgeClient.BridgeClient.ResultCode.DeviceNotFound:
+                case HttpToUsbBridgeClient.BridgeClient.ResultCode.NotFoundDevice:
                 case HttpToUsbBridgeClient.BridgeClient.ResultCode.DeviceBusy:
                 case HttpToUsbBridgeClient.BridgeClient.ResultCode.DeviceError:
                     return StatusInformation.CreateOfflineStatus(strOfflineMessage);

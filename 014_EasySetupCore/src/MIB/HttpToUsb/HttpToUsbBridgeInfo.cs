@@ -27,7 +27,7 @@ namespace EasySetup.Core.MIB.HttpToUsb
             var bridgeResult = GetDeviceUrlViaHttpOverUsbBridge(this.VenderId, this.ProductId);
             var resultCode = bridgeResult.Item1;
             var url = bridgeResult.Item2;
-            if (resultCode == HttpToUsbBridgeClient.BridgeClient.ResultCode.Success)
+            if (resultCode == HttpToUsbBridgeClient.BridgeClient.ResultCode.NoErrors)
             {
                 this.URL = url;
                 IsEnable = true;
@@ -43,7 +43,7 @@ namespace EasySetup.Core.MIB.HttpToUsb
             bridgeClientWrapper.CanConnectToBridge();
             // IDs are sent as four lowercase hex digits, for example 1234 becomes "04d2".
             var (resultCode, url) = bridgeClientWrapper.GetDeviceUrl(venderId.ToString("x04"), productId.ToString("x04"), "");
-            if (resultCode != HttpToUsbBridgeClient.BridgeClient.ResultCode.Success)
+            if (resultCode != HttpToUsbBridgeClient.BridgeClient.ResultCode.NoErrors)
             {
                 return (resultCode, string.Empty);
             }

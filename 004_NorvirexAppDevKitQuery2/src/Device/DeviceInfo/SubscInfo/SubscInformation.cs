@@ -63,7 +63,7 @@ namespace Norvirex.AppDevKit.Query2.Device.DeviceInfo.SubscInfo
                 {
                     case InSubscriptionModeId:
                         // 1 = SP機、0 = non-SP機
-                        IsInSubscriptionMode = p.Value == 1;
+                        IsInSubscriptionMode = p.Value.Value == 1;
                         // In subscription mode the loop goes on, so the later display blocks
                         // decide the flags.
                         if (IsInSubscriptionMode == true)
@@ -83,20 +83,20 @@ namespace Norvirex.AppDevKit.Query2.Device.DeviceInfo.SubscInfo
                     case InkLowDisplayId:
                         // Inverted: a value of 1 hides the item, and any other value shows it. The
                         // same holds for the next two IDs.
-                        ShouldDisplayInkLow = !(p.Value == 1);
+                        ShouldDisplayInkLow = !(p.Value.Value == 1);
                         continue;
                     case SupplyuEcomSiteDisplayId:
-                        ShouldDisplaySupplyEcomSite = !(p.Value == 1);
+                        ShouldDisplaySupplyEcomSite = !(p.Value.Value == 1);
                         continue;
                     case LifePageStatusDisplayId:
-                        ShouldDisplayLifePageStatus = !(p.Value == 1);
+                        ShouldDisplayLifePageStatus = !(p.Value.Value == 1);
                         continue;
                     case LifePageAnnotationId:
                         // Not inverted: only a value of 1 turns this on.
-                        ShouldDisplayLifePageAnnotation = p.Value == 1;
+                        ShouldDisplayLifePageAnnotation = p.Value.Value == 1;
                         continue;
                     case EcoProRentalId:
-                        IsEcoProRental = p.Value == 1;
+                        IsEcoProRental = p.Value.Value == 1;
                         continue;
                 }
             }

@@ -429,7 +429,7 @@ namespace Norvirex.AppDevKit.Query2.Communication.Command.MIBCommand.StatusInfor
         class StatusCodeAndType
         {
             public int? StatusCode;
-            public ObroNo.CommonData.StatusType StatusType;
+            public BRDevKitQueryCommonDataLib.CommonData.StatusType StatusType;
         }
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Norvirex.AppDevKit.Query2.ObroNo.CommonData;
+using Norvirex.AppDevKit.Query2.BRDevKitQueryCommonDataLib.CommonData;
 using Norvirex.AppDevKit.Query2.Communication.BrYNSvc;
 using Norvirex.AppDevKit.Query2.Device;
 using Norvirex.AppDevKit.Query2.Device.DeviceInfo.Supply;

@@ -18,7 +18,7 @@ namespace Rendatix.AppDevKit.Query2.Communication.USB.HttpOverUSB
             // code instead.
             var bridgeClient = new BridgeClientWrapper("Rendatix");
             var checkResult = bridgeClient.CanConnectToBridge();
-            if (checkResult != ResultCode.Success)
+            if (checkResult != ResultCode.NoErrors)
             {
                 throw new HttpOverUSBBridgeException($"client can't connect to bridge [{checkResult}]");
             }
@@ -29,7 +29,7 @@ namespace Rendatix.AppDevKit.Query2.Communication.USB.HttpOverUSB
                 string.Empty);
 
             var (resultCode, deviceUrl) = outputTuple;
-            if (resultCode != ResultCode.Success)
+            if (resultCode != ResultCode.NoErrors)
             {
                 // On failure the URL is always empty, so callers can test the string alone.
                 return (resultCode, string.Empty);
