@@ -22,7 +22,7 @@ namespace Norvirex.AppDevKit.Query2.Device.DeviceInfo.Supply
             // InkTonerColorType.Unknown.
             Color = baseInfo.DetailedType == SuppliesDetailedType.BlackInkToner ? InkTonerColorType.Black :
                         baseInfo.DetailedType == SuppliesDetailedType.CyanInkToner ? InkTonerColorType.Cyan :
-                        baseInfo.DetailedType == SuppliesDetailedType.MagentaInkToner ? InkTonerColorType.Magenda :
+                        baseInfo.DetailedType == SuppliesDetailedType.MagentaInkToner ? InkTonerColorType.Magenta :
                         baseInfo.DetailedType == SuppliesDetailedType.YellowInkToner ? InkTonerColorType.Yellow : InkTonerColorType.Unknown;
             DrumLife = drumLife;
             SingleDrumLife = singleDrumLife;
