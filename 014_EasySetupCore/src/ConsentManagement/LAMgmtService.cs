@@ -1,5 +1,6 @@
 using EasySetup.Core.DeviceSearching;
 using EasySetup.Core.Log;
+using EasySetup.Core.SettingInformation;
 using LAMgmtLib;
 using System;
 using System.Threading.Tasks;
@@ -78,7 +79,7 @@ namespace EasySetup.Core.ConsentManagement
             var idb = new LAMgmt(
                 new Parameters()
                 {
-                    GlobalDeviceEndpoint = ConsentManagementSettingService.Instance.GlobalDeviceEndPoint,
+                    GlobalDeviceEndpoint = ApplicationSettings.ServerInformationData.ApplyServerUrlOverwrite("https://" + ConsentManagementSettingService.Instance.GlobalDeviceEndPoint + "/"),
                     Id = ConsentManagementSettingService.Instance.ClientDeviceID,
                     IdScope = ConsentManagementSettingService.Instance.IDScope,
                     PrimaryKey = ConsentManagementSettingService.Instance.PrimaryKey
@@ -100,7 +101,7 @@ namespace EasySetup.Core.ConsentManagement
 
             // Only the success flag of the reply is used.
             var (flg, _) = await idb.SendAsync(consentBody);
-            return flg ? LAMgmtResultCode.OK : LAMgmtResultCode.NGError;
+            return flg ? LAMgmtResultCode.Success : LAMgmtResultCode.SendInfomationError;
         }
     }
 

@@ -271,7 +271,7 @@ namespace EasySetup.Core.Log
                                BFIRST_APP_ID,
                                System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductVersion,
                                BFIRST_LOG_VERSION,
-                               useDevelopmentLogServer ? BfLogger.BfConstParam.BFIRST_SERVER_BASE_URL_FOR_DEVELOPMENT : BfLogger.BfConstParam.BFIRST_SERVER_BASE_URL_FOR_RELEASE,
+                               SettingInformation.ApplicationSettings.ServerInformationData.ApplyServerUrlOverwrite(useDevelopmentLogServer ? BfLogger.BfConstParam.BFIRST_SERVER_BASE_URL_FOR_DEVELOPMENT : BfLogger.BfConstParam.BFIRST_SERVER_BASE_URL_FOR_RELEASE),
                                DirectoryManager.UserLogDirectoryPath);
 
             // Uses the system proxy with the current user's default credentials so uploads can
