@@ -61,14 +61,14 @@ namespace WorkflowServiceRegistManager
                 if (string.IsNullOrEmpty(ipAddress))
                     return ErrorCode.InvalidArgument;
 
-                ret = RequestCommandForNetwork(ipAddress, Definition.CommandKind.Regist);
+                ret = RequestCommandForNetwork(ipAddress, Definition.CommandKind.RegisterDevice);
             }
             else
             {
                 if (string.IsNullOrEmpty(serialNo))
                     return ErrorCode.InvalidArgument;
 
-                ret = RequestCommandForUsb(serialNo, vid, pid, Definition.CommandKind.Regist);
+                ret = RequestCommandForUsb(serialNo, vid, pid, Definition.CommandKind.RegisterDevice);
             }
 
             return ret;
@@ -90,11 +90,11 @@ namespace WorkflowServiceRegistManager
             ErrorCode ret;
             if (viaNetwork)
             {
-                ret = RequestCommandForNetwork(ipAddress, Definition.CommandKind.UnRegist);
+                ret = RequestCommandForNetwork(ipAddress, Definition.CommandKind.UnregisterDevice);
             }
             else
             {
-                ret = RequestCommandForUsb(serialNo, vid, pid, Definition.CommandKind.UnRegist);
+                ret = RequestCommandForUsb(serialNo, vid, pid, Definition.CommandKind.UnregisterDevice);
             }
 
             return ret;
