@@ -1,0 +1,16 @@
+namespace Norvirex.Common.Device
+{
+    /// <summary>
+    /// The kind of device, as OID_PrintEngineType reports it; UNDEFINED when it did not answer.
+    /// </summary>
+    public enum BrPrinterModelType
+    {
+        UNDEFINED = -1,
+        UNKNOWN = 0,
+        Printer = 1,
+        Fax = 2,
+        Scanner = 3,
+        ALL_IN_ONE = 4,
+        Label = 5,
+    }
+}
