@@ -35,7 +35,10 @@ namespace MIBCommunication.Lib
         {
             Undefined = 0,
             Success = 1,
-            NoSuchName = 2
+            NoSuchName = 2,
+            Unsupported = NoSuchName,
+            Failed = 3,
+            RequestTimeoutPortUnreachable = 4
         }
 
         /// <summary>
