@@ -115,9 +115,9 @@ namespace Norvirex.IO
     internal class BrDirectoryInfo : IBrDirectoryInfo
     {
         /// <summary>
-        /// Paths are joined with a backslash, matching Windows path rules.
+        /// Paths are joined with the platform's directory separator.
         /// </summary>
-        private const string Separator = @"\";
+        private static readonly string Separator = Path.DirectorySeparatorChar.ToString();
         private DirectoryInfo _directoryInfo = null;
 
         public BrDirectoryInfo(DirectoryInfo info)
@@ -145,8 +145,8 @@ namespace Norvirex.IO
             string root = _directoryInfo.FullName;
 
             string path;
-            // A root that already ends in the separator, such as a drive root "C:\", would
-            // otherwise get a doubled separator.
+            // A root that already ends in the separator, such as a drive root, would otherwise
+            // get a doubled separator.
             if (root.EndsWith(Separator))
             {
                 path = root + newFileName;

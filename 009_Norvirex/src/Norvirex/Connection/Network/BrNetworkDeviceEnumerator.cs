@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Norvirex.Common.Device;
 using Norvirex.Common.DeviceControl;
-using Norvirex.Common.DeviceControl.BrOID;
+using static Norvirex.Common.DeviceControl.BrOID;
 using Norvirex.Common.Util;
 using Norvirex.Connection;
 using Norvirex.IO;

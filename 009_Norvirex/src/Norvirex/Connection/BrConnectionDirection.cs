@@ -1,0 +1,12 @@
+namespace Norvirex.Connection
+{
+    /// <summary>
+    /// Which direction of a connection to shut down.
+    /// </summary>
+    public enum BrConnectionDirection
+    {
+        Receive,
+        Send,
+        Both,
+    }
+}
