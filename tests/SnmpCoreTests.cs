@@ -70,6 +70,24 @@ namespace Tests
         }
 
         [Fact]
+        public void EvaluateOIDs_ReadsTableColumnsAndThePrintQualityTable()
+        {
+            var types = new OID_PhoenixCapabilityType();
+            var statuses = new OID_PhoenixCapabilityStatus();
+            var quality = new OID_PrintIPrintInfo();
+            using (var client = new BrNetworkSnmpClient())
+            {
+                Assert.True(client.Connect("127.0.0.1"));
+                new BrOID(client).EvaluateOIDs(new List<MIBQueryObject> { types, statuses, quality }, 1000, 3);
+            }
+            Assert.Equal(new[] { 1, 2, 11 }, types.GetValue());
+            Assert.Equal(new[] { 1, 0, 1 }, statuses.GetValue());
+            var info = quality.GetBRJPCInfo();
+            Assert.Equal(OID_PrintIPrintInfo.BRJPCInfo.PanelType.Color, info.ID17);
+            Assert.Equal(OID_PrintIPrintInfo.BRJPCInfo.MediaType.InkjetPaper, info.ID1[1].Media);
+        }
+
+        [Fact]
         public void Connect_FailsWhenNoAgentAnswers()
         {
             using (var client = new BrNetworkSnmpClient())

@@ -1,4 +1,4 @@
-// Stand-in for the printer's SNMP agent (UDP, SNMP v1/v2c GET and SET) and for the USB
+// Stand-in for the printer's SNMP agent (UDP, SNMP v1/v2c GET, GETNEXT and SET) and for the USB
 // device's HTTP MIB server that MibViaHttpClient asks. Both answer from an OID table file,
 // one object a line: "<oid> <int|str|hex|raw> <value>" ('#' starts a comment; str is UTF-8
 // text to the end of the line, hex is octets as hex digits, may be empty).
@@ -41,6 +41,25 @@ namespace SnmpAgent
         public BrAsn1Node Get(string oid)
         {
             lock (_values) { return _values.TryGetValue(oid, out var v) ? v : null; }
+        }
+
+        /// <summary>
+        /// The first object after oid in numeric OID order, or null at the end of the table.
+        /// </summary>
+        public string Next(string oid)
+        {
+            lock (_values) { return _values.Keys.Where(k => Compare(k, oid) > 0).OrderBy(k => k, Comparer<string>.Create(Compare)).FirstOrDefault(); }
+        }
+
+        private static int Compare(string a, string b)
+        {
+            var x = a.Split('.').Select(uint.Parse).ToArray();
+            var y = b.Split('.').Select(uint.Parse).ToArray();
+            for (int i = 0; i < Math.Min(x.Length, y.Length); i++)
+            {
+                if (x[i] != y[i]) return x[i].CompareTo(y[i]);
+            }
+            return x.Length.CompareTo(y.Length);
         }
 
         public void Set(string oid, BrAsn1Node value)
@@ -108,10 +127,16 @@ namespace SnmpAgent
         {
             var reply = new BrSnmpPacket(BrAsn1ProtocolDataUnit.Function.GetResponse, request.RequestId, request.Version, request.Community);
             bool set = request.Function == BrAsn1ProtocolDataUnit.Function.SetRequest;
+            bool next = request.Function == BrAsn1ProtocolDataUnit.Function.GetNextRequest;
             for (int i = 0; i < request.Varbinds.Count; i++)
             {
                 var mib = request.Varbinds[i].Key;
-                var value = _table.Get(mib.Original);
+                if (next)
+                {
+                    var nextOid = _table.Next(mib.Original);
+                    mib = nextOid != null ? new BrMIB(nextOid) : mib;
+                }
+                var value = next && mib == request.Varbinds[i].Key ? null : _table.Get(mib.Original);
                 if (value != null && set)
                 {
                     _table.Set(mib.Original, request.Varbinds[i].Value);
@@ -126,7 +151,8 @@ namespace SnmpAgent
                     reply.Varbinds.AddRange(request.Varbinds);
                     return reply;
                 }
-                reply.Varbinds.Add(new KeyValuePair<BrMIB, BrAsn1Node>(mib, value ?? new BrAsn1Null(0x80)));
+                // v2c: noSuchObject, or endOfMibView past the table's end.
+                reply.Varbinds.Add(new KeyValuePair<BrMIB, BrAsn1Node>(mib, value ?? new BrAsn1Null(next ? (byte)0x82 : (byte)0x80)));
             }
             return reply;
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 namespace Norvirex.Common.DeviceControl
 {
@@ -16,6 +15,9 @@ namespace Norvirex.Common.DeviceControl
         PhoenixCapabilityType, PhoenixCapabilityStatus, PCAppWorkflowSupport,
         BOCSupport, BOCEnable, BOCOPEEnable, BrMySoraClientEnable, BrMySoraClientStatus,
         BrMultiIfActiveIf, ButtonRegistrationSupport, BrZaldenoAuthPanelType, SupportIPS,
+        PrintDuplex, PrintColor, PrintPSSupport, PrintBrCommonPDLSupport, PrintBrCommonPDLAutoRotate, PrintHBPSupport,
+        PrintCopyPrintSupport, PrinterPageRotateCommandSuppress, FirmwareRomSubVersion, CapablityLandscapePaperCount,
+        PrintIPrintInfo,
     }
 
     /// <summary>
@@ -35,17 +37,23 @@ namespace Norvirex.Common.DeviceControl
         }
 
         /// <summary>
-        /// GETs all the objects in one request; when the device lacks one of them (noSuchName)
-        /// each is asked on its own, so the others are still evaluated.
+        /// GETs all the single objects in one request; when the device lacks one of them
+        /// (noSuchName) each is asked on its own, so the others are still evaluated. A table
+        /// column (ArraysMIBQueryObject) is read entry by entry with GETNEXT.
         /// </summary>
         public void EvaluateOIDs(List<MIBQueryObject> oids, int timeout, int tryCount)
         {
-            var result = Get(oids, timeout, tryCount);
-            foreach (var oid in oids)
+            var scalars = oids.Where(o => !(o is IColumnQuery)).ToList();
+            var result = scalars.Count > 0 ? Get(scalars, timeout, tryCount) : null;
+            foreach (var oid in scalars)
             {
-                oid.SetResult(result.State == BrSnmpResult.SnmpState.NoSuchName && oids.Count > 1
+                oid.SetResult(result.State == BrSnmpResult.SnmpState.NoSuchName && scalars.Count > 1
                     ? Get(new List<MIBQueryObject> { oid }, timeout, tryCount)
                     : result);
+            }
+            foreach (var column in oids.Except(scalars))
+            {
+                column.SetResult(Walk(column.Mib, timeout, tryCount));
             }
         }
 
@@ -57,6 +65,33 @@ namespace Norvirex.Common.DeviceControl
                 request.AddVarbind(oid.Mib);
             }
             return _client.RequestGet(request, timeout, tryCount);
+        }
+
+        /// <summary>
+        /// The entries under the column, in order, as one successful result; a device that
+        /// has none gives an empty list.
+        /// </summary>
+        private BrSnmpResult Walk(BrMIB column, int timeout, int tryCount)
+        {
+            var entries = new List<KeyValuePair<BrMIB, BrAsn1Node>>();
+            for (var next = column; ;)
+            {
+                var request = new BrSnmpRequest(BrAsn1ProtocolDataUnit.Function.GetNextRequest, _requestId++, 0, "public");
+                request.AddVarbind(next);
+                var result = _client.RequestGet(request, timeout, tryCount);
+                if (result.State == BrSnmpResult.SnmpState.ConnectionError || result.State == BrSnmpResult.SnmpState.BrSNMP_BAD_INSTANCE)
+                {
+                    return result;
+                }
+                var entry = result.Results.FirstOrDefault();
+                if (result.State != BrSnmpResult.SnmpState.Success || entry.Key == null
+                    || !entry.Key.Original.StartsWith(column.Original + ".") || entry.Value is BrAsn1Null)
+                {
+                    return new BrSnmpResult(BrSnmpResult.SnmpState.Success, entries);
+                }
+                entries.Add(entry);
+                next = entry.Key;
+            }
         }
 
         public abstract class MIBQueryObject
@@ -78,7 +113,7 @@ namespace Norvirex.Common.DeviceControl
             /// </summary>
             protected BrAsn1Node Node { get; private set; }
 
-            internal void SetResult(BrSnmpResult result)
+            internal virtual void SetResult(BrSnmpResult result)
             {
                 _result = result;
                 Node = result.State == BrSnmpResult.SnmpState.Success
@@ -91,7 +126,7 @@ namespace Norvirex.Common.DeviceControl
             /// <summary>
             /// True once a successful reply gave this object a value of its kind.
             /// </summary>
-            public bool IsEvaluated() => Node != null && IsOfKind(Node);
+            public virtual bool IsEvaluated() => Node != null && IsOfKind(Node);
 
             protected abstract bool IsOfKind(BrAsn1Node node);
         }
@@ -135,25 +170,42 @@ namespace Norvirex.Common.DeviceControl
             public byte[] GetValue() => (Node as BrAsn1OctetString)?.GetValue();
         }
 
-        /// <summary>
-        /// A list carried in one OCTET STRING, one octet an entry.
-        /// </summary>
-        public abstract class ArraysMIBQueryObject<T> : MIBQueryObject
+        private interface IColumnQuery
         {
+        }
+
+        /// <summary>
+        /// A table column: its entries Mib.1, Mib.2, ... in order.
+        /// </summary>
+        public abstract class ArraysMIBQueryObject<T> : MIBQueryObject, IColumnQuery
+        {
+            private List<T> _values;
+
             protected ArraysMIBQueryObject(string oid, PredefinedOidType oidType) : base(oid, oidType) { }
 
-            protected override bool IsOfKind(BrAsn1Node node) => node is BrAsn1OctetString;
+            internal override void SetResult(BrSnmpResult result)
+            {
+                base.SetResult(result);
+                _values = result.State == BrSnmpResult.SnmpState.Success ? result.Results.Select(r => Convert(r.Value)).ToList() : null;
+            }
 
-            protected abstract T Convert(byte entry);
+            protected override bool IsOfKind(BrAsn1Node node) => false;
 
-            public IEnumerable<T> GetValue() => (Node as BrAsn1OctetString)?.GetValue().Select(Convert);
+            protected abstract T Convert(BrAsn1Node entry);
+
+            /// <summary>
+            /// True once the column was read, even when it has no entries.
+            /// </summary>
+            public override bool IsEvaluated() => _values != null;
+
+            public IEnumerable<T> GetValue() => _values;
         }
 
         public abstract class IntArraysMIBQueryObject : ArraysMIBQueryObject<int>
         {
             protected IntArraysMIBQueryObject(string oid, PredefinedOidType oidType) : base(oid, oidType) { }
 
-            protected override int Convert(byte entry) => entry;
+            protected override int Convert(BrAsn1Node entry) => (entry as BrAsn1Integer)?.GetValue() ?? 0;
         }
 
         // Discovery: the five objects of the search request.
@@ -222,14 +274,14 @@ namespace Norvirex.Common.DeviceControl
             public const int FirmwareUpdateViaPhoenix = 6;
             public const int MIBSetViaPhoenix = 11;
 
-            public OID_PhoenixCapabilityType() : base(PRIVATE + "6.4.0", PredefinedOidType.PhoenixCapabilityType) { }
+            public OID_PhoenixCapabilityType() : base(PRIVATE + "6.4", PredefinedOidType.PhoenixCapabilityType) { }
         }
 
         public class OID_PhoenixCapabilityStatus : IntArraysMIBQueryObject
         {
             public const int Supported = 1;
 
-            public OID_PhoenixCapabilityStatus() : base(PRIVATE + "6.5.0", PredefinedOidType.PhoenixCapabilityStatus) { }
+            public OID_PhoenixCapabilityStatus() : base(PRIVATE + "6.5", PredefinedOidType.PhoenixCapabilityStatus) { }
         }
 
         public class OID_PCAppWorkflowSupport : BooleanMIBQueryObject { public OID_PCAppWorkflowSupport() : base(PRIVATE + "7.0", PredefinedOidType.PCAppWorkflowSupport) { } }
