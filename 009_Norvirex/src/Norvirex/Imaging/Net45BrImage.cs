@@ -1,5 +1,4 @@
 using Norvirex.IO;
-using Norvirex.Quantum.Number;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
