@@ -58,15 +58,15 @@ namespace Tests
         public void EvaluateOIDs_AMissingObjectLeavesOnlyThatOneUnevaluated()
         {
             var nodeName = new OID_NodeName();
-            var phoenix = new OID_PhoenixVersion();
+            var mySora = new OID_BrMySoraClientStatus();
             using (var client = new BrNetworkSnmpClient())
             {
                 Assert.True(client.Connect("127.0.0.1"));
-                new BrOID(client).EvaluateOIDs(new List<MIBQueryObject> { nodeName, phoenix }, 1000, 3);
+                new BrOID(client).EvaluateOIDs(new List<MIBQueryObject> { nodeName, mySora }, 1000, 3);
             }
             Assert.Equal("PRN-001BA9", nodeName.GetValue());
-            Assert.False(phoenix.IsEvaluated());
-            Assert.Equal(BrSnmpResult.SnmpState.NoSuchName, phoenix.GetSnmpResult().State);
+            Assert.False(mySora.IsEvaluated());
+            Assert.Equal(BrSnmpResult.SnmpState.NoSuchName, mySora.GetSnmpResult().State);
         }
 
         [Fact]
