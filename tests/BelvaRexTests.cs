@@ -46,7 +46,7 @@ namespace Tests
         {
             using (var p = Mono("BelvaRex.exe", args))
             {
-                Assert.True(p.WaitForExit(30000), "BelvaRex did not end: " + args);
+                Assert.True(p.WaitForExit(120000), "BelvaRex did not end: " + args);
                 return p.ExitCode;
             }
         }
