@@ -133,11 +133,11 @@ namespace EasySetup.App.ViewModel.Dialog
                         EnableMouseState();
                         // Any state other than OFF or ON is treated as a failure to reach the
                         // device.
-                        if (deviceInfo.DeviceSetupCompState == DeviceInitialSetupState.OFF)
+                        if (deviceInfo.DeviceSetupCompState == DeviceInitialSetupState.NotCompleted)
                         {
                             OpenNotCompleteSetupDialog();
                         }
-                        else if (deviceInfo.DeviceSetupCompState == DeviceInitialSetupState.ON)
+                        else if (deviceInfo.DeviceSetupCompState == DeviceInitialSetupState.Completed)
                         {
                             SetupCompleted();
                         }
@@ -195,7 +195,7 @@ namespace EasySetup.App.ViewModel.Dialog
 
             if(shouldSetupCancel)
             {
-                HWSetupLogInformation.Instance.InitialSetupGuidanceResult = HWSetupLogInformation.ResultType.Cancel;
+                HWSetupLogInformation.Instance.InitialSetupGuidanceResult = HWSetupLogInformation.ResultType.Close;
                 return;
             }
 
@@ -301,7 +301,7 @@ namespace EasySetup.App.ViewModel.Dialog
             var url = result.SetupGuidanceUrl;
 
             // An empty URL counts as failure even when the service reports no error.
-            if (error == DeviceSetupGuidanceRequestError.NONE &&
+            if (error == DeviceSetupGuidanceRequestError.None &&
                 !string.IsNullOrEmpty(url))
             {
                 return url;

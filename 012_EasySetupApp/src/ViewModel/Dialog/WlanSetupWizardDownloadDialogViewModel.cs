@@ -134,7 +134,7 @@ namespace EasySetup.App.ViewModel.Dialog
                 // turns it back on, so leaving the dialog goes through the listener callbacks.
                 IsEnabledWindowClose = false;
                 await StartDownload();
-            }, throwOnCallBeforeSet: false));
+            }));
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace EasySetup.App.ViewModel.Dialog
                 // OK is only reachable after a failure, so it reports an error to the listener
                 // instead of success.
                 dialogService.GetListener().ProgressErrorOccured(dialogService);
-            }, throwOnCallBeforeSet: false));
+            }));
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace EasySetup.App.ViewModel.Dialog
                 // Cancellation is not handled here; the pending DownloadAsync returns Canceled and
                 // StartDownload forwards that to the listener.
                 wlanSetupWizardControlService.CancelDownload();
-            },() => ViewState == ViewStateType.Downloading, throwOnCallBeforeSet: false));
+            },() => ViewState == ViewStateType.Downloading));
         }
 
         #endregion
@@ -265,14 +265,14 @@ namespace EasySetup.App.ViewModel.Dialog
                 // The model list is passed on as is, which may be null when no product has been
                 // selected.
                 var applicableMdlList = container.SelectedProduct?.Product?.MdlList;
-                return new WlanWizardControlService(url, SoftwareID.WlanSetupWizard, applicableMdlList);
+                return new WlanWizardControlService(url, SoftwareID.WlanWizard, applicableMdlList);
             }
 
             // カスタマイズモードの場合は、カスタマイズWLAN設定ウィザードの情報から、Wlan定ウィザード制御クラスのインスタンスを作成します。
             url = container.DownloadListRequestResult?.GetWlanWizOdmPackageInfo()?.GetDefaultFileLanguageInfo().URL;
             if (!string.IsNullOrEmpty(url))
             {
-                return new WlanWizardOdmControlService(url, SoftwareID.WlanSetupWizardOdm);
+                return new WlanWizardOdmControlService(url, SoftwareID.WlanWizardOdm);
             }
 
             return null;

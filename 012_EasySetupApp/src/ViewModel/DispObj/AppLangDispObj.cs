@@ -34,75 +34,75 @@ namespace EasySetup.App.ViewModel.DispObj
                 // here falls to the default branch.
                 switch (this.LangID)
                 {
-                    case AppLangID.USA:
+                    case AppLangID.English_UnitedStates:
                         return Properties.Resources.LANG_DISP_NAME_USA;
-                    case AppLangID.ENG:
+                    case AppLangID.English_UnitedKingdom:
                         return Properties.Resources.LANG_DISP_NAME_ENG;
-                    case AppLangID.FRC:
+                    case AppLangID.French_Canada:
                         return Properties.Resources.LANG_DISP_NAME_FRC;
-                    case AppLangID.FRE:
+                    case AppLangID.French_French:
                         return Properties.Resources.LANG_DISP_NAME_FRE;
-                    case AppLangID.GER:
+                    case AppLangID.Germany:
                         return Properties.Resources.LANG_DISP_NAME_GER;
-                    case AppLangID.ITA:
+                    case AppLangID.Italian:
                         return Properties.Resources.LANG_DISP_NAME_ITA;
-                    case AppLangID.SPA:
+                    case AppLangID.Spanish:
                         return Properties.Resources.LANG_DISP_NAME_SPA;
-                    case AppLangID.POR:
+                    case AppLangID.Portuguese_Portuguese:
                         return Properties.Resources.LANG_DISP_NAME_POR;
-                    case AppLangID.DUT:
+                    case AppLangID.Dutch:
                         return Properties.Resources.LANG_DISP_NAME_DUT;
-                    case AppLangID.NOR:
+                    case AppLangID.Norwegian:
                         return Properties.Resources.LANG_DISP_NAME_NOR;
-                    case AppLangID.SWE:
+                    case AppLangID.Swedish:
                         return Properties.Resources.LANG_DISP_NAME_SWE;
-                    case AppLangID.DAN:
+                    case AppLangID.Danish:
                         return Properties.Resources.LANG_DISP_NAME_DAN;
-                    case AppLangID.RUS:
+                    case AppLangID.Russian:
                         return Properties.Resources.LANG_DISP_NAME_RUS;
-                    case AppLangID.CZE:
+                    case AppLangID.Czech:
                         return Properties.Resources.LANG_DISP_NAME_CZE;
-                    case AppLangID.HUN:
+                    case AppLangID.Hungarian:
                         return Properties.Resources.LANG_DISP_NAME_HUN;
-                    case AppLangID.POL:
+                    case AppLangID.Polish:
                         return Properties.Resources.LANG_DISP_NAME_POL;
-                    case AppLangID.FIN:
+                    case AppLangID.Finish:
                         return Properties.Resources.LANG_DISP_NAME_FIN;
-                    case AppLangID.BUL:
+                    case AppLangID.Bulgarian:
                         return Properties.Resources.LANG_DISP_NAME_BUL;
-                    case AppLangID.ROM:
+                    case AppLangID.Romanian:
                         return Properties.Resources.LANG_DISP_NAME_ROM;
-                    case AppLangID.SVK:
+                    case AppLangID.Slovak:
                         return Properties.Resources.LANG_DISP_NAME_SVK;
-                    case AppLangID.CHT:
+                    case AppLangID.Chinese_Traditional:
                         return Properties.Resources.LANG_DISP_NAME_CHT;
-                    case AppLangID.CHN:
+                    case AppLangID.Chinese_Simplified:
                         return Properties.Resources.LANG_DISP_NAME_CHN;
-                    case AppLangID.CHNENG:
+                    case AppLangID.English_China:
                         return Properties.Resources.LANG_DISP_NAME_CHNENG;
-                    case AppLangID.PTB:
+                    case AppLangID.Portuguese_Brazil:
                         return Properties.Resources.LANG_DISP_NAME_PTB;
-                    case AppLangID.TRK:
+                    case AppLangID.Turkish:
                         return Properties.Resources.LANG_DISP_NAME_TRK;
-                    case AppLangID.THA:
+                    case AppLangID.Thai:
                         return Properties.Resources.LANG_DISP_NAME_THA;
-                    case AppLangID.VIT:
+                    case AppLangID.Vietnam:
                         return Properties.Resources.LANG_DISP_NAME_VIT;
-                    case AppLangID.UKR:
+                    case AppLangID.Ukrainian:
                         return Properties.Resources.LANG_DISP_NAME_UKR;
-                    case AppLangID.IND:
+                    case AppLangID.Indonesian:
                         return Properties.Resources.LANG_DISP_NAME_IND;
-                    case AppLangID.SLV:
+                    case AppLangID.Slovenian:
                         return Properties.Resources.LANG_DISP_NAME_SLV;
-                    case AppLangID.SRL:
+                    case AppLangID.Serbian:
                         return Properties.Resources.LANG_DISP_NAME_SRL;
-                    case AppLangID.HRV:
+                    case AppLangID.Croatian:
                         return Properties.Resources.LANG_DISP_NAME_HRV;
-                    case AppLangID.KOR:
+                    case AppLangID.Korean:
                         return Properties.Resources.LANG_DISP_NAME_KOR;
-                    case AppLangID.ARU:
+                    case AppLangID.Arabic:
                         return Properties.Resources.LANG_DISP_NAME_ARU;
-                    case AppLangID.JPN:
+                    case AppLangID.Japanese:
                         return Properties.Resources.LANG_DISP_NAME_JPN;
                     // Unknown or unmapped IDs show the ENG caption instead of an empty string or
                     // null, so the list never has a blank row.

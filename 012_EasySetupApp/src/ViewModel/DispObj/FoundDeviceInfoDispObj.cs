@@ -93,11 +93,11 @@ namespace EasySetup.App.ViewModel.DispObj
             string connectionString = string.Empty;
             switch (foundDeviceInfo.ConnectionType)
             {
-                case ConnectionTypes.Usb:
+                case ConnectionTypes.USB:
                     connectionString = "USB";
                     break;
 
-                case ConnectionTypes.Lan:
+                case ConnectionTypes.Network:
                     // A unicast search is aimed at an address, so only the IP address is shown.
                     // Otherwise the node name is preferred and the IP address is the fallback when
                     // the node name is empty.

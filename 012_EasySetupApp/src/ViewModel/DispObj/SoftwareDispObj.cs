@@ -58,7 +58,7 @@ namespace EasySetup.App.ViewModel.DispObj
         {
             // With the SilentAll pattern the software always reads as selected, whatever the
             // stored flag is. Setting the flag still stores it and notifies.
-            get => this.SetupPattern == SetupPattern.SilentAll ? true : this.isSelected;
+            get => this.SetupPattern == SetupPattern.Undefined ? true : this.isSelected;
             set
             {
                 if (this.isSelected != value)

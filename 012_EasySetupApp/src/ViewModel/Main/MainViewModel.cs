@@ -321,6 +321,9 @@ namespace EasySetup.App.ViewModel.Main
                     case SubViewID.OneBenefitPageView:
                         subViewModel = new OneBenefitPageViewModel(SetupInformationContainer);
                         break;
+                    case SubViewID.ZALDENOLoginWebView:
+                        subViewModel = new ZALDENOLoginWebViewModel(SetupInformationContainer);
+                        break;
 
                     case SubViewID.BpssApiCallViewForServiceOffer:
                         subViewModel = new BpssApiCallViewModel(SetupInformationContainer, NavigationStepID.ServiceOffer);
@@ -444,7 +447,7 @@ namespace EasySetup.App.ViewModel.Main
                 switch (CurrentSubViewModel.ViewID)
                 {
                     case SubViewID.SelectModelView:
-                        HWSetupLogInformation.Instance.SelectModelResult = HWSetupLogInformation.ResultType.Cancel;
+                        HWSetupLogInformation.Instance.SelectModelResult = HWSetupLogInformation.ResultType.Close;
                         break;
                     // On the download page only the model is recorded, and only when a product was
                     // selected.
@@ -455,33 +458,33 @@ namespace EasySetup.App.ViewModel.Main
                         }
                         break;
                     case SubViewID.SelectInterfaceView:
-                        HWSetupLogInformation.Instance.SelectInterfaceResult = HWSetupLogInformation.ResultType.Cancel;
+                        HWSetupLogInformation.Instance.SelectInterfaceResult = HWSetupLogInformation.ResultType.Close;
                         break;
                     case SubViewID.PreDeviceSearchView:
-                        HWSetupLogInformation.Instance.PreDeviceSearchResult = HWSetupLogInformation.ResultType.Cancel;
+                        HWSetupLogInformation.Instance.PreDeviceSearchResult = HWSetupLogInformation.ResultType.Close;
                         break;
                     case SubViewID.ConnectGuidanceView:
-                        HWSetupLogInformation.Instance.ConnectGuidanceResult = HWSetupLogInformation.ResultType.Cancel;
+                        HWSetupLogInformation.Instance.ConnectGuidanceResult = HWSetupLogInformation.ResultType.Close;
                         break;
                     case SubViewID.SelectDeviceView:
-                        HWSetupLogInformation.Instance.SelectDeviceResult = HWSetupLogInformation.ResultType.Cancel;
+                        HWSetupLogInformation.Instance.SelectDeviceResult = HWSetupLogInformation.ResultType.Close;
                         break;
                     case SubViewID.SetAdminPasswordView:
-                        HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.Cancel;
+                        HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.Close;
                         break;
                     case SubViewID.InitialSetupGuidanceView:
-                        HWSetupLogInformation.Instance.InitialSetupGuidanceResult = HWSetupLogInformation.ResultType.Cancel;
+                        HWSetupLogInformation.Instance.InitialSetupGuidanceResult = HWSetupLogInformation.ResultType.Close;
                         break;
                     case SubViewID.SelectSoftwareView:
-                        HWSetupLogInformation.Instance.SelectSoftwareResult = HWSetupLogInformation.ResultType.Cancel;
+                        HWSetupLogInformation.Instance.SelectSoftwareResult = HWSetupLogInformation.ResultType.Close;
                         break;
                     case SubViewID.DownloadAndInstallView:
-                        HWSetupLogInformation.Instance.DownloadAndInstallResult = HWSetupLogInformation.ResultType.Cancel;
+                        HWSetupLogInformation.Instance.DownloadAndInstallResult = HWSetupLogInformation.ResultType.Close;
                         break;
                     // Reaching the completion page counts as success even though the window is
                     // closing, which is why this case differs from the Cancel cases above.
                     case SubViewID.SetupCompleteView:
-                        SectionSetupLogInformation.Instance.EndingViewResult = SectionSetupLogInformation.ResultType.Success;
+                        SectionSetupLogInformation.Instance.EndingViewResult = SectionSetupLogInformation.ResultType.Pass;
                         if (SetupInformationContainer?.SelectedProduct != null)
                         {
                             await UserLog.WriteModelInformation(SetupInformationContainer.SelectedProduct.Product);

@@ -142,15 +142,17 @@ namespace EasySetup.App.ViewModel.Sub
         {
             get => viewLoadedCommand ?? (viewLoadedCommand = new RelayCommand(async () =>
                 {
-                    // The destination is set before cleanup and download because
+                    // The destination (the folder chosen before, else the default) is set before cleanup and download because
                     // DownloadFullPackage and Retry both read it from the container.
-                    SetupInformationContainer.DownloadDestinationDirectoryPath = DirectoryManager.DownloadCurrentDirectoryPath;
+                    if (string.IsNullOrEmpty(SetupInformationContainer.DownloadDestinationDirectoryPath))
+                    {
+                        SetupInformationContainer.DownloadDestinationDirectoryPath = DirectoryManager.DownloadCurrentDirectoryPath;
+                    }
                     // An old extract directory is cleared once on load; Retry does not repeat
                     // this.
                     DirectoryManager.CleanV1ExtractDirectory();
                     await DownloadFullPackage();
-                },
-            throwOnCallBeforeSet: false));
+                }));
         }
 
         /// <summary>

@@ -132,7 +132,7 @@ namespace EasySetup.App.ViewModel.Sub
                 // choice to the configured defaults.
                 IsLicenseAgreed = DefaultSettingService.Instance.LicenseAgreeded;
                 IsSendInfomationAgreed = DefaultSettingService.Instance.SendInfomationAgreed;
-            }, throwOnCallBeforeSet: false));
+            }));
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace EasySetup.App.ViewModel.Sub
             {
                 var service = new OSSLicenseDialogService();
                 service.Show();
-            }, throwOnCallBeforeSet: false));
+            }));
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ using EasySetup.App.ViewModel.DispObj;
 using GalaSoft.MvvmLight.Command;
 using EasySetup.Core;
 using EasySetup.Core.CooperationSystem;
-using EasySetup.Core.SupportWebSite.OpenSupportWebSiteService;
+using EasySetup.Core.SupportWebSite;
 
 namespace EasySetup.App.ViewModel.Sub
 {
@@ -182,11 +182,11 @@ namespace EasySetup.App.ViewModel.Sub
 
             switch (response.Error)
             {
-                case SupportModelRequestError.Success:
+                case SupportModelRequestError.None:
                 {
                     switch (response.ProductInfo.Error)
                     {
-                        case CooperationSystemServerError.NoError:
+                        case CooperationSystemServerError.None:
                         {
                             ViewState = ViewStateType.ConnectionSuccess;
                             // Product info must be stored before the transition, because matching
@@ -195,12 +195,12 @@ namespace EasySetup.App.ViewModel.Sub
                             TransitionToNext();
                             break;
                         }
-                        case CooperationSystemServerError.Unsupported_Operating_System:
+                        case CooperationSystemServerError.UnsupportedOS:
                         {
                             ViewState = ViewStateType.UnsupportedOS;
                             break;
                         }
-                        case CooperationSystemServerError.Unsupported_Region:
+                        case CooperationSystemServerError.UnsupportedRegion:
                         {
                             ViewState = ViewStateType.UnsupportedRegion;
                             break;
@@ -216,7 +216,7 @@ namespace EasySetup.App.ViewModel.Sub
 
                     break;
                 }
-                case SupportModelRequestError.RequestFailure:
+                case SupportModelRequestError.ConnectionFailure:
                 {
                     ViewState = ViewStateType.ConnectionFailure;
                     break;

@@ -8,7 +8,7 @@ using EasySetup.Core.SettingInformation;
 using EasySetup.Core.SSS;
 using EasySetup.Core.StatusChecker;
 using EasySetup.Core.SupportWebSite;
-using EasySetup.Core.SupportWebSite.OpenSupportWebSiteService;
+using EasySetup.Core.SupportWebSite;
 using GalaSoft.MvvmLight.Command;
 using System;
 using System.Linq;
@@ -42,11 +42,11 @@ namespace EasySetup.App.ViewModel.Sub
                 // ID.
                 string deviceId = this.SetupInformationContainer.SelectedProduct.Product.DeviceList.FirstOrDefault() ?? string.Empty;
                 var modelGenerationType = ApplicationService.Instance.Settings.ModelGenerationInformation.GetModelGenerationType(deviceId);
-                // V1 models skip the online and interface steps and go straight to download.
-                if (modelGenerationType != ModelGenerationTypes.Unknown && modelGenerationType == ModelGenerationTypes.V1)
+                // V1 models skip the online and interface steps and go to the download folder choice, then download.
+                if (modelGenerationType != ModelGenerationTypes.Newest && modelGenerationType == ModelGenerationTypes.DownloadOnly)
                 {
                     SetupLogInformation.Instance.SetIsV1ModelLog(true);
-                    return SubViewID.DownloadView;
+                    return SubViewID.SelectDownloadDirectoryView;
                 }
 
                 SetupLogInformation.Instance.SetIsV1ModelLog(false);
@@ -200,7 +200,7 @@ namespace EasySetup.App.ViewModel.Sub
         {
             ViewState = ViewStateType.InquiringServer;
 
-            if (GetModelGenerationTypes() != ModelGenerationTypes.V1)
+            if (GetModelGenerationTypes() != ModelGenerationTypes.DownloadOnly)
             {
                 // Capabilities are cleared first; otherwise a rerun or a change of model would add
                 // entries on top of the old ones.
@@ -296,7 +296,7 @@ namespace EasySetup.App.ViewModel.Sub
             var response = await downloadListRequest.GetDownloadList(url);            
             switch (response.Error)
             {
-                case DownloadListRequestError.Success:
+                case DownloadListRequestError.None:
                 {
                     var packageIfo = response.GetFullPackageInfo();
                     var fileLangInfo = packageIfo?.GetDefaultFileLanguageInfo();
@@ -317,7 +317,7 @@ namespace EasySetup.App.ViewModel.Sub
 
                     break;
                 }
-                case DownloadListRequestError.RequestFailure:
+                case DownloadListRequestError.ConnectionFailure:
                 default:
                 {
                     ViewState = ViewStateType.ConnectionFailure;

@@ -83,15 +83,15 @@ namespace EasySetup.App.ViewModel.Sub
                         stopwatch.Start();
                         // Every step from here to the end is reset to Failure, so a step that is
                         // never reached this pass is logged as failed.
-                        HWSetupLogInformation.Instance.SelectModelResult = ResultType.Failure;
-                        HWSetupLogInformation.Instance.SelectInterfaceResult = ResultType.Failure;
-                        HWSetupLogInformation.Instance.ConnectGuidanceResult = ResultType.Failure;
-                        HWSetupLogInformation.Instance.PreDeviceSearchResult = ResultType.Failure;
-                        HWSetupLogInformation.Instance.SelectDeviceResult = ResultType.Failure;
-                        HWSetupLogInformation.Instance.SetAdminPasswordResult = ResultType.Failure;
-                        HWSetupLogInformation.Instance.InitialSetupGuidanceResult = ResultType.Failure;
-                        HWSetupLogInformation.Instance.SelectSoftwareResult = ResultType.Failure;
-                        HWSetupLogInformation.Instance.DownloadAndInstallResult = ResultType.Failure;
+                        HWSetupLogInformation.Instance.SelectModelResult = ResultType.Error;
+                        HWSetupLogInformation.Instance.SelectInterfaceResult = ResultType.Error;
+                        HWSetupLogInformation.Instance.ConnectGuidanceResult = ResultType.Error;
+                        HWSetupLogInformation.Instance.PreDeviceSearchResult = ResultType.Error;
+                        HWSetupLogInformation.Instance.SelectDeviceResult = ResultType.Error;
+                        HWSetupLogInformation.Instance.SetAdminPasswordResult = ResultType.Error;
+                        HWSetupLogInformation.Instance.InitialSetupGuidanceResult = ResultType.Error;
+                        HWSetupLogInformation.Instance.SelectSoftwareResult = ResultType.Error;
+                        HWSetupLogInformation.Instance.DownloadAndInstallResult = ResultType.Error;
                     }));
             }
         }
@@ -336,7 +336,7 @@ namespace EasySetup.App.ViewModel.Sub
             }       
             // Assumes a row was picked; Next is disabled until SelectedModelInfo is set.
             SetupInformationContainer.SelectedProduct = SelectedModelInfo.ProductExpand;
-            HWSetupLogInformation.Instance.SelectModelResult = ResultType.Completed;
+            HWSetupLogInformation.Instance.SelectModelResult = ResultType.Pass;
             return TransitionActionType.Normal;
         }
 

@@ -1,4 +1,3 @@
-using EasySetup.App.ViewModel.Util;
 using System.Windows;
 
 namespace EasySetup.App.ViewModel.Sub

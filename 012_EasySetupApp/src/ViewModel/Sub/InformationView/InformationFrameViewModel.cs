@@ -83,10 +83,10 @@ namespace EasySetup.App.ViewModel.Sub.InformationView
 
             switch (deviceType)
             {
-                case DeviceType.Laser:
-                case DeviceType.LaserMono:
-                case DeviceType.SolutionSet:
-                case DeviceType.Ecosys:
+                case DeviceType.ColorLaser_PRT:
+                case DeviceType.MonoLaser_PRT:
+                case DeviceType.ColorLaser_FB:
+                case DeviceType.MonoLaser_FB:
                     {
                         // The common laser page always comes first, ahead of the regional page.
                         InformationContentCollection.Add(new LaserConsumablesCommonViewModel());
@@ -94,32 +94,32 @@ namespace EasySetup.App.ViewModel.Sub.InformationView
 
                         switch (environmentInfo.RegionType)
                         {
-                            case EnvironmentRegionType.Americas:
+                            case EnvironmentRegionType.US:
                             {
                                 InformationContentCollection.Add(new LaserConsumablesUSViewModel());
                                 // Only the first matching service adds pages; AdobeFirefly wins
                                 // over AdobeFireflyB1, and AdobeExpress adds nothing.
-                                if (serviceIDs.Contains(SubscriptionServiceID.AdobeFirefly))
+                                if (serviceIDs.Contains(SubscriptionServiceID.AF))
                                 {
                                     InformationContentCollection.Add(new AFServiceP1ViewModel());
                                     InformationContentCollection.Add(new AFServiceP2ViewModel());
                                 }
-                                else if (serviceIDs.Contains(SubscriptionServiceID.AdobeFireflyB1))
+                                else if (serviceIDs.Contains(SubscriptionServiceID.AFB1))
                                 {
                                     InformationContentCollection.Add(new AFB1ServiceP1ViewModel());
                                 }
-                                else if (serviceIDs.Contains(SubscriptionServiceID.AdobeExpress))
+                                else if (serviceIDs.Contains(SubscriptionServiceID.B1))
                                 {
                                 }
                                 break;
                             }
-                            case EnvironmentRegionType.Japan:
+                            case EnvironmentRegionType.JP:
                                 InformationContentCollection.Add(new LaserConsumablesJPViewModel());
                                 break;
-                            case EnvironmentRegionType.China:
+                            case EnvironmentRegionType.CH:
                                 InformationContentCollection.Add(new LaserConsumablesCHViewModel());
                                 break;
-                            case EnvironmentRegionType.EURAPAC:
+                            case EnvironmentRegionType.EU:
                                 InformationContentCollection.Add(new LaserConsumablesEUViewModel());
                                 break;
                             default:
@@ -129,12 +129,12 @@ namespace EasySetup.App.ViewModel.Sub.InformationView
 
                         break;
                     }
-                case DeviceType.Inkjet:
-                case DeviceType.DCP:
+                case DeviceType.Inkjet_PRT:
+                case DeviceType.Inkjet_FB:
                 {
                     switch (environmentInfo.RegionType)
                     {
-                        case EnvironmentRegionType.Americas:
+                        case EnvironmentRegionType.US:
                         {
                             // Canada and Brazil get the three-page set that shares its middle page
                             // with the EU and China sets; other Americas countries get the two
@@ -153,19 +153,19 @@ namespace EasySetup.App.ViewModel.Sub.InformationView
                             }
                             break;
                         }
-                        case EnvironmentRegionType.Japan:
+                        case EnvironmentRegionType.JP:
                             InformationContentCollection.Add(new InkConsumablesJPP1ViewModel());
                             InformationContentCollection.Add(new InkConsumablesJPP2ViewModel());
                             // The page takes the selected language so it can tell whether Japanese
                             // is selected.
                             InformationContentCollection.Add(new InkConsumablesJPP3ViewModel(container.SelectedLangID));
                             break;
-                        case EnvironmentRegionType.China:
+                        case EnvironmentRegionType.CH:
                             InformationContentCollection.Add(new InkConsumablesEUCHP1ViewModel());
                             InformationContentCollection.Add(new InkConsumablesEUCHUSP2ViewModel());
                             InformationContentCollection.Add(new InkConsumablesEUCHP3ViewModel());
                             break;
-                        case EnvironmentRegionType.EURAPAC:
+                        case EnvironmentRegionType.EU:
                             InformationContentCollection.Add(new InkConsumablesEUCHP1ViewModel());
                             InformationContentCollection.Add(new InkConsumablesEUCHUSP2ViewModel());
                             InformationContentCollection.Add(new InkConsumablesEUCHP3ViewModel());
@@ -181,7 +181,7 @@ namespace EasySetup.App.ViewModel.Sub.InformationView
             }
 
             // CreativeCenter
-            if (environmentInfo.RegionType != EnvironmentRegionType.Japan)
+            if (environmentInfo.RegionType != EnvironmentRegionType.JP)
             {
                 // The creative pages are added after the supplies pages for every region except
                 // Japan, whatever the device type.
@@ -232,7 +232,7 @@ namespace EasySetup.App.ViewModel.Sub.InformationView
         /// outside Japan, until ChangeDeviceType supplies the real type.
         /// </summary>
         public RelayCommand ViewLoadedCommand => viewLoadedCommand ?? (viewLoadedCommand = new RelayCommand(async () => {
-            UpdateInformationContentCollection(DeviceType.Unknown, DeviceClass.Unknown);
+            UpdateInformationContentCollection(DeviceType.Undefined, DeviceClass.Undefined);
             await StartDisplayInformation();
         }));
         private RelayCommand viewLoadedCommand = null;

@@ -26,9 +26,9 @@ namespace EasySetup.App.ViewModel.Sub.InformationView
         /// <summary>
         /// If no language is passed, Unknown is used, so the flag is false.
         /// </summary>
-        public InkConsumablesJPP3ViewModel(AppLangID langID = AppLangID.Unknown)
+        public InkConsumablesJPP3ViewModel(AppLangID langID = AppLangID.Undefined)
         {
-            IsSelectedJapaneseLang = langID == AppLangID.ja;
+            IsSelectedJapaneseLang = langID == AppLangID.Japanese;
         }
     }
 }

@@ -138,7 +138,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         if (value == ViewStateType.WaitUserConfirming)
                         {
                             ServiceSetupLogInformation.Instance.BocApprovalSkipResult
-                                = ServiceSetupLogInformation.ResultType.Fail;
+                                = ServiceSetupLogInformation.ResultType.Failed;
                         }
                         else if (value == ViewStateType.RegisteringBoc ||
                                  value == ViewStateType.LinkingAccount)
@@ -146,15 +146,15 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                             ServiceSetupLogInformation.Instance.BocApprovalDisplay
                                 = ServiceSetupLogInformation.DisplayType.Skip;
                             ServiceSetupLogInformation.Instance.BocApprovalSkipResult
-                                = ServiceSetupLogInformation.ResultType.Success;
+                                = ServiceSetupLogInformation.ResultType.Passed;
                             BplusServiceSetupLogInformation.Instance.BocApprovalResult
-                                = BplusServiceSetupLogInformation.ResultType.Skip;
+                                = BplusServiceSetupLogInformation.ResultType.AlreadyDoneBefore;
 
                             // linkStep is still DuringApproval at this point, so these calls write
                             // the approval result. This runs before the registration branch
                             // further down moves linkStep on.
-                            SetResultLog(ServiceSetupLogInformation.ResultType.Success);
-                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Skip);
+                            SetResultLog(ServiceSetupLogInformation.ResultType.Passed);
+                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.AlreadyDoneBefore);
                         }
                     }
                     // Starting approval timers here and stopping them in the block below means
@@ -172,8 +172,8 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         // success. The timers stop in both cases.
                         if (value != ViewStateType.ErrorOccurred)
                         {
-                            SetResultLog(ServiceSetupLogInformation.ResultType.Success);
-                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Success);
+                            SetResultLog(ServiceSetupLogInformation.ResultType.Passed);
+                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Passed);
                         }
                         ServiceSetupLogInformation.Instance.BocApprovalTime.StopTimeMeasure();
                         BplusServiceSetupLogInformation.Instance.BocApprovalDisplayTime.StopTimeMeasure();
@@ -202,9 +202,9 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     if (viewState == ViewStateType.RegisteringBoc)
                     {
                         if (value != ViewStateType.ErrorOccurred)
-                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Success);
+                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Passed);
                         else
-                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Fail);
+                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.NoEvent);
 
                         BplusServiceSetupLogInformation.Instance.BocRegistrationDisplayTime.StopTimeMeasure();
                     }
@@ -218,11 +218,11 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     {
                         if (value != ViewStateType.ErrorOccurred)
                         {
-                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Success);
+                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Passed);
                         }
                         else
                         {
-                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Fail);
+                            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.NoEvent);
                         }
 
                         BplusServiceSetupLogInformation.Instance.BocZaldenoLinkDisplayTime.StopTimeMeasure();
@@ -323,8 +323,8 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     ServiceSetupLogInformation.Instance.BocRegistrationTime.StopTimeMeasure();
                 }
 
-                SetResultLog(ServiceSetupLogInformation.ResultType.Fail);
-                SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Fail);
+                SetResultLog(ServiceSetupLogInformation.ResultType.Failed);
+                SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.NoEvent);
 
                 // A non-B+ flow that is not in the benefit or EU flow finishes on the
                 // setup-complete page when the user cancels.
@@ -341,12 +341,12 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     linkStep == LinkBocStep.DuringApproval)
                 {
                     ServiceSetupLogInformation.Instance.BocApprovalDisplay
-                        = ServiceSetupLogInformation.DisplayType.Cancel;
+                        = ServiceSetupLogInformation.DisplayType.CancelClose;
                 }
                 else if (linkStep == LinkBocStep.DuringLinkBoc)
                 {
                     ServiceSetupLogInformation.Instance.BocRegistrationDisplay
-                        = ServiceSetupLogInformation.DisplayType.Cancel;
+                        = ServiceSetupLogInformation.DisplayType.CancelClose;
                 }
             }
             return TransitionActionType.Suspend;
@@ -382,7 +382,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 BplusServiceSetupLogInformation.Instance.SetBocZaldenoAlreadyLink();
                 // The link already exists, so the step logs a skip and moves on without any user
                 // action.
-                nextViewID = isBPlusFlow ? SubViewID.BpssChainCallEndView : SubViewID.QueryEstimateCallView;
+                nextViewID = isBPlusFlow ? SubViewID.BpssApiCallView : SubViewID.RedirectView;
                 TransitionWithoutUserOperationEvent?.Invoke(this, new TransitionEventArgs(TransitionButtonDispObj.TransitionButtonType.Next));
             }
             else
@@ -505,7 +505,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         private void SetUserConfirmingImageAndGuidance(FoundDeviceInfo deviceInfo)
         {
             var authPanelType = BocZaldenoLinkDeviceTableData.GetZaldenoAuthPanelType(deviceInfo);
-            if (authPanelType != AuthorizationPatternType.UNKNOWN)
+            if (authPanelType != AuthorizationPatternType.Undefined)
             {
                 AuthorizationPattern = authPanelType;
             }
@@ -514,11 +514,11 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 // For any other panel type, AuthorizationPattern keeps its previous value.
                 switch (deviceInfo.PanelTypes)
                 {
-                    case PanelTypes.None:
-                        AuthorizationPattern = AuthorizationPatternType.COLER_MONO;
+                    case PanelTypes.LED:
+                        AuthorizationPattern = AuthorizationPatternType.Led_color_mono;
                         break;
-                    case PanelTypes.Lcd:
-                        AuthorizationPattern = AuthorizationPatternType.PANEL;
+                    case PanelTypes.NOTLED:
+                        AuthorizationPattern = AuthorizationPatternType.TP;
                         break;
                 }
             }
@@ -529,7 +529,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             String imagePath = String.Empty;
             switch (AuthorizationPattern)
             {
-                case AuthorizationPatternType.PANEL:
+                case AuthorizationPatternType.TP:
                     str = Properties.Resources.AUTH_MACHINE_MESSAGE_PANEL;
                     imagePath = "pack://application:,,,/Resource/Gif/machine_authentication_tp.gif";
                     UserConfirmingTableData = new List<UserConfirmingTable>()
@@ -538,7 +538,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         new UserConfirmingTable(Properties.Resources.AUTH_MACHINE_MESSAGE_PANEL_TABLE3, Properties.Resources.AUTH_MACHINE_MESSAGE_PANEL_TABLE4)
                     };
                     break;
-                case AuthorizationPatternType.LED_18CUR:
+                case AuthorizationPatternType.Cursol_1_8:
                     str = Properties.Resources.AUTH_MACHINE_MESSAGE_LED_18CUR;
                     imagePath = "pack://application:,,,/Resource/Gif/machine_authentication_1.8_lcd.gif";
                     UserConfirmingTableData = new List<UserConfirmingTable>()
@@ -547,7 +547,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         new UserConfirmingTable(Properties.Resources.AUTH_MACHINE_MESSAGE_LED_TABLE3, Properties.Resources.AUTH_MACHINE_MESSAGE_LED_TABLE4)
                     };
                     break;
-                case AuthorizationPatternType.LED_LINE:
+                case AuthorizationPatternType.Line_1:
                     str = Properties.Resources.AUTH_MACHINE_MESSAGE_LED_LINE;
                     imagePath = "pack://application:,,,/Resource/Gif/machine_authentication_common_line.gif";
                     UserConfirmingTableData = new List<UserConfirmingTable>()
@@ -556,7 +556,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         new UserConfirmingTable(Properties.Resources.AUTH_MACHINE_MESSAGE_LED_TABLE3, Properties.Resources.AUTH_MACHINE_MESSAGE_LED_TABLE4)
                     };
                     break;
-                case AuthorizationPatternType.LED_ELLELLE1LINE:
+                case AuthorizationPatternType.ELL_ELLe_OneLine:
                     str = Properties.Resources.AUTH_MACHINE_MESSAGE_LED_ELLELLE1LINE;
                     imagePath = "pack://application:,,,/Resource/Gif/machine_authentication_1line.gif";
                     UserConfirmingTableData = new List<UserConfirmingTable>()
@@ -565,7 +565,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         new UserConfirmingTable(Properties.Resources.AUTH_MACHINE_MESSAGE_LED_TABLE3, Properties.Resources.AUTH_MACHINE_MESSAGE_LED_TABLE4)
                     };
                     break;
-                case AuthorizationPatternType.COLER_MONO:
+                case AuthorizationPatternType.Led_color_mono:
                     str = Properties.Resources.AUTH_MACHINE_MESSAGE_COLER_MONO;
                     imagePath = "pack://application:,,,/Resource/Gif/machine_authentication_led_color_mono_button.gif";
                     UserConfirmingTableData = new List<UserConfirmingTable>()
@@ -574,7 +574,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         new UserConfirmingTable(Properties.Resources.AUTH_MACHINE_MESSAGE_LED_TABLE3, Properties.Resources.AUTH_MACHINE_MESSAGE_LED_TABLE4)
                     };
                     break;
-                case AuthorizationPatternType.COLER_ONLY:
+                case AuthorizationPatternType.Led_color_only:
                     str = Properties.Resources.AUTH_MACHINE_MESSAGE_LED_COLER_ONLY;
                     imagePath = "pack://application:,,,/Resource/Gif/machine_authentication_led_color_button.gif";
                     UserConfirmingTableData = new List<UserConfirmingTable>()
@@ -583,7 +583,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         new UserConfirmingTable(Properties.Resources.AUTH_MACHINE_MESSAGE_LED_TABLE3, Properties.Resources.AUTH_MACHINE_MESSAGE_LED_TABLE4)
                     };
                     break;
-                case AuthorizationPatternType.WIFI_ONLY:
+                case AuthorizationPatternType.Led_wifi_only:
                     str = Properties.Resources.AUTH_MACHINE_MESSAGE_LED_WIFI_ONLY;
                     imagePath = "pack://application:,,,/Resource/Gif/machine_authentication_led_wifi_button.gif";
                     UserConfirmingTableData = new List<UserConfirmingTable>()
@@ -618,7 +618,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     // state change, no log and no dialog.
                     if (!isCanceled)
                     {
-                        if (result.error == LinkBocZaldenoError.Success)
+                        if (result.error == LinkBocZaldenoError.None)
                         {
                             // States not listed here leave ViewState as it is. They still reach
                             // ActionOnGotLinkBocZaldenoResult below to update the progress list.
@@ -627,7 +627,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                                 case LinkBocZaldenoState.PasswordConfirming:
                                     ViewState = ViewStateType.PasswordConfirming;
                                     break;
-                                case LinkBocZaldenoState.WaitUserConfirming:
+                                case LinkBocZaldenoState.UserConfirming:
                                     ViewState = ViewStateType.WaitUserConfirming;
                                     break;
                                 case LinkBocZaldenoState.RegisteringBoc:
@@ -648,12 +648,12 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                                 linkStep == LinkBocStep.DuringApproval)
                             {
                                 ServiceSetupLogInformation.Instance.HasErrorBocApproval
-                                    = ServiceSetupLogInformation.EventPattern.Yes;
+                                    = ServiceSetupLogInformation.EventPattern.Occurred;
                             }
                             else if (linkStep == LinkBocStep.DuringLinkBoc)
                             {
                                 ServiceSetupLogInformation.Instance.HasErrorBocLink
-                                    = ServiceSetupLogInformation.EventPattern.Yes;
+                                    = ServiceSetupLogInformation.EventPattern.Occurred;
                             }
                             await ServiceSetupLogInformation.Instance.WriteErrorLog(result.errorCode, SetupInformationContainer.SelectedDeviceInfo);
                         }
@@ -705,15 +705,15 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 // StatusResult becomes Completed.
                 SetStepStatus(3, LinkStatus.Completed);
 
-                SetResultLog(ServiceSetupLogInformation.ResultType.Success);
-                SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Success);
+                SetResultLog(ServiceSetupLogInformation.ResultType.Passed);
+                SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Passed);
 
-                nextViewID = isBPlusFlow ? SubViewID.BpssChainCallEndView : SubViewID.QueryEstimateCallView;
+                nextViewID = isBPlusFlow ? SubViewID.BpssApiCallView : SubViewID.RedirectView;
                 TransitionWithoutUserOperationEvent?.Invoke(this, new TransitionEventArgs(TransitionButtonDispObj.TransitionButtonType.Next));
             }
             else
             {
-                SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Fail);
+                SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.NoEvent);
 
                 ViewState = ViewStateType.ErrorOccurred;
                 // Entries 0 to 2 are marked Completed and entry 3 Failed, so StatusResult becomes
@@ -737,50 +737,50 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             Action action = null;
             // The admin-page action is built only for network and clock errors. These are the only
             // cases that pass it on to show the extra admin button.
-            if (error == LinkBocZaldenoError.ProxySettingError ||
-                error == LinkBocZaldenoError.DNSResolutionError ||
-                error == LinkBocZaldenoError.TimeSettingError)
+            if (error == LinkBocZaldenoError.BocRegistError_Proxy ||
+                error == LinkBocZaldenoError.BocRegistError_DNS ||
+                error == LinkBocZaldenoError.BocRegistError_Clock)
             {
                 action = await GetOpenEwsAction(error);
             }
 
             switch (error)
             {
-                case LinkBocZaldenoError.PasswordError:
+                case LinkBocZaldenoError.FailedPasswordAuthorization:
                     await ShowRetryDialog(Properties.Resources.error_bs0102_00000001_title,
                                           Properties.Resources.error_bs0102_00000001_message);
                     break;
-                case LinkBocZaldenoError.TimeoutLocalApi:
+                case LinkBocZaldenoError.AuthorizationError_Refuse:
                     {
                         // The timeout message depends on how the user confirms on this device.
                         // Patterns not listed use the generic message.
                         switch (AuthorizationPattern)
                         {
-                            case AuthorizationPatternType.COLER_MONO:
+                            case AuthorizationPatternType.Led_color_mono:
                                 await ShowRetryDialog(Properties.Resources.error_bs0102_00000003_title,
                                                       Properties.Resources.error_bs0102_00000003_message_colormono);
                                 break;
-                            case AuthorizationPatternType.PANEL:
+                            case AuthorizationPatternType.TP:
                                 await ShowRetryDialog(Properties.Resources.error_bs0102_00000003_title,
                                                       Properties.Resources.error_bs0102_00000003_message_tp);
                                 break;
-                            case AuthorizationPatternType.LED_18CUR:
+                            case AuthorizationPatternType.Cursol_1_8:
                                 await ShowRetryDialog(Properties.Resources.error_bs0102_00000003_title,
                                                       Properties.Resources.error_bs0102_00000003_message_18cur);
                                 break;
-                            case AuthorizationPatternType.LED_LINE:
+                            case AuthorizationPatternType.Line_1:
                                 await ShowRetryDialog(Properties.Resources.error_bs0102_00000003_title,
                                                       Properties.Resources.error_bs0102_00000003_message_line);
                                 break;
-                            case AuthorizationPatternType.COLER_ONLY:
+                            case AuthorizationPatternType.Led_color_only:
                                 await ShowRetryDialog(Properties.Resources.error_bs0102_00000003_title,
                                                       Properties.Resources.error_bs0102_00000003_message_coloronly);
                                 break;
-                            case AuthorizationPatternType.WIFI_ONLY:
+                            case AuthorizationPatternType.Led_wifi_only:
                                 await ShowRetryDialog(Properties.Resources.error_bs0102_00000003_title,
                                                       Properties.Resources.error_bs0102_00000003_message_wifionly);
                                 break;
-                            case AuthorizationPatternType.LED_ELLELLE1LINE:
+                            case AuthorizationPatternType.ELL_ELLe_OneLine:
                                 await ShowRetryDialog(Properties.Resources.error_bs0102_00000003_title,
                                                       Properties.Resources.error_bs0102_00000003_message_ellelle1Line);
                                 break;
@@ -791,42 +791,42 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         }
                     }
                     break;
-                case LinkBocZaldenoError.TimeoutStorageASmallAsyn:
+                case LinkBocZaldenoError.AuthorizationError_Others:
                     await ShowRetryDialog(Properties.Resources.error_bs0102_title,
                                           Properties.Resources.error_bs0102_message);
                     break;
-                case LinkBocZaldenoError.ProxySettingError:
+                case LinkBocZaldenoError.BocRegistError_Proxy:
                     await ShowRetryDialog(Properties.Resources.error_bs01_machine_title,
                                           Properties.Resources.error_bs01_machine_proxy_message,
                                           action);
                     break;
-                case LinkBocZaldenoError.DNSResolutionError:
+                case LinkBocZaldenoError.BocRegistError_DNS:
                     await ShowRetryDialog(Properties.Resources.error_bs01_machine_title,
                                           Properties.Resources.error_bs01_machine_dns_message,
                                           action);
                     break;
-                case LinkBocZaldenoError.TimeSettingError:
+                case LinkBocZaldenoError.BocRegistError_Clock:
                     await ShowRetryDialog(Properties.Resources.error_bs01_machine_title,
                                           Properties.Resources.error_bs01_machine_clock_message,
                                           action);
                     break;
-                case LinkBocZaldenoError.MachineInternalError:
+                case LinkBocZaldenoError.BocRegistError_Others:
                     await ShowRetryDialog(Properties.Resources.error_bs01_machine_title,
                                           Properties.Resources.error_bs01_machine_other_message);
                     break;
-                case LinkBocZaldenoError.SsssServiceFailure:
+                case LinkBocZaldenoError.GenericError_ServerConnection:
                     await ShowFailedDialog(Properties.Resources.error_bs0109_00000000_title,
                                            Properties.Resources.error_bs0109_00000000_message);
                     break;
-                case LinkBocZaldenoError.UserConfirmingTimeout:
+                case LinkBocZaldenoError.AuthorizationError_DeviceBusy:
                     await ShowRetryDialog(Properties.Resources.error_bs0101_title,
                                           Properties.Resources.error_bs0101_message);
                     break;
-                case LinkBocZaldenoError.SsssActivateBocFail:
+                case LinkBocZaldenoError.GenericError_DeviceConnection:
                     await ShowFailedDialog(Properties.Resources.error_bs0201_00000010_title,
                                            Properties.Resources.error_bs0201_00000010_message);
                     break;
-                case LinkBocZaldenoError.SsssOtherError:
+                case LinkBocZaldenoError.GenericError_Others:
                     await ShowFailedDialog(Properties.Resources.error_bs0200_00000000_title,
                                            Properties.Resources.error_bs0200_00000000_message);
                     break;
@@ -891,8 +891,8 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             }
             else
             {
-                SetResultLog(ServiceSetupLogInformation.ResultType.Cancel);
-                SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Fail);
+                SetResultLog(ServiceSetupLogInformation.ResultType.NoEvent);
+                SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.NoEvent);
 
                 // Without the B+, benefit or EU flows, cancelling from a retry dialog goes back to
                 // the benefit page.
@@ -917,16 +917,16 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 {
                     if (SetupInformationContainer.ServiceInfoManager.IsSupplyBenefitViewSupported())
                     {
-                        nextID = SubViewID.BpssEnablementView;
+                        nextID = SubViewID.SupplyBenefitView;
                     }
                     else
                     {
-                        nextID = SubViewID.AddingSupplyMethodView;
+                        nextID = SubViewID.BenefitView;
                     }
                 }
                 else
                 {
-                    nextID = SubViewID.SubServiceConfirmationView;
+                    nextID = SubViewID.SetupCompleteView;
                 }
             }
             else if (SetupInformationContainer.isInSupplyBenefitFlow || isEuBplus)
@@ -960,8 +960,8 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
             await zaldenoSetupService.AbortLinkBocZaldeno();
 
-            SetResultLog(ServiceSetupLogInformation.ResultType.Fail);
-            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.Fail);
+            SetResultLog(ServiceSetupLogInformation.ResultType.Failed);
+            SetBplusResultLog(BplusServiceSetupLogInformation.ResultType.NoEvent);
 
             // With none of the special flows, a failure that cannot be retried goes to the
             // setup-complete page.
@@ -1013,7 +1013,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 linkStep == LinkBocStep.DuringApproval)
             {
                 if (BplusServiceSetupLogInformation.Instance.BocApprovalResult
-                    != BplusServiceSetupLogInformation.ResultType.Skip)
+                    != BplusServiceSetupLogInformation.ResultType.AlreadyDoneBefore)
                 {
                     BplusServiceSetupLogInformation.Instance.BocApprovalResult = type;
                 }
@@ -1038,10 +1038,10 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // Once an approval error has been recorded as Yes, it stays Yes. Otherwise it is set
             // to No together with the result.
             if (ServiceSetupLogInformation.Instance.HasErrorBocApproval
-                != ServiceSetupLogInformation.EventPattern.Yes)
+                != ServiceSetupLogInformation.EventPattern.Occurred)
             {
                 ServiceSetupLogInformation.Instance.HasErrorBocApproval
-                    = ServiceSetupLogInformation.EventPattern.No;
+                    = ServiceSetupLogInformation.EventPattern.NotOccurred;
             }
             ServiceSetupLogInformation.Instance.BocApprovalResult = type;
         }
@@ -1049,10 +1049,10 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         private void SetLinkLog(ServiceSetupLogInformation.ResultType type)
         {
             if (ServiceSetupLogInformation.Instance.HasErrorBocLink
-                != ServiceSetupLogInformation.EventPattern.Yes)
+                != ServiceSetupLogInformation.EventPattern.Occurred)
             {
                 ServiceSetupLogInformation.Instance.HasErrorBocLink
-                    = ServiceSetupLogInformation.EventPattern.No;
+                    = ServiceSetupLogInformation.EventPattern.NotOccurred;
             }
             ServiceSetupLogInformation.Instance.BocRegistrationResult = type;
         }
@@ -1076,12 +1076,12 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         {
             if (firstTryBocApproval)
             {
-                ServiceSetupLogInformation.Instance.BocApprovalDisplay = ServiceSetupLogInformation.DisplayType.First;
+                ServiceSetupLogInformation.Instance.BocApprovalDisplay = ServiceSetupLogInformation.DisplayType.Display;
                 firstTryBocApproval = false;
             }
             else
             {
-                ServiceSetupLogInformation.Instance.BocApprovalDisplay = ServiceSetupLogInformation.DisplayType.Re;
+                ServiceSetupLogInformation.Instance.BocApprovalDisplay = ServiceSetupLogInformation.DisplayType.Retry;
             }
         }
 
@@ -1089,12 +1089,12 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         {
             if (firstTryBocRegistration)
             {
-                ServiceSetupLogInformation.Instance.BocRegistrationDisplay = ServiceSetupLogInformation.DisplayType.First;
+                ServiceSetupLogInformation.Instance.BocRegistrationDisplay = ServiceSetupLogInformation.DisplayType.Display;
                 firstTryBocRegistration = false;
             }
             else
             {
-                ServiceSetupLogInformation.Instance.BocRegistrationDisplay = ServiceSetupLogInformation.DisplayType.Re;
+                ServiceSetupLogInformation.Instance.BocRegistrationDisplay = ServiceSetupLogInformation.DisplayType.Retry;
             }
         }
 
@@ -1107,20 +1107,18 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             if (linkStep == LinkBocStep.DuringLinkBoc)
             {
                 // A callback with an error marks the current entry as failed.
-                LinkStatus currentStatus = error == LinkBocZaldenoError.Success ? LinkStatus.Processing : LinkStatus.Failed;
+                LinkStatus currentStatus = error == LinkBocZaldenoError.None ? LinkStatus.Processing : LinkStatus.Failed;
                 // States not listed map to entry 0.
                 var stepNumber = 0;
                 switch (linkBocZaldenoState)
                 {
-                    case LinkBocZaldenoState.ClearOldInfoSucceeded:
                     case LinkBocZaldenoState.RegisteringBoc:
                         stepNumber = 1;
                         break;
-                    case LinkBocZaldenoState.RegisteredBoc:
                     case LinkBocZaldenoState.LinkingAccount:
                         stepNumber = 2;
                         break;
-                    case LinkBocZaldenoState.LinkedAccount:
+                    case LinkBocZaldenoState.Finishing:
                         stepNumber = 3;
                         break;
                 }
@@ -1128,9 +1126,9 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
                 // Checked again here because a cancel can happen after the callback has passed its
                 // own isCanceled check.
-                if (linkBocZaldenoState == LinkBocZaldenoState.LinkedAccount
+                if (linkBocZaldenoState == LinkBocZaldenoState.Finishing
                     && !isCanceled
-                    && error == LinkBocZaldenoError.Success)
+                    && error == LinkBocZaldenoError.None)
                 {
                     await ActionWithLinkFinished();
                 }

@@ -3,7 +3,6 @@ using EasySetup.Core.ZALDENO;
 using EasySetup.Core.BPlus;
 using EasySetup.Core.DeviceSearching;
 using EasySetup.Core.Log;
-using EasySetup.Core.ODE;
 using System;
 using System.Threading.Tasks;
 
@@ -51,12 +50,12 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // Set before the page loads, so the flag holds on every path out of this page.
             SetupInformationContainer.ShouldShowCreateAccountStepAfterAccountCreated = true;
             var listeningResult = await ((BPlusSetUpService)SetupService).GetBplusEnrollPageAsync((result) => {
-                bool success = result == BplusEnrollResult.ClickedEnrollButton || result == BplusEnrollResult.ClickedStartSetup;
+                bool success = result == BplusEnrollResult.Enroll || result == BplusEnrollResult.NotEnroll;
                 switch (result)
                 {
-                    case BplusEnrollResult.ClickedEnrollButton:
+                    case BplusEnrollResult.Enroll:
                         isSucessed = true;
-                        BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.Sucess;
+                        BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.Passed;
                         BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Bplus;
                         nextViewID = SubViewID.BpssApiCallView;
                         if (!alreadyLinked)
@@ -68,16 +67,16 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         }
                         
                         break;
-                    case BplusEnrollResult.ClickedStartSetup:
+                    case BplusEnrollResult.NotEnroll:
                         isSucessed = true;
                         // Declining enrollment still sets isSucessed, but the benefit result is
                         // logged as Canceled.
-                        BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.Canceled;
+                        BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.Cancel;
                         BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Bplus;
                         nextViewID = GetNextPage();
                         break;
-                    case BplusEnrollResult.AleadyEnrolled:
-                        BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.Sucess;
+                    case BplusEnrollResult.AlreadyEnrolled:
+                        BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.Passed;
                         BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Bplus;
                         // The device is already enrolled, so the BPSS API page will advance
                         // without calling the API.
@@ -92,7 +91,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                             BplusServiceSetupLogInformation.Instance.SetBocZaldenoAlreadyLink();
                         }
                         break;
-                    case BplusEnrollResult.Error:
+                    case BplusEnrollResult.Undefined:
                     default:
                         nextViewID = GetNextPage();
                         break;
@@ -125,7 +124,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 {
                     try
                     {
-                        BplusServiceSetupLogInformation.Instance.OnSetupStepStart(BplusServiceSetupLogInformation.LogSetupStep.BenefitStep);
+                        BplusServiceSetupLogInformation.Instance.OnSetupStepStart(BplusServiceSetupLogInformation.LogSetupStep.Bplus);
                         if(!isNeedRetry)
                         {
                             // Must be known before the user clicks, because the callback chooses
@@ -179,7 +178,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
             if (!isSucessed)
             {
-                BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.Failed;
+                BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.NoEvent;
                 await BplusServiceSetupLogInformation.Instance.OnSetupCompleted(SetupInformationContainer.SelectedDeviceInfo, SetupInformationContainer?.SelectedProduct?.Product.Name ?? string.Empty);
             }
         }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using EasySetup.App.ViewModel.Manager;
 using EasySetup.Core;
 using EasySetup.Core.Log;
 using EasySetup.Core.ZALDENO;
@@ -56,7 +55,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
                         // guard only reacts to a change.
                         ServiceSetupLogInformation.Instance.BenefitPageLoadingTime.StopTimeMeasure();
                         nextViewID = SubViewID.SetupCompleteView;
-                        Task.Run(() => WriteLogWithExit(ServiceSetupLogInformation.ResultType.Completed));
+                        Task.Run(() => WriteLogWithExit(ServiceSetupLogInformation.ResultType.Passed));
                         TransitionWithoutUserOperationEvent?.Invoke(this, new TransitionEventArgs(DispObj.TransitionButtonDispObj.TransitionButtonType.Next));
                     } else {
                         RaisePropertyChanged(() => ViewState);
@@ -91,7 +90,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
                         ServiceSetupLogInformation.Instance.BenefitPageDisplay = ServiceSetupLogInformation.DisplayType.Display;
                     }
                     else {
-                        ServiceSetupLogInformation.Instance.BenefitPageDisplay = ServiceSetupLogInformation.DisplayType.ReDisplay;
+                        ServiceSetupLogInformation.Instance.BenefitPageDisplay = ServiceSetupLogInformation.DisplayType.Retry;
                     }
                     await Initialize();
                 });
@@ -105,7 +104,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
                     // The display timer is stopped before the result log is written, so the logged
                     // display time covers only the time the page was shown.
                     ServiceSetupLogInformation.Instance.BenefitPageDisplayTime.StopTimeMeasure();
-                    await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Completed);
+                    await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Passed);
                     nextViewID = SubViewID.SetupCompleteView;
                     TransitionWithoutUserOperationEvent?.Invoke(this, new TransitionEventArgs(DispObj.TransitionButtonDispObj.TransitionButtonType.Next));
                 });
@@ -117,7 +116,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
             get {
                 return tryItNowCommand ??= new RelayCommand(async () => {
                     ServiceSetupLogInformation.Instance.BenefitPageDisplayTime.StopTimeMeasure();
-                    await WriteLogWithExit(ServiceSetupLogInformation.ResultType.DoSetup);
+                    await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Passed);
                     // Account token lookup needs zaldenoSetupService, which Initialize creates. This
                     // command therefore depends on the view having loaded first.
                     var exist = await zaldenoSetupService.CheckExistAccountToken(true);
@@ -131,7 +130,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
                         bool supportWebview2 = SetupInformationContainer.ServiceInfoManager.IsZALDENOWebviewLoginSupported();
                         // Without an existing token, the login screen depends on whether WebView2
                         // login is supported.
-                        nextViewID = supportWebview2 ? SubViewID.ZaldenoAccountLinkView2 : SubViewID.BOCBOLLoginView;
+                        nextViewID = supportWebview2 ? SubViewID.ZALDENOLoginWebView : SubViewID.ZALDENOLoginView;
                     }
                     TransitionWithoutUserOperationEvent?.Invoke(this, new TransitionEventArgs(DispObj.TransitionButtonDispObj.TransitionButtonType.Next));
                 });
@@ -154,7 +153,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
             var url = zaldenoSetupService.GetBenefitPageURL(countryCode,languageId);
             
             ServiceSetupLogInformation.Instance.BenefitPageLoadingTime.StartTimeMeasure();
-            BplusServiceSetupLogInformation.Instance.OnSetupStepStart(BplusServiceSetupLogInformation.LogSetupStep.BenefitPage);
+            BplusServiceSetupLogInformation.Instance.OnSetupStepStart(BplusServiceSetupLogInformation.LogSetupStep.Bplus);
 
             if (firstTry) {
                 await InitializeWebView();
@@ -233,7 +232,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
 
         private void NewWindowRequested(object sender, Microsoft.Web.WebView2.Core.CoreWebView2NewWindowRequestedEventArgs e) {
             // The link is recorded as opened even if the URI is later rejected.
-            ServiceSetupLogInformation.Instance.OpenLearnMoreLink = ServiceSetupLogInformation.EventPattern.Display;
+            ServiceSetupLogInformation.Instance.OpenLearnMoreLink = ServiceSetupLogInformation.EventPattern.Occurred;
             // Marking the request handled stops WebView2 from opening its own popup window. Only
             // absolute http or https links are passed to the external browser, and anything else
             // is dropped.
@@ -266,8 +265,8 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
         private async Task WriteLogWithExit(ServiceSetupLogInformation.ResultType type) {
             // NoEvent becomes NotDisplay, so a page that was left without any link being clicked
             // is logged as not displayed. A click recorded earlier is kept.
-            if (ServiceSetupLogInformation.Instance.OpenLearnMoreLink == ServiceSetupLogInformation.EventPattern.NoEvent) {
-                ServiceSetupLogInformation.Instance.OpenLearnMoreLink = ServiceSetupLogInformation.EventPattern.NotDisplay;
+            if (ServiceSetupLogInformation.Instance.OpenLearnMoreLink == ServiceSetupLogInformation.EventPattern.NoOpportunity) {
+                ServiceSetupLogInformation.Instance.OpenLearnMoreLink = ServiceSetupLogInformation.EventPattern.NotOccurred;
             } else {
                 // NOP
             }
@@ -275,7 +274,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
 
             // The service log is written here only for Completed. For DoSetup it is not written on
             // this path.
-            if (ServiceSetupLogInformation.ResultType.Completed.Equals(type)) {
+            if (ServiceSetupLogInformation.ResultType.Passed.Equals(type)) {
                 await ServiceSetupLogInformation.Instance.WriteServiceLog(this.SetupInformationContainer.SelectedDeviceInfo);
             } else {
                 // NOP
@@ -289,9 +288,9 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
 
             // DoSetup only records the setup type and result. Any other result finishes the setup
             // log for the selected device, with an empty product name when no product is selected.
-            if (ServiceSetupLogInformation.ResultType.DoSetup.Equals(type)) {
+            if (ServiceSetupLogInformation.ResultType.Passed.Equals(type)) {
                 BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Bplus;
-                BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.DoSetup;
+                BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.Passed;
             } else {
                 await BplusServiceSetupLogInformation.Instance.OnSetupCompleted(this.SetupInformationContainer.SelectedDeviceInfo, this.SetupInformationContainer?.SelectedProduct?.Product.Name??string.Empty);
             }

@@ -48,7 +48,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 // benefit view wins over the registration view when supported.
                 if (SetupInformationContainer.ServiceInfoManager.ShouldBenefitServiceSetup(SetupInformationContainer.SelectedDeviceInfo))
                 {
-                    nextId = SetupInformationContainer.ServiceInfoManager.IsSupplyBenefitViewSupported() ? SubViewID.SupplyBenefitView: SubViewID.BpssRegistrationView;
+                    nextId = SetupInformationContainer.ServiceInfoManager.IsSupplyBenefitViewSupported() ? SubViewID.SupplyBenefitView: SubViewID.BenefitView;
                 }
                 // The log call runs in the background and is not awaited, so a failure there never
                 // delays or blocks navigation; it fires every time this getter is read, not once
@@ -208,11 +208,11 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         title = Properties.Resources.BPSS_RESULT_SUCCESS_TITLE;
                         isSuccess = true;
 
-                        BplusServiceSetupLogInformation.Instance.BPSSAPIResult = BplusServiceSetupLogInformation.ResultType.Success;
+                        BplusServiceSetupLogInformation.Instance.BPSSAPIResult = BplusServiceSetupLogInformation.ResultType.Passed;
                         // This adds the service each time the success branch runs; the command is
                         // cached, so a second load of the view would add it again.
-                        SetupInformationContainer.SelectedDeviceInfo.ServicesList.Add(ServiceType.BpssService);
-                        BplusServiceSetupLogInformation.ServiceStatus = BplusServiceSetupLogInformation.ServiceStatusType.Normal;
+                        SetupInformationContainer.SelectedDeviceInfo.ServicesList.Add(ServiceType.B1);
+                        BplusServiceSetupLogInformation.ServiceStatus = BplusServiceSetupLogInformation.ServiceStatusType.Enrolled;
 
                     }
                     else
@@ -221,13 +221,13 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         title = Properties.Resources.BPSS_RESULT_FAILED_TITLE;
                         isSuccess = false;
 
-                        BplusServiceSetupLogInformation.Instance.BPSSAPIResult = BplusServiceSetupLogInformation.ResultType.Warning;
+                        BplusServiceSetupLogInformation.Instance.BPSSAPIResult = BplusServiceSetupLogInformation.ResultType.NoEvent;
                     }
 
                     IsSuccess = isSuccess;
                     // The step status is set before the texts, and a failure is marked as a
                     // warning so the wizard can still go on.
-                    ChangeStepStatus(isSuccess ? StepStatus.Success : StepStatus.Warning);
+                    ChangeStepStatus(isSuccess ? StepStatus.Completed : StepStatus.Failed);
                     BpssApiResultMessageContent = message;
                     ViewTitleName = title;
 

@@ -4,9 +4,6 @@ using EasySetup.Core.ZALDENO;
 using EasySetup.Core.BPlus;
 using EasySetup.Core.DeviceSearching;
 using EasySetup.Core.Log;
-using EasySetup.Core.ODE;
-using EasySetup.Core.ODE.CommandExecution;
-using EasySetup.Core.RSI;
 using System;
 using System.Threading.Tasks;
 
@@ -78,14 +75,14 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 ChangeStepStatus(success ? StepStatus.Completed : StepStatus.Failed);
                 // This logs Sucess whatever the API result was; only a failed listen below logs
                 // Failed.
-                BplusServiceSetupLogInformation.Instance.BPSSAPIResult = BplusServiceSetupLogInformation.ResultType.Sucess;
+                BplusServiceSetupLogInformation.Instance.BPSSAPIResult = BplusServiceSetupLogInformation.ResultType.Passed;
                 ViewState = ViewStateType.Next;
                 return;
             }, country, langID);
 
             if (listeningResult.State != ServiceListenState.Success)
             {
-                BplusServiceSetupLogInformation.Instance.BPSSAPIResult = BplusServiceSetupLogInformation.ResultType.Failed;
+                BplusServiceSetupLogInformation.Instance.BPSSAPIResult = BplusServiceSetupLogInformation.ResultType.NoEvent;
                 SkipCommand.Execute(null);
                 return;
             }

@@ -76,17 +76,17 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         {
             // Going back is recorded as a failed guidance result even though it only returns to
             // the previous step.
-            EasySetup.Core.Log.HWSetupLogInformation.Instance.ConnectGuidanceResult = EasySetup.Core.Log.HWSetupLogInformation.ResultType.Fail;
+            EasySetup.Core.Log.HWSetupLogInformation.Instance.ConnectGuidanceResult = EasySetup.Core.Log.HWSetupLogInformation.ResultType.Error;
             return TransitionActionType.Normal;
         }
 
         public override async Task<TransitionActionType> OnRTrans3ButtonClickCommand()
         {
-            EasySetup.Core.Log.HWSetupLogInformation.Instance.ConnectGuidanceResult = EasySetup.Core.Log.HWSetupLogInformation.ResultType.Success;
+            EasySetup.Core.Log.HWSetupLogInformation.Instance.ConnectGuidanceResult = EasySetup.Core.Log.HWSetupLogInformation.ResultType.Pass;
 
             // Pressing Next means the user has connected by cable or USB, so the device search
             // that follows uses only that interface.
-            SetupInformationContainer.SelectedInterfaceType = Core.SearchInterfaceType.WiredOrUSB;
+            SetupInformationContainer.SelectedInterfaceType = SearchInterfaceType.WiredOrUSB;
             return TransitionActionType.Normal;
         }
         #endregion

@@ -57,7 +57,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 }
                 else if (isSupplyBenefitTarget)
                 {
-                    nextID = SetupInformationContainer.ServiceInfoManager.IsSupplyBenefitViewSupported() ? SubViewID.SupplyBenefitView : SubViewID.SupplyNameView;
+                    nextID = SetupInformationContainer.ServiceInfoManager.IsSupplyBenefitViewSupported() ? SubViewID.SupplyBenefitView : SubViewID.BenefitView;
                 }
                 else if (isRendatixOfferTarget)
                 {
@@ -149,7 +149,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         /// <summary>
         /// Configures the download retry error.
         /// </summary>
-        private DownloadErrorType downloadError = DownloadErrorType.None;
+        private DownloadErrorType downloadError = DownloadErrorType.Success;
 
         /// <summary>
         /// Configures the max number of software that download.
@@ -369,7 +369,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         /// <summary>
         /// Gets whether there was a download error.
         /// </summary>
-        public bool HasDownloadError => DownloadError != DownloadErrorType.None;
+        public bool HasDownloadError => DownloadError != DownloadErrorType.Success;
 
         /// <summary>
         /// Gets the download error message.
@@ -380,10 +380,10 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             {
                 switch (DownloadError)
                 {
-                    case DownloadErrorType.ConnectionError:
+                    case DownloadErrorType.FailedToDownload:
                         return Properties.Resources.CHECK_CONNECTION_GUIDANCE_MESSAGE;
 
-                    case DownloadErrorType.DriveFreeSpaceShortage:
+                    case DownloadErrorType.InsufficientDiskSpace:
                         return Properties.Resources.INSUFFICIENT_DISK_SPACE_GUIDANCE_MESSAGE;
 
                     default:
@@ -457,7 +457,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // Skip the package that failed to download or install. Proceed to post-installation process.
             if (DownloadStatus == ProcessStatus.Completed && InstallStatus == ProcessStatus.Completed)
             {
-                HWSetupLogInformation.Instance.DownloadAndInstallResult = HWSetupLogInformation.ResultType.Success;
+                HWSetupLogInformation.Instance.DownloadAndInstallResult = HWSetupLogInformation.ResultType.Pass;
                 actionType = TransitionActionType.Normal;
             }
             else
@@ -466,7 +466,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
                 void skipDownloadAction()
                 {
-                    HWSetupLogInformation.Instance.DownloadAndInstallResult = HWSetupLogInformation.ResultType.Skipped;
+                    HWSetupLogInformation.Instance.DownloadAndInstallResult = HWSetupLogInformation.ResultType.NoEvent;
                     actionType = TransitionActionType.Normal;
                 }
 
@@ -479,27 +479,27 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             {
                 // Button or event registration happens only when iPrint&Scan actually installed
                 // successfully in this run.
-                if (installQueue.SucceedList.Contains(SoftwareID.RendatixIPrintAndScan) && IsAvailableIPrintAndScan())
+                if (installQueue.SucceedList.Contains(SoftwareID.iPrintAndScan) && IsAvailableIPrintAndScan())
                 {
-                    var deviceType = SetupInformationContainer.FullPackageModelInfo?.DeviceType ?? DeviceType.None;
+                    var deviceType = SetupInformationContainer.FullPackageModelInfo?.DeviceType ?? DeviceType.Undefined;
                     var buttonRegistrationAvailability = SetupInformationContainer.FullPackageModelInfo?.ButtonRegistrationAvailability ?? false;
 
                     switch (deviceType)
                     {
                         case DeviceType.Scanner:
-                        case DeviceType.Machine:
-                        case DeviceType.LargeFormatMachine:
-                        case DeviceType.ScannerAndLargeFormatMachine:
+                        case DeviceType.MonoLaser_FB:
+                        case DeviceType.ColorLaser_FB:
+                        case DeviceType.Inkjet_FB:
                             var result = await ButtonRegistration();
 
                             switch (result)
                             {
                                 // Successful button registration.
-                                case ButtonRegistationErrorCode.None:
+                                case ButtonRegistationErrorCode.NoErrors:
                                     break;
 
                                 // Unsupport models
-                                case ButtonRegistationErrorCode.UnsupportModel:
+                                case ButtonRegistationErrorCode.NotSupportButtonRegistration:
                                     await RegisterWiaEvent();
                                     break;
 
@@ -611,7 +611,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     // On success the package moves from the download queue into the install queue.
                     // Enqueue triggers OnInstallQueueChanged, so installing overlaps with the
                     // remaining downloads.
-                    case var _ when DownloadError == DownloadErrorType.None:
+                    case var _ when DownloadError == DownloadErrorType.Success:
                         totalReadSize += downloadResult.HttpProgress.TotalRead;
                         downloadQueue.TryDequeue(out id);
                         installQueue.Enqueue(id);
@@ -620,7 +620,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     // The loop stops with the failed package still queued. Waiting together with
                     // an error enables the Next button. SearchRetryCommand resumes from the same
                     // package.
-                    case var _ when DownloadError == DownloadErrorType.ConnectionError || DownloadError == DownloadErrorType.DriveFreeSpaceShortage:
+                    case var _ when DownloadError == DownloadErrorType.FailedToDownload || DownloadError == DownloadErrorType.InsufficientDiskSpace:
                         DownloadStatus = ProcessStatus.Waiting;
                         ResetToTotalReadSize();
                         return;
@@ -666,7 +666,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         /// </summary>
         private void ResetDownloadError()
         {
-            DownloadError = DownloadErrorType.None;
+            DownloadError = DownloadErrorType.Success;
         }
 
         /// <summary>
@@ -729,11 +729,11 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         // AppOnly packages are only dequeued, not run. The parameterless Dequeue
                         // adds them to neither SucceedList nor FailedList, yet its callback still
                         // starts the next item.
-                        case SetupPattern.AppOnly:
+                        case SetupPattern.DownloadOnly:
                             installQueue.Dequeue();
                             break;
 
-                        case SetupPattern.Any:
+                        case SetupPattern.Installable:
                             // Setting Processing before awaiting makes later callbacks from the
                             // download loop skip starting a second parallel install. It also
                             // disables window close.
@@ -780,8 +780,8 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             {
                 switch (status)
                 {
-                    case RunStatusType.ProcessPreparation:
-                        if (packageControlService.SoftwareID == SoftwareID.RendatixIPrintAndScan)
+                    case RunStatusType.Extracted:
+                        if (packageControlService.SoftwareID == SoftwareID.iPrintAndScan)
                         {
                             var analyzeService = new FullPackageAnalyzeService(packageControlService.ExtractedRootDirectoryPath);
                             var targetModelName = SetupInformationContainer.SelectedDeviceInfo?.ModelNameWithoutVendorName ?? string.Empty;
@@ -826,7 +826,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         result = service.RegisterWithUSB(IPRINT_AND_SCAN_EVENT_KEY, deviceInfo.VendorID, deviceInfo.ProductID);
                         break;
 
-                    case ConnectionTypes.NETWORK:
+                    case ConnectionTypes.Network:
                         result = service.RegisterWithNetwork(IPRINT_AND_SCAN_EVENT_KEY, deviceInfo.NodeName, deviceInfo.IpAddress);
                         break;
 
@@ -863,15 +863,15 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         /// <returns>True if you can be used.</returns>
         private bool IsAvailableIPrintAndScan()
         {
-            if (SetupInformationContainer.PackageControlContainer.TryGetValue(SoftwareID.RendatixIPrintAndScan, out var packageControlService)
-                && packageControlService.SetupPattern == SetupPattern.Any)
+            if (SetupInformationContainer.PackageControlContainer.TryGetValue(SoftwareID.iPrintAndScan, out var packageControlService)
+                && packageControlService.SetupPattern == SetupPattern.Installable)
             {
                 return true;
             }
 
             // This is reached only when the package is not the Any pattern. The caller has already
             // checked the same SucceedList condition.
-            return installQueue.SucceedList.Contains(SoftwareID.RendatixIPrintAndScan);
+            return installQueue.SucceedList.Contains(SoftwareID.iPrintAndScan);
         }
 
         /// <summary>

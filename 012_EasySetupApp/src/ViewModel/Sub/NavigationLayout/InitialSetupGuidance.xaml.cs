@@ -152,14 +152,14 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 case SubViewID.SelectDeviceView:
                     // Records Skipped only when nothing has been recorded yet, so an earlier
                     // Success or other result is not overwritten by a later fallback.
-                    if (Core.Log.HWSetupLogInformation.Instance.InitialSetupGuidanceResult == Core.Log.HWSetupLogInformation.ResultType.Undefined)
+                    if (Core.Log.HWSetupLogInformation.Instance.InitialSetupGuidanceResult == Core.Log.HWSetupLogInformation.ResultType.NoEvent)
                     {
-                        Core.Log.HWSetupLogInformation.Instance.InitialSetupGuidanceResult = Core.Log.HWSetupLogInformation.ResultType.Skipped;
+                        Core.Log.HWSetupLogInformation.Instance.InitialSetupGuidanceResult = Core.Log.HWSetupLogInformation.ResultType.NoEvent;
                     }
                     break;
                 case SubViewID.SelectSoftwareView:
                     // Success is written every time, even over an earlier Skipped.
-                    Core.Log.HWSetupLogInformation.Instance.InitialSetupGuidanceResult = Core.Log.HWSetupLogInformation.ResultType.Success;
+                    Core.Log.HWSetupLogInformation.Instance.InitialSetupGuidanceResult = Core.Log.HWSetupLogInformation.ResultType.Pass;
                     break;
             }
             this.TransitionWithoutUserOperationEvent?.Invoke(this, new TransitionEventArgs(DispObj.TransitionButtonDispObj.TransitionButtonType.Next));

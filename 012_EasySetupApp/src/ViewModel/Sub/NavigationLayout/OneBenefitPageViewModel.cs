@@ -4,9 +4,6 @@ using EasySetup.Core.ZALDENO;
 using EasySetup.Core.BPlus;
 using EasySetup.Core.DeviceSearching;
 using EasySetup.Core.Log;
-using EasySetup.Core.ODE;
-using EasySetup.Core.ODE.CommandExecution;
-using EasySetup.Core.RSI;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
@@ -49,7 +46,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             string country = EnvironmentService.GetEnvironmentInfo().CountryCode;
             FoundDeviceInfo deviceInfo = SetupInformationContainer.SelectedDeviceInfo;
 
-            BplusServiceSetupLogInformation.Instance.OnSetupStepStart(BplusServiceSetupLogInformation.LogSetupStep.BenefitStep); ;
+            BplusServiceSetupLogInformation.Instance.OnSetupStepStart(BplusServiceSetupLogInformation.LogSetupStep.Bplus); ;
 
             // The service object is created once and reused on re-entry, so any listening state it
             // holds survives a retry.
@@ -127,20 +124,20 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         {
             var serviceCapability = SetupInformationContainer.ServiceInfoManager.GetServiceCapability(deviceInfo);
             if (serviceCapability.IsSupportedEuBPlus && serviceCapability.IsSupportedEcoproBenefit &&
-                    !deviceInfo.ServicesList.Contains(ServiceType.BPLUS_PROG) && !deviceInfo.ServicesList.Contains(ServiceType.SUBSCRIPT_PROG))
+                    !deviceInfo.ServicesList.Contains(ServiceType.Bplus) && !deviceInfo.ServicesList.Contains(ServiceType.Ecopro))
             {
                 DebugLog.WriteLog($"GetListeningResult: OneBenefit", DebugLog.LogTypeDebug);
-                BplusServiceSetupLogInformation.Instance.BenefitTypeResult = BplusServiceSetupLogInformation.BenefitType.BplusSubscrip;
+                BplusServiceSetupLogInformation.Instance.BenefitTypeResult = BplusServiceSetupLogInformation.BenefitType.Multiple;
                 return await bPulsSetUpService.GetOneBenefitPageUrlAsync((result) =>
                 {
                     // Each branch sets isSucessed and nextViewID before ViewState becomes Next,
                     // because the wizard reads NextViewID once the state changes.
                     switch (result)
                     {
-                        case OneBenefitSelectionResult.ClickedEnrollButtonBPlus:
-                        case OneBenefitSelectionResult.ClickedEnrollButtonEcopco:
+                        case OneBenefitSelectionResult.EnrollBplus:
+                        case OneBenefitSelectionResult.EnrollSubscription:
                             isSucessed = true;
-                            BplusServiceSetupLogInformation.Instance.ServiceTypeResult = result == OneBenefitSelectionResult.ClickedEnrollButtonBPlus ? BplusServiceSetupLogInformation.ServiceType.Bplus : BplusServiceSetupLogInformation.ServiceType.Ecopko;
+                            BplusServiceSetupLogInformation.Instance.ServiceTypeResult = result == OneBenefitSelectionResult.EnrollBplus ? BplusServiceSetupLogInformation.ServiceType.Bplus : BplusServiceSetupLogInformation.ServiceType.ChargeService;
                             // When the account is already linked, the flow skips the link step and
                             // goes straight to the service-specific step.
                             if (isBocZaldenoLinked)
@@ -149,11 +146,11 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                                 // flow they are in.
                                 SetupInformationContainer.isInSupplyBenefitFlow = true;
                                 
-                                if (result == OneBenefitSelectionResult.ClickedEnrollButtonBPlus)
+                                if (result == OneBenefitSelectionResult.EnrollBplus)
                                 {
                                     nextViewID = SubViewID.BpssApiCallViewForServiceOffer;
                                 }
-                                else if (result == OneBenefitSelectionResult.ClickedEnrollButtonEcopco)
+                                else if (result == OneBenefitSelectionResult.EnrollSubscription)
                                 {
                                     nextViewID = SubViewID.RedirectViewForServiceOffer;
                                 }
@@ -162,22 +159,22 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                             }
                             else
                             {
-                                if (result == OneBenefitSelectionResult.ClickedEnrollButtonBPlus)
+                                if (result == OneBenefitSelectionResult.EnrollBplus)
                                 {
                                     nextViewID = SubViewID.BOCBOLLinkViewForBplusOnly;
                                 }
-                                else if (result == OneBenefitSelectionResult.ClickedEnrollButtonEcopco)
+                                else if (result == OneBenefitSelectionResult.EnrollSubscription)
                                 {
                                     nextViewID = SubViewID.BOCBOLLinkViewForEcoproOnly;
                                 }
                             }
 
                             break;
-                        case OneBenefitSelectionResult.ClickedStartSetup:
+                        case OneBenefitSelectionResult.NotEnroll:
                             isSucessed = true;
                             nextViewID = SubViewID.SetupCompleteView;
                             break;
-                        case OneBenefitSelectionResult.Error:
+                        case OneBenefitSelectionResult.Undefined:
                         default:
                             // Only the combined page marks the step as failed here; nextViewID
                             // keeps its reset value, SetupCompleteView.
@@ -189,9 +186,9 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     return;
                 }, countryName, langID);
             }
-            else if (serviceCapability.IsSupportedEuBPlus && !deviceInfo.ServicesList.Contains(ServiceType.BPLUS_PROG))
+            else if (serviceCapability.IsSupportedEuBPlus && !deviceInfo.ServicesList.Contains(ServiceType.Bplus))
             {
-                BplusServiceSetupLogInformation.Instance.BenefitTypeResult = BplusServiceSetupLogInformation.BenefitType.Bplus;
+                BplusServiceSetupLogInformation.Instance.BenefitTypeResult = BplusServiceSetupLogInformation.BenefitType.Single;
                 DebugLog.WriteLog($"GetListeningResult: BplusOnly", DebugLog.LogTypeDebug);
                 // This branch is reached only when SetupService is the BPlusSetUpService assigned
                 // in Initialize, so the cast holds.
@@ -199,7 +196,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 {
                     switch (result)
                     {
-                        case BplusEnrollResult.ClickedEnrollButton:
+                        case BplusEnrollResult.Enroll:
                             BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Bplus;
                             isSucessed = true;
                             nextViewID = SubViewID.BpssApiCallViewForServiceOffer;
@@ -214,12 +211,12 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                             }
 
                             break;
-                        case BplusEnrollResult.ClickedStartSetup:
+                        case BplusEnrollResult.NotEnroll:
                             BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Bplus;
                             isSucessed = true;
                             nextViewID = SubViewID.SetupCompleteView;
                             break;
-                        case BplusEnrollResult.Error:
+                        case BplusEnrollResult.Undefined:
                         default:
                             nextViewID = SubViewID.SetupCompleteView;
                             DebugLog.WriteLog($"Failed GetBplusEnrollPageAsync: {result}", DebugLog.LogTypeCritical);
@@ -229,18 +226,18 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     return;
                 }, countryName, langID);
             }
-            else if (serviceCapability.IsSupportedEcoproBenefit && !deviceInfo.ServicesList.Contains(ServiceType.SUBSCRIPT_PROG))
+            else if (serviceCapability.IsSupportedEcoproBenefit && !deviceInfo.ServicesList.Contains(ServiceType.Ecopro))
             {
                 // This logs the same benefit type as the B+-only branch, even though this is the
                 // Ecopro page.
-                BplusServiceSetupLogInformation.Instance.BenefitTypeResult = BplusServiceSetupLogInformation.BenefitType.Bplus;
+                BplusServiceSetupLogInformation.Instance.BenefitTypeResult = BplusServiceSetupLogInformation.BenefitType.Single;
                 DebugLog.WriteLog($"SGetListeningResult: EcoproOnly", DebugLog.LogTypeDebug);
                 return await ((BPlusSetUpService)SetupService).GetSubscriptionBenefitPageUrlAsync((result) =>
                 {
                     switch (result)
                     {
-                        case SubscriptionBenefitResult.ClickedEnrollButton:
-                            BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Ecopko;
+                        case SubscriptionBenefitResult.Enroll:
+                            BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.ChargeService;
                             isSucessed = true;
 
                             nextViewID = SubViewID.RedirectViewForServiceOffer;
@@ -256,13 +253,13 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
 
                             break;
-                        case SubscriptionBenefitResult.ClickedStartSetup:
-                            BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Ecopko;
+                        case SubscriptionBenefitResult.NotEnroll:
+                            BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.ChargeService;
                             isSucessed = true;
                             nextViewID = SubViewID.SetupCompleteView;
 
                             break;
-                        case SubscriptionBenefitResult.Error:
+                        case SubscriptionBenefitResult.Undefined:
                         default:
                             nextViewID = SubViewID.SetupCompleteView;
                             DebugLog.WriteLog($"Failed GetSubscriptionBenefitPageUrlAsync: {result}", DebugLog.LogTypeCritical);
@@ -285,7 +282,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         internal async override Task WriteLogWithExit()
         {
             BplusServiceSetupLogInformation.Instance.SetZaldenoLoginCompleted(isSucessed);
-            BplusServiceSetupLogInformation.Instance.BenefitPageResult = isSucessed ? BplusServiceSetupLogInformation.ResultType.Sucess : BplusServiceSetupLogInformation.ResultType.Failed;
+            BplusServiceSetupLogInformation.Instance.BenefitPageResult = isSucessed ? BplusServiceSetupLogInformation.ResultType.Passed : BplusServiceSetupLogInformation.ResultType.NoEvent;
             
             if (nextViewID == SubViewID.SetupCompleteView)
             {

@@ -183,7 +183,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         {
             return Task.Run(() =>
             {
-                Core.Log.HWSetupLogInformation.Instance.PreDeviceSearchResult = Core.Log.HWSetupLogInformation.ResultType.Canceled;
+                Core.Log.HWSetupLogInformation.Instance.PreDeviceSearchResult = Core.Log.HWSetupLogInformation.ResultType.Close;
 
                 return TransitionActionType.Normal;
             });
@@ -193,7 +193,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         {
             return Task.Run(() =>
             {
-                Core.Log.HWSetupLogInformation.Instance.PreDeviceSearchResult = Core.Log.HWSetupLogInformation.ResultType.Success;
+                Core.Log.HWSetupLogInformation.Instance.PreDeviceSearchResult = Core.Log.HWSetupLogInformation.ResultType.Pass;
 
                 return TransitionActionType.Normal;
             });
@@ -228,7 +228,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // on that selection.
             if (await this.TargetModelExists(this.SetupInformationContainer.SelectedProduct.Product.DeviceList))
             {
-                Core.Log.HWSetupLogInformation.Instance.PreDeviceSearchResult = Core.Log.HWSetupLogInformation.ResultType.Success;
+                Core.Log.HWSetupLogInformation.Instance.PreDeviceSearchResult = Core.Log.HWSetupLogInformation.ResultType.Pass;
 
                 this.TransitionWithoutUserOperationEvent?.Invoke(this, new TransitionEventArgs(TransitionButtonDispObj.TransitionButtonType.Next));
             }
@@ -249,7 +249,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
             bool exists = false;
             this.searchDeviceService = new SearchDeviceService();
-            List<ConnectionTypes> connectionTypes = new List<ConnectionTypes>() { ConnectionTypes.WiredOrWireless };
+            List<ConnectionTypes> connectionTypes = new List<ConnectionTypes>() { ConnectionTypes.Network };
 
             this.timer.Start();
 
@@ -262,7 +262,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     // A networked device must also use the interface the user selected; a device
                     // on the other interface is ignored, and the search keeps running until the
                     // timeout.
-                    if (d.ConnectionType == ConnectionTypes.WiredOrWireless)
+                    if (d.ConnectionType == ConnectionTypes.Network)
                     {
                         var ins = new Core.MIB.DeviceInterfaceService(d);
                         Core.MIB.DeviceInterfaceService.NetworkInterfaceTypes type = await ins.GetNetworkInterfaceType();
@@ -289,7 +289,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // Only exact pairs match; any other interface type reported by the device never
             // matches.
             return (inquiry == Core.MIB.DeviceInterfaceService.NetworkInterfaceTypes.Wireless && userSelected == SearchInterfaceType.Wireless)
-                || (inquiry == Core.MIB.DeviceInterfaceService.NetworkInterfaceTypes.WiredOrUSB && userSelected == SearchInterfaceType.WiredOrUSB);
+                || (inquiry == Core.MIB.DeviceInterfaceService.NetworkInterfaceTypes.Wired && userSelected == SearchInterfaceType.WiredOrUSB);
         }
         private async Task CallWlanSetupWizard()
         {
@@ -322,7 +322,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         // use.
                         this.SetupInformationContainer.WlanWizardControlService = service;
 
-                        Core.Log.HWSetupLogInformation.Instance.PreDeviceSearchResult = Core.Log.HWSetupLogInformation.ResultType.Success;
+                        Core.Log.HWSetupLogInformation.Instance.PreDeviceSearchResult = Core.Log.HWSetupLogInformation.ResultType.Pass;
 
                         this.TransitionWithoutUserOperationEvent?.Invoke(this, new TransitionEventArgs(TransitionButtonDispObj.TransitionButtonType.Next));
                     }
@@ -346,7 +346,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             if (!string.IsNullOrEmpty(tmpUrl))
             {
                 List<string> mdlList = this.SetupInformationContainer.SelectedProduct?.Product?.MdlList;
-                return new WlanWizardControlService(tmpUrl, SoftwareID.WlanWiazrd, mdlList);
+                return new WlanWizardControlService(tmpUrl, SoftwareID.WlanWizard, mdlList);
             }
 
             // ODM ConfigModel: WlanWizardODM
@@ -354,7 +354,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             if (!string.IsNullOrEmpty(tmpUrl))
             {
                 // Unlike the standard tool, the ODM service is built without the model list.
-                return new WlanWizardOdmControlService(tmpUrl, SoftwareID.WlanWiazrdOdm);
+                return new WlanWizardOdmControlService(tmpUrl, SoftwareID.WlanWizardOdm);
             }
 
             return null;

@@ -42,9 +42,9 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // write login status
             var isLoggedIn = !string.IsNullOrEmpty(this.SetupInformationContainer.zaldeNoToken);
             Core.Log.BplusServiceSetupLogInformation.Instance.AccountLoginResult =
-                isLoggedIn ? Core.Log.BplusServiceSetupLogInformation.LoginResultType.Success :
-                isSkipedWithError ? Core.Log.BplusServiceSetupLogInformation.LoginResultType.Failure :
-                Core.Log.BplusServiceSetupLogInformation.LoginResultType.Skipped;
+                isLoggedIn ? Core.Log.BplusServiceSetupLogInformation.LoginResultType.Passed :
+                isSkipedWithError ? Core.Log.BplusServiceSetupLogInformation.LoginResultType.Error :
+                Core.Log.BplusServiceSetupLogInformation.LoginResultType.Skip;
 
             await Core.Log.BplusServiceSetupLogInformation.Instance.OnSetupCompleted(null, null);
         }

@@ -83,7 +83,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             await OpenRedirectPage();
             // Set after the page opens, so the manual flag is recorded even when the open fails.
             // WriteLogWithExit only replaces NotExecuted.
-            ServiceSetupLogInformation.Instance.ManualOpenRedirectPage = ServiceSetupLogInformation.EventPattern.By;
+            ServiceSetupLogInformation.Instance.ManualOpenRedirectPage = ServiceSetupLogInformation.EventPattern.Occurred;
         });
 
         public RedirectViewModel(SetupInformationContainer container, NavigationStepID stepID) : base(container,stepID)
@@ -93,7 +93,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         public override async Task<TransitionActionType> OnRTrans3ButtonClickCommand() 
         {
             // Next is the only exit from this step, so it always logs Success.
-            await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Success);
+            await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Passed);
 
             return TransitionActionType.Normal;
         }
@@ -107,7 +107,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
             // The step shows Error when the redirect service returns false. The wizard can still
             // proceed with Next.
-            ChangeStepStatus(isLogControlled ? StepStatus.Complete : StepStatus.Error);
+            ChangeStepStatus(isLogControlled ? StepStatus.Completed : StepStatus.Failed);
         }
 
         private async Task WriteLogWithExit(ServiceSetupLogInformation.ResultType type)
@@ -115,17 +115,17 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             ServiceSetupLogInformation.Instance.RedirectPageDisplayTime.StopTimeMeasure();
             BplusServiceSetupLogInformation.Instance.RedirectPageDisplayTime.StopTimeMeasure();
 
-            if (ServiceSetupLogInformation.Instance.ManualOpenRedirectPage == ServiceSetupLogInformation.EventPattern.NotExecuted)
+            if (ServiceSetupLogInformation.Instance.ManualOpenRedirectPage == ServiceSetupLogInformation.EventPattern.NoOpportunity)
             {
-                ServiceSetupLogInformation.Instance.ManualOpenRedirectPage = ServiceSetupLogInformation.EventPattern.No;
+                ServiceSetupLogInformation.Instance.ManualOpenRedirectPage = ServiceSetupLogInformation.EventPattern.NotOccurred;
             }
 
             // The result is written to the login result field of the shared log, not a
             // redirect-specific one.
             ServiceSetupLogInformation.Instance.ZaldenoLoginResult = type;
             // Every result other than Success maps to Fail in the second log.
-            BplusServiceSetupLogInformation.Instance.RedirectPageResult = type == ServiceSetupLogInformation.ResultType.Success ?
-                    BplusServiceSetupLogInformation.ResultType.Success : BplusServiceSetupLogInformation.ResultType.Fail;
+            BplusServiceSetupLogInformation.Instance.RedirectPageResult = type == ServiceSetupLogInformation.ResultType.Passed ?
+                    BplusServiceSetupLogInformation.ResultType.Passed : BplusServiceSetupLogInformation.ResultType.NoEvent;
 
             // Both logs are flushed here, once, because the login step only flushes on cancel.
             await ServiceSetupLogInformation.Instance.WriteServiceLog(SetupInformationContainer.SelectedDeviceInfo);

@@ -6,7 +6,7 @@ using EasySetup.Core.ZALDENO;
 using EasySetup.Core.DeviceSearching;
 using EasySetup.Core.Log;
 using EasySetup.Core.MIB;
-using EasySetup.Core.SettingInformation.ApplicationSettings;
+using static EasySetup.Core.SettingInformation.ApplicationSettings;
 using EasySetup.Core.SSS;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
@@ -195,7 +195,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             searchDeviceService.Stop();
 
             // Leaving through Back records this step as failed.
-            HWSetupLogInformation.Instance.SelectDeviceResult = HWSetupLogInformation.ResultType.Fail;
+            HWSetupLogInformation.Instance.SelectDeviceResult = HWSetupLogInformation.ResultType.Error;
 
             return TransitionActionType.Normal;
         }
@@ -205,7 +205,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             searchDeviceService.Stop();
             
             if (SetupInformationContainer.ServiceInfoManager.IsServiceSupported()
-            && SelectedDeviceInfo.FoundDeviceInfo.ConnectionType == ConnectionTypes.Wireless)
+            && SelectedDeviceInfo.FoundDeviceInfo.ConnectionType == ConnectionTypes.Network)
             {
                 await SelectedDeviceInfo.FoundDeviceInfo.UpdateSubscriptionCapability();
             }
@@ -223,22 +223,22 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 		    // logged as Wire.
 		    if (SelectedInterfaceType == SearchInterfaceType.Wireless)
 		    {
-		        SetupLogInformation.Instance.SelectedInterface = SetupLogInformation.DeviceInterface.Wireless;
+		        SetupLogInformation.Instance.SelectedInterface = SetupLogInformation.DeviceInterface.WirelessLan;
 		    } 
-		    else if (SelectedDeviceInfo.FoundDeviceInfo.ConnectionType == ConnectionTypes.Wireless)
+		    else if (SelectedDeviceInfo.FoundDeviceInfo.ConnectionType == ConnectionTypes.Network)
 		    {
 		        SetupLogInformation.Instance.SelectedInterface = SetupLogInformation.DeviceInterface.WiredLan;
 		    }
 		    else
 		    {
-		        SetupLogInformation.Instance.SelectedInterface = SetupLogInformation.DeviceInterface.Wire;
+		        SetupLogInformation.Instance.SelectedInterface = SetupLogInformation.DeviceInterface.USB;
 		    }
             var isTargetDevice = SetupInformationContainer.ServiceInfoManager.ShouldBenefitServiceSetup(SelectedDeviceInfo.FoundDeviceInfo);
             SetupLogInformation.Instance.SetIsServiceTargetDeviceLog(isTargetDevice);
 
 
             // Success is recorded only after the device is stored and the logs are written.
-            HWSetupLogInformation.Instance.SelectDeviceResult = HWSetupLogInformation.ResultType.Success;
+            HWSetupLogInformation.Instance.SelectDeviceResult = HWSetupLogInformation.ResultType.Pass;
 
             return TransitionActionType.Normal;
         }
@@ -257,9 +257,9 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     $"B1 Supported(FullWebView): {SetupInformationContainer.ServiceInfoManager.IsSupplyBenefitViewSupported()}\n" +
                     $"EcoPro Supported(FullWebView): {capability.IsSupportedEcoproBenefit}\n" +
                     "\n<Subscription>\n" +
-                    $"B+ joined: {selectedDevice.ServicesList.Contains(ServiceType.BplusService)}\n" +
-                    $"B1 joined: {selectedDevice.ServicesList.Contains(ServiceType.BenefitService)}\n" +
-                    $"Ecopro joined: {selectedDevice.ServicesList.Contains(ServiceType.EcoproBenefitService)}\n" +
+                    $"B+ joined: {selectedDevice.ServicesList.Contains(ServiceType.Bplus)}\n" +
+                    $"B1 joined: {selectedDevice.ServicesList.Contains(ServiceType.B1)}\n" +
+                    $"Ecopro joined: {selectedDevice.ServicesList.Contains(ServiceType.Ecopro)}\n" +
 
                     "############ Write Service Status Info End ############\n"
                     , DebugLog.LogTypeDebug);
@@ -281,10 +281,10 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // Wired is added only when the user chose WiredOrUSB.
             if (unicastTarget == null)
             {
-                var connections = new List<ConnectionTypes> { ConnectionTypes.Wireless };
+                var connections = new List<ConnectionTypes> { ConnectionTypes.Network };
                 if (SetupInformationContainer.SelectedInterfaceType == SearchInterfaceType.WiredOrUSB)
                 {
-                    connections.Add(ConnectionTypes.Wired);
+                    connections.Add(ConnectionTypes.USB);
                 }
                 await StandardSearch(modelNameList, connections);
             }
@@ -327,7 +327,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     }
                     await d.UpdateDeviceSetupGuideCapability();
 
-                    if (d.ConnectionType == ConnectionTypes.Wireless)
+                    if (d.ConnectionType == ConnectionTypes.Network)
                     {
                         var networkInterface = await new DeviceInterfaceService(d).GetNetworkInterfaceType();
                         // Only devices of connection type Wireless are asked for their actual
@@ -390,7 +390,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // name (or an empty name when the list is empty or null) and connection type Wireless.
             // A response from the device overwrites it, including its IP address, and the same
             // object is listed.
-            var dispObj = new FoundDeviceInfoDispObj(new FoundDeviceInfo(modelNameList?.FirstOrDefault() ?? string.Empty, null, ipAddr.ToString(), null, null, null, 0, 0, ConnectionTypes.Wireless, false, false), true);
+            var dispObj = new FoundDeviceInfoDispObj(new FoundDeviceInfo(modelNameList?.FirstOrDefault() ?? string.Empty, null, ipAddr.ToString(), null, null, null, 0, 0, ConnectionTypes.Network, false, false), true);
             async void action(FoundDeviceInfo d)
             {
                 await d.UpdateDeviceInitialSetupState();
@@ -402,7 +402,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
                 // Update details
                 await FetchBPlusServiceStatusAsync(d, methodName: "UnicastSearch");
-                dispObj?.Update(d, enableUpdateIpAddress: true);
+                dispObj?.Update(d, connected: true);
 
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
@@ -435,13 +435,13 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 string ModelName = virtualDevice.ModelName;
                 if (!string.IsNullOrEmpty(ModelName) && ModelName.IndexOf(targetModelName, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    ConnectionTypes connectionType = string.IsNullOrEmpty(virtualDevice.UsbPort) ? ConnectionTypes.Wireless : ConnectionTypes.Wired;
+                    ConnectionTypes connectionType = string.IsNullOrEmpty(virtualDevice.UsbPort) ? ConnectionTypes.Network : ConnectionTypes.USB;
 
                     FoundDeviceInfo foundDeviceInfo = new FoundDeviceInfo(
                         ModelName, virtualDevice.NodeName, virtualDevice.IPAddress, virtualDevice.SerialNumber, virtualDevice.MACAddress, virtualDevice.Location,
                         virtualDevice.VendorID, virtualDevice.ProductID, connectionType, false, false)
                     {
-                        PanelTypes = PanelTypes.Virtual
+                        PanelTypes = PanelTypes.Undefined
                     };
                     return foundDeviceInfo;
                 }
@@ -461,11 +461,11 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
                 SelectedInterfaceType = SetupInformationContainer.SelectedInterfaceType;
 
-                HWSetupLogInformation.Instance.SelectDeviceResult = HWSetupLogInformation.ResultType.Abort;
-                HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.Abort;
-                HWSetupLogInformation.Instance.InitialSetupGuidanceResult = HWSetupLogInformation.ResultType.Abort;
-                HWSetupLogInformation.Instance.SelectSoftwareResult = HWSetupLogInformation.ResultType.Abort;
-                HWSetupLogInformation.Instance.DownloadAndInstallResult = HWSetupLogInformation.ResultType.Abort;
+                HWSetupLogInformation.Instance.SelectDeviceResult = HWSetupLogInformation.ResultType.NoEvent;
+                HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.NoEvent;
+                HWSetupLogInformation.Instance.InitialSetupGuidanceResult = HWSetupLogInformation.ResultType.NoEvent;
+                HWSetupLogInformation.Instance.SelectSoftwareResult = HWSetupLogInformation.ResultType.NoEvent;
+                HWSetupLogInformation.Instance.DownloadAndInstallResult = HWSetupLogInformation.ResultType.NoEvent;
 
                 await UpdateFoundDeviceInfoDispObjCollection();
             }));
@@ -525,23 +525,23 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         private bool CanAddDeviceWithDeviceSetupState(FoundDeviceInfo info)
         {
             //***** Skipping the check for B+
-            if (info.ConnectionType != ConnectionTypes.Wired || info.IsBridgeSupported)// Added for B+
+            if (info.ConnectionType != ConnectionTypes.USB || info.IsBridgeSupported)// Added for B+
             {
                 switch (info.DeviceSetupStartState)
                 {
                     case DeviceInitialSetupState.Undefined:
-                    case DeviceInitialSetupState.Error:
+                    case DeviceInitialSetupState.ConnectionFailed:
                         return false;
-                    case DeviceInitialSetupState.SetupFinish:
-                    case DeviceInitialSetupState.InitialSetupGuidance:     
+                    case DeviceInitialSetupState.Completed:
+                    case DeviceInitialSetupState.NotSupported:     
                     default:
                         switch (info.DeviceSetupCompState)
                         {
                             case DeviceInitialSetupState.Undefined:
-                            case DeviceInitialSetupState.Error:
+                            case DeviceInitialSetupState.ConnectionFailed:
                                 return false;
-                            case DeviceInitialSetupState.SetupFinish:
-                            case DeviceInitialSetupState.InitialSetupGuidance:
+                            case DeviceInitialSetupState.Completed:
+                            case DeviceInitialSetupState.NotSupported:
                             default:
                                 return true;
                         }
@@ -560,20 +560,20 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         private SubViewID CheckNextViewID(FoundDeviceInfo info)
         {
             SubViewID viewID;
-            if (info.DeviceSetupStartState == DeviceInitialSetupState.InitialSetupGuidance || info.DeviceSetupCompState == DeviceInitialSetupState.InitialSetupGuidance)
+            if (info.DeviceSetupStartState == DeviceInitialSetupState.NotSupported || info.DeviceSetupCompState == DeviceInitialSetupState.NotSupported)
             {
-                //***** To support B+, skipping the check of "isSponsorProduct & OpenWayInstallFinished & DeviceInitialSetupState.SetupFinish".
+                //***** To support B+, skipping the check of "isSponsorProduct & OpenWayInstallFinished & DeviceInitialSetupState.Completed".
                 viewID = SubViewID.SelectSoftwareView;
             }
-            else if (info.DeviceSetupStartState == DeviceInitialSetupState.SetupFinish && info.DeviceSetupCompState == DeviceInitialSetupState.SetupFinish)
+            else if (info.DeviceSetupStartState == DeviceInitialSetupState.Completed && info.DeviceSetupCompState == DeviceInitialSetupState.Completed)
             {
                 viewID = SubViewID.SelectSoftwareView;
             }
-            else if (info.DeviceSetupStartState == DeviceInitialSetupState.SetupFinish && info.DeviceSetupCompState == DeviceInitialSetupState.InstallFinish)
+            else if (info.DeviceSetupStartState == DeviceInitialSetupState.Completed && info.DeviceSetupCompState == DeviceInitialSetupState.NotCompleted)
             {
                 viewID = SubViewID.InitialSetupGuidanceView;
             }
-            else if (info.DeviceSetupStartState == DeviceInitialSetupState.InstallFinish && info.DeviceSetupCompState == DeviceInitialSetupState.InstallFinish)
+            else if (info.DeviceSetupStartState == DeviceInitialSetupState.NotCompleted && info.DeviceSetupCompState == DeviceInitialSetupState.NotCompleted)
             {
                 viewID = SubViewID.SetAdminPasswordView;
             }

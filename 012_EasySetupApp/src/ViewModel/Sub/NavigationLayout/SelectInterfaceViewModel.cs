@@ -228,7 +228,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         ///     画面遷移種別。</returns>
         public async override Task<TransitionActionType> OnRTrans2ButtonClickCommand()
         {
-            HWSetupLogInformation.Instance.SelectInterfaceResult = HWSetupLogInformation.ResultType.Cancel;
+            HWSetupLogInformation.Instance.SelectInterfaceResult = HWSetupLogInformation.ResultType.Close;
 
             return TransitionActionType.Normal;
         }
@@ -243,7 +243,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // The selection is copied into the shared container only on Next; Cancel leaves any
             // earlier container value as it was.
             SetupInformationContainer.SelectedInterfaceType = SelectedInterface;
-            HWSetupLogInformation.Instance.SelectInterfaceResult = HWSetupLogInformation.ResultType.Next;
+            HWSetupLogInformation.Instance.SelectInterfaceResult = HWSetupLogInformation.ResultType.Pass;
 
             return TransitionActionType.Normal;
         }

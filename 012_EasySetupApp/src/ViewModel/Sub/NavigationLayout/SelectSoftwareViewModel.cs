@@ -5,7 +5,7 @@ using EasySetup.Core;
 using EasySetup.Core.DeviceSearching;
 using EasySetup.Core.Log;
 using EasySetup.Core.PackageControl;
-using EasySetup.Core.SettingInformation.ApplicationSettings;
+using static EasySetup.Core.SettingInformation.ApplicationSettings;
 using EasySetup.Core.SupportWebSite;
 using GalaSoft.MvvmLight.Command;
 using System;
@@ -253,7 +253,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         ///     画面遷移種別。</returns>
         public async override Task<TransitionActionType> OnRTrans2ButtonClickCommand()
         {
-            HWSetupLogInformation.Instance.SelectSoftwareResult = HWSetupLogInformation.ResultType.Cancel;
+            HWSetupLogInformation.Instance.SelectSoftwareResult = HWSetupLogInformation.ResultType.Close;
 
             return TransitionActionType.Normal;
         }
@@ -285,7 +285,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     packageControlContainer.Add(item.PackageControlService, true);
                 }
             }
-            HWSetupLogInformation.Instance.SelectSoftwareResult = HWSetupLogInformation.ResultType.Next;
+            HWSetupLogInformation.Instance.SelectSoftwareResult = HWSetupLogInformation.ResultType.Pass;
 
             //画面情報コンテナにソフトウェア種別を設定
             SetupInformationContainer.PackageControlContainer = packageControlContainer;
@@ -310,7 +310,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             {
                 // Invalid entries are skipped; GetAvaiableSoftwareInfoList only ever adds the four
                 // package IDs anyway.
-                if (item.Item1 != SoftwareID.Invalid)
+                if (item.Item1 != SoftwareID.Undefined)
                 {
                     var softwareDispObj = new SoftwareDispObj(item.Item1, item.Item2);
                     softwareDispObj.PropertyChanged += SoftwareDispObj_PropertyChanged;
@@ -367,7 +367,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         // Get calls are null-checked.
                         furl = result.GetFullPackageInfo()?.GetDefaultFileLanguageInfo()?.URL;
                         break;
-                    case SoftwareID.IPrintAndScan:
+                    case SoftwareID.iPrintAndScan:
                         furl = result.GetIPrintAndScanPackageInfo()?.GetDefaultFileLanguageInfo()?.URL;
                         break;
                     case SoftwareID.FirmwareUpdateTool:
@@ -414,7 +414,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     // Driver-pattern items do not count: Custom needs at least one checked
                     // non-driver item to enable Next. An empty list disables it.
                     RTrans3Button.IsEnabled =
-                        SoftwareDispObjCollection.Where( e => e.SetupPattern != SetupPattern.Driver).
+                        SoftwareDispObjCollection.Where( e => e.SetupPattern != SetupPattern.AlreadyInstalled).
                         Any(o=>o.IsSelected);
                     break;
             }
@@ -437,7 +437,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             FoundDeviceInfo selectedDeviceInfo = SetupInformationContainer.SelectedDeviceInfo;
             // All four conditions must hold: a network connection, no USB scanner, protected print
             // mode off, and the driver ranking preferring IPP. Throws if no device is selected.
-            return selectedDeviceInfo.ConnectionType == ConnectionTypes.NetworkConnection &&
+            return selectedDeviceInfo.ConnectionType == ConnectionTypes.Network &&
                 !selectedDeviceInfo.IsUSBScanner &&
                 !EnvironmentService.IsWindowsProtectedPrintModeOn() &&
                 EnvironmentService.IsDriverRankingIppFirst();

@@ -134,7 +134,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             {
                 // Nothing on the start state means the device could not be reached; any other
                 // start state means it cannot take a password now.
-                if (SetupInformationContainer.SelectedDeviceInfo.DeviceSetupStartState == DeviceInitialSetupState.Nothing)
+                if (SetupInformationContainer.SelectedDeviceInfo.DeviceSetupStartState == DeviceInitialSetupState.ConnectionFailed)
                 {
                     DebugLog.WriteLog("Failed to Set Password: ConnectionError", DebugLog.LogTypeDebug);
                     OpenConnectionErrorDialog();
@@ -168,7 +168,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         public override async Task<TransitionActionType> OnRTrans2ButtonClickCommand()
         {
             // Going back records the password step as Canceled in the setup log.
-            HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.Canceled;
+            HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.Close;
             return TransitionActionType.Normal;
         }
 
@@ -313,46 +313,46 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             switch (info.DeviceSetupStartState)
             {
                 // 接続失敗の場合
-                case DeviceInitialSetupState.Nothing:
+                case DeviceInitialSetupState.ConnectionFailed:
                 // 初期設定中
-                case DeviceInitialSetupState.Starting:
+                case DeviceInitialSetupState.Undefined:
                 // Unreachable or already starting devices, and any unknown state, send the user
                 // back to device selection.
                 default:
                     nextID = SubViewID.SelectDeviceView;
                     return false;
-                case DeviceInitialSetupState.NotStarted:
-                case DeviceInitialSetupState.Complete:
+                case DeviceInitialSetupState.Completed:
+                case DeviceInitialSetupState.NotCompleted:
                     // Reached only when the start state is NotStarted or Complete; the completion
                     // state then decides the outcome.
                     switch (info.DeviceSetupCompState)
                     {
                         // 接続失敗の場合
-                        case DeviceInitialSetupState.Nothing:
+                        case DeviceInitialSetupState.ConnectionFailed:
                         // 初期設定中
-                        case DeviceInitialSetupState.Starting:
+                        case DeviceInitialSetupState.Undefined:
                         default:
                             nextID = SubViewID.SelectDeviceView;
                             return false;
-                        case DeviceInitialSetupState.NotStarted:
+                        case DeviceInitialSetupState.Completed:
                             // Setup has not completed, so the password step is skipped and the
                             // wizard jumps to software selection.
-                            HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.Skip;
+                            HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.NoEvent;
                             nextID = SubViewID.SelectSoftwareView;
                             return false;
-                        case DeviceInitialSetupState.Complete:
+                        case DeviceInitialSetupState.NotCompleted:
                             // Completed but never started: skip straight to guidance without
                             // setting a password.
-                            if (info.DeviceSetupCompState == DeviceInitialSetupState.Complete &&
-                                info.DeviceSetupStartState == DeviceInitialSetupState.NotStarted)
+                            if (info.DeviceSetupCompState == DeviceInitialSetupState.NotCompleted &&
+                                info.DeviceSetupStartState == DeviceInitialSetupState.Completed)
                             {
-                                HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.Skip;
+                                HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.NoEvent;
                                 nextID = SubViewID.InitialSetupGuidanceView;
                                 return false;
                             }
                             // Both states Complete is the only case that returns true and sets the
                             // password.
-                            HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.Skip;
+                            HWSetupLogInformation.Instance.SetAdminPasswordResult = HWSetupLogInformation.ResultType.NoEvent;
                             nextID = SubViewID.InitialSetupGuidanceView;
                             return true;
                     }

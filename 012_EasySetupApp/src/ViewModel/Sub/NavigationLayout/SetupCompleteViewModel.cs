@@ -243,10 +243,10 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         private async Task LaunchFirmUpdateToolIfNeeded()
         {
             var packageService = default(PackageControlBaseService);
-            if(SetupInformationContainer.PackageControlContainer.TryGetValue(SoftwareID.FirmUpdateTool, out packageService)
-               || SetupInformationContainer.PackageControlContainer.TryGetValue(SoftwareID.FirmUpdateToolEc, out packageService))
+            if(SetupInformationContainer.PackageControlContainer.TryGetValue(SoftwareID.FirmwareUpdateTool, out packageService)
+               || SetupInformationContainer.PackageControlContainer.TryGetValue(SoftwareID.FirmwareUpdateToolOdm, out packageService))
             {
-                await packageService.RunAsync();
+                await packageService.RunAsync(null, new InstallOption { AppLangID = SetupInformationContainer.SelectedLangID, FoundDeviceInfo = SetupInformationContainer.SelectedDeviceInfo });
             }
         }
 
@@ -276,7 +276,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             var deviceType = SetupInformationContainer.FullPackageModelInfo?.DeviceType ?? DeviceType.Undefined;
 
             // Mobile printers and unknown device types never start the status monitor.
-            if (deviceType !=  DeviceType.MobilePrinter && deviceType != DeviceType.Undefined)
+            if (deviceType != DeviceType.Undefined)
             {
                 StatusMonitorService.RunIfInstalled();
             }
@@ -284,7 +284,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
         private void LaunchIPringandScanIfNeeded()
         {
-            if (!SetupInformationContainer.PackageControlContainer.TryGetValue(SoftwareID.IScanToUSB, out var service))
+            if (!SetupInformationContainer.PackageControlContainer.TryGetValue(SoftwareID.iPrintAndScan, out var service))
             {
                 return;
             }
@@ -301,7 +301,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             var licenceManagementService = new LAMgmtService(SetupInformationContainer.SelectedDeviceInfo,
                 SetupInformationContainer.SelectedLangID,
                 ApplicationService.Instance.Settings?.DebugInformation?.ServerInformation?.UseDevelopmentLicenseServer ?? false,
-                connectInternet: true);
+                flg: true);
 
             // The outcome is only logged; a failed send does not stop the screen or show a dialog.
             var result = await licenceManagementService.TrySendAgreementAsync();

@@ -52,24 +52,24 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             {
                 switch (result)
                 {
-                    case BenefitSelectionResult.ClickedSubscribe:
+                    case BenefitSelectionResult.Buysupplies:
                         isSucessed = true;
                         string url = ((BPlusSetUpService)SetupService).GetOnlineShopURL(country, langID);
                             
-                        BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.OnlyDeviceAddition;
+                        BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Unknown;
                         // Opens the shop URL in the system's default handler; the wizard itself
                         // then moves on to SetupCompleteView.
                         Process.Start(url);
                         ChangeStepStatus(StepStatus.Completed);
                         break;
-                    case BenefitSelectionResult.ClickedBoCZaldeNoSetUp:
+                    case BenefitSelectionResult.Autofulfill:
                         isSucessed = true;
                         // The return value is not used.
                         SetupInformationContainer.ServiceInfoManager.IsZALDENOWebviewLoginSupported();
-                        BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Ecopko;
+                        BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.ChargeService;
                         nextViewID = SubViewID.BOCBOLLinkView;
                         break;
-                    case BenefitSelectionResult.Error:
+                    case BenefitSelectionResult.Undefined:
                     default:
                         ChangeStepStatus(StepStatus.Failed);
                         DebugLog.WriteLog($"Failed Listen BenefitPage: {result}", DebugLog.LogTypeCritical);
@@ -102,8 +102,8 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     {
                         // The step start is logged only when the page will actually load, not when
                         // it is skipped.
-                        BplusServiceSetupLogInformation.Instance.OnSetupStepStart(BplusServiceSetupLogInformation.LogSetupStep.SupplyBenefitStep);
-                        BplusServiceSetupLogInformation.Instance.BenefitTypeResult = BplusServiceSetupLogInformation.BenefitType.BplusSubscrip;
+                        BplusServiceSetupLogInformation.Instance.OnSetupStepStart(BplusServiceSetupLogInformation.LogSetupStep.SupplyService);
+                        BplusServiceSetupLogInformation.Instance.BenefitTypeResult = BplusServiceSetupLogInformation.BenefitType.Multiple;
                         if (!isNeedRetry)
                         {
                             // On a retry, the token check is not repeated.
@@ -130,7 +130,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         internal async override Task WriteLogWithExit()
         {
             BplusServiceSetupLogInformation.Instance.SetZaldenoLoginCompleted(isSucessed);
-            BplusServiceSetupLogInformation.Instance.BenefitPageResult = isSucessed ? BplusServiceSetupLogInformation.ResultType.Sucess : BplusServiceSetupLogInformation.ResultType.Failed;
+            BplusServiceSetupLogInformation.Instance.BenefitPageResult = isSucessed ? BplusServiceSetupLogInformation.ResultType.Passed : BplusServiceSetupLogInformation.ResultType.NoEvent;
             if (nextViewID == SubViewID.SetupCompleteView)
             {
                 await BplusServiceSetupLogInformation.Instance.OnSetupCompleted(SetupInformationContainer.SelectedDeviceInfo, SetupInformationContainer?.SelectedProduct?.Product.Name ?? string.Empty);

@@ -79,27 +79,27 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         /// <summary>
         /// 右ボタン1のプロパティ Descendant側はここを編集
         /// </summary>
-        public override TransitionButtonDispObj RTrans1Button { get; } = new TransitionButtonDispObj(TransitionButtonDispObj.TransitionButtonType.Undefined, false, isVisible: false);
+        public override TransitionButtonDispObj RTrans1Button { get; } = new TransitionButtonDispObj(TransitionButtonDispObj.TransitionButtonType.Undefined, false, isEnabled: false);
 
         /// <summary>
         /// 右ボタン2のプロパティ Descendant側はここを編集
         /// </summary>
-        public override TransitionButtonDispObj RTrans2Button { get; } = new TransitionButtonDispObj(TransitionButtonDispObj.TransitionButtonType.Undefined, false, isVisible: false);
+        public override TransitionButtonDispObj RTrans2Button { get; } = new TransitionButtonDispObj(TransitionButtonDispObj.TransitionButtonType.Undefined, false, isEnabled: false);
 
         /// <summary>
         /// 右ボタン3のプロパティ Descendant側はここを編集
         /// </summary>
-        public override TransitionButtonDispObj RTrans3Button { get; } = new TransitionButtonDispObj(TransitionButtonDispObj.TransitionButtonType.Undefined, false, isVisible: false);
+        public override TransitionButtonDispObj RTrans3Button { get; } = new TransitionButtonDispObj(TransitionButtonDispObj.TransitionButtonType.Undefined, false, isEnabled: false);
 
         /// <summary>
         /// 左ボタン1のプロパティ Descendant側はここを編集
         /// </summary>
-        public override TransitionButtonDispObj LTrans1Button { get; } = new TransitionButtonDispObj(TransitionButtonDispObj.TransitionButtonType.Undefined, false, isVisible: false);
+        public override TransitionButtonDispObj LTrans1Button { get; } = new TransitionButtonDispObj(TransitionButtonDispObj.TransitionButtonType.Undefined, false, isEnabled: false);
 
         /// <summary>
         /// 左ボタン2のプロパティ Descendant側はここを編集
         /// </summary>
-        public override TransitionButtonDispObj LTrans2Button { get; } = new TransitionButtonDispObj(TransitionButtonDispObj.TransitionButtonType.Undefined, false, isVisible: false);
+        public override TransitionButtonDispObj LTrans2Button { get; } = new TransitionButtonDispObj(TransitionButtonDispObj.TransitionButtonType.Undefined, false, isEnabled: false);
 
         public virtual WebView2 WebViewPage { get; set; } = new WebView2();
 
@@ -129,7 +129,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 viewState = value;
                 if (viewState == ViewStateType.Next)
                 {
-                    SetupService.CancelListening();
+                    SetupService?.CancelListening();
 
                     if (DisplayTimeWathcer != null)
                     {
@@ -417,7 +417,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
         private void NewWindowRequested(object sender, CoreWebView2NewWindowRequestedEventArgs e)
         {
-            ServiceSetupLogInformation.Instance.OpenLearnMoreLink = ServiceSetupLogInformation.EventPattern.User;
+            ServiceSetupLogInformation.Instance.OpenLearnMoreLink = ServiceSetupLogInformation.EventPattern.Occurred;
             e.Handled = true;
             Process.Start(e.Uri);
         }
@@ -441,7 +441,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
             isNeedRetry = true;
             ViewState = ViewStateType.Waiting;
-            SetupService.CancelListening();
+            SetupService?.CancelListening();
             await Initialize();
         }
         internal bool firstTry = true;

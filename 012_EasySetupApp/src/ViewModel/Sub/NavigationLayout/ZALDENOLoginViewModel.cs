@@ -119,7 +119,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 return;
             }
 
-            ServiceSetupLogInformation.Instance.ZaldenoLoginDisplay = ServiceSetupLogInformation.DisplayType.Home;
+            ServiceSetupLogInformation.Instance.ZaldenoLoginDisplay = ServiceSetupLogInformation.DisplayType.Display;
             ServiceSetupLogInformation.Instance.ZaldenoLoginTime.StartTimeMeasure();
             OpenLoginPage();
         });
@@ -128,13 +128,13 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         {
             // Records that the user opened the login page by hand. WriteLogWithExit only
             // overwrites NotExecuted, so this value survives.
-            ServiceSetupLogInformation.Instance.ManualOpenLoginPage = ServiceSetupLogInformation.EventPattern.By;
+            ServiceSetupLogInformation.Instance.ManualOpenLoginPage = ServiceSetupLogInformation.EventPattern.Occurred;
             // The token is checked again first, because the user may have finished signing in
             // before pressing the button.
             bool isAlreadySignIn = await this.zaldenoSetupService.CheckExistAccountToken(true);
             if (isAlreadySignIn)
             {
-                await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Success);
+                await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Passed);
                 AlreadySignIn = isAlreadySignIn;
             }
             else
@@ -173,11 +173,11 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 this.zaldenoSetupService.CancelLogin();
 
                 nextViewID = SubViewID.SetupCompleteView;
-                await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Cancel);
+                await WriteLogWithExit(ServiceSetupLogInformation.ResultType.NoEvent);
             }
             else
             {
-                ServiceSetupLogInformation.Instance.ZaldenoLoginDisplay = ServiceSetupLogInformation.DisplayType.Cancellation;
+                ServiceSetupLogInformation.Instance.ZaldenoLoginDisplay = ServiceSetupLogInformation.DisplayType.CancelClose;
                 // The user chose No, so the wizard stays on this step. The log records that the
                 // cancel dialog was shown.
                 return TransitionActionType.Suspend;
@@ -205,7 +205,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(async () =>
                             {
-                                await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Success);
+                                await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Passed);
                                 // Closes the cancel dialog if it is still open, because the
                                 // sign-in finished while it was showing.
                                 this.dialogService?.Dismiss();
@@ -230,15 +230,15 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
 
             // NotExecuted means the user never pressed the sign-in button, so it is recorded as
             // No.
-            if (ServiceSetupLogInformation.Instance.ManualOpenLoginPage == ServiceSetupLogInformation.EventPattern.NotExecuted)
+            if (ServiceSetupLogInformation.Instance.ManualOpenLoginPage == ServiceSetupLogInformation.EventPattern.NoOpportunity)
             {
-                ServiceSetupLogInformation.Instance.ManualOpenLoginPage = ServiceSetupLogInformation.EventPattern.No;
+                ServiceSetupLogInformation.Instance.ManualOpenLoginPage = ServiceSetupLogInformation.EventPattern.NotOccurred;
             }
 
             ServiceSetupLogInformation.Instance.ZaldenoLoginResult = type;
             BplusServiceSetupLogInformation.Instance.SetZaldenoLoginCompleted(true);
 
-            if (type == ServiceSetupLogInformation.ResultType.Cancel)
+            if (type == ServiceSetupLogInformation.ResultType.NoEvent)
             {
                 // This overrides the true set just above, so a cancel reports the login as not
                 // completed.

@@ -62,6 +62,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 if (isSubViewModel && !string.IsNullOrEmpty(token))
                 {
                     this.nextViewID = SubViewID.BOCBOLLinkView;
+                    this.ViewState = ViewStateType.Next;
                     return;
                 }
                 else
@@ -75,7 +76,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             {
                 switch (result)
                 {
-                    case LoginResult.Success:
+                    case LoginResult.Login:
                         {
                             // The state is saved before showing Waiting during the token fetch,
                             // then restored before the final move to Next.
@@ -100,14 +101,14 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                             }
                         }
                         break;
-                    case LoginResult.FailedSetup:
+                    case LoginResult.Failed:
                     default:
                         {
                             ChangeStepStatus(StepStatus.Failed);
                             isNeedRetry = true;
                         }
                         break;
-                    case LoginResult.Canceled:
+                    case LoginResult.Cancel:
                         {
                             ChangeStepStatus(StepStatus.Failed);
                             isNeedRetry = true;
