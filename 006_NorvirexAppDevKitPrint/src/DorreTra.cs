@@ -6,14 +6,10 @@ using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 
 using Norvirex.AppDevKit.Common;
-using Norvirex.AppDevKit.Common.PrintSchema;
-using Norvirex.AppDevKit.Base;
-using Norvirex.AppDevKit.Model;
 
 
 using System;
 
-using Norvirex.AppDevKit.Base.WinDesktop;
 
 namespace Norvirex.AppDevKit.Print
 {

@@ -96,21 +96,4 @@ namespace Norvirex.AppDevKit.Print
         }
         #endregion
     }
-
-    /// <summary>
-    /// Starts as Success with an empty Detail. ErrorLocation stays null unless it is set.
-    /// </summary>
-    public class PrintServiceResult
-    {
-        public PrintState State { get; set; }
-        public string Detail { get; set; }
-        public StackTrace ErrorLocation { get; set; }
-
-        public PrintServiceResult()
-        {
-            State = PrintState.Success;
-            Detail = "";
-            ErrorLocation = null;
-        }
-    }
 }

@@ -27,7 +27,7 @@ namespace Norvirex.AppDevKit.Print
         {
         }
 
-        public virtual PrintTicket CurrentPrintTicket
+        public virtual System.Printing.PrintTicket CurrentPrintTicket
         {
             get
             {

@@ -2,7 +2,7 @@ using Norvirex.AppDevKit.Print;
 using Norvirex.Common;
 using Norvirex.Common.Device;
 using Norvirex.Common.DeviceControl;
-using Norvirex.Common.DeviceControl.BrOID;
+using static Norvirex.Common.DeviceControl.BrOID;
 using Norvirex.DataBuilder;
 using Norvirex.Environment;
 using Norvirex.IO;
@@ -47,7 +47,7 @@ namespace Norvirex.AppDevKit.Print
             // A device counts as virtual when either its interface or its category says so. A null
             // device gives false.
             return deviceInfo?.ConnectionInfo?.Interface == Common.ConnectionType.Virtual
-                || deviceInfo?.Category == Common.DeviceCategory.Virtual;
+                || deviceInfo?.Category == Common.DeviceCategory.Demonstration;
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Norvirex.AppDevKit.Print
         /// <returns>true: 遠隔デバイス</returns>
         public static bool IsRemoteDevice(Norvirex.AppDevKit.Common.DeviceInfo deviceInfo)
         {
-            return deviceInfo?.ConnectionInfo?.Interface == Common.ConnectionType.Remote;
+            return deviceInfo?.ConnectionInfo?.Interface == Common.ConnectionType.RemoteGCP;
         }
 
         /// <summary>

@@ -10,5 +10,6 @@ namespace Norvirex.AppDevKit.Common
         NFC         = 2,
         Bluetooth   = 3,
         RemoteGCP   = 4,
+        Virtual     = 5,
     }
 }

@@ -5,7 +5,7 @@ namespace Norvirex.Environment
     /// <summary>
     /// The platform services the library uses: file system and network clients.
     /// </summary>
-    public static class Current
+    public static partial class Current
     {
         public static BrFileSystem FileSystem { get; } = new BrFileSystem();
 
