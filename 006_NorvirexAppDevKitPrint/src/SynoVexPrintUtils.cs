@@ -1039,12 +1039,10 @@ namespace Norvirex.AppDevKit.Print
 
                     if (values.TryGetValue(supportOid, out var supportValue))
                     {
-                        if (Int32.TryParse(supportValue as string, out var supportPhoenixValue))
                         {
-                            // The device reports these flags as strings offset by 30, so "31"
-                            // means on. Any other number, or text that does not parse, leaves the
-                            // flag false.
-                            if (supportPhoenixValue - 30 == 1)
+                            // A flag is on when it reads 1 (PMLIntValue: an integer, or text
+                            // "31"); anything else leaves it false.
+                            if (PMLIntValue(supportValue) == 1)
                             {
                                 isPhoenixVersionValid = true;
                             }
@@ -1053,9 +1051,8 @@ namespace Norvirex.AppDevKit.Print
 
                     if (values.TryGetValue(enabledOid, out var enabledValue))
                     {
-                        if (Int32.TryParse(enabledValue as string, out var enabledPhoenixValue))
                         {
-                            if (enabledPhoenixValue - 30 == 1)
+                            if (PMLIntValue(enabledValue) == 1)
                             {
                                 isPhoenixCapabilityEnabled = true;
                             }
@@ -1064,17 +1061,15 @@ namespace Norvirex.AppDevKit.Print
 
                     if (values.TryGetValue(versionOid, out var versionValue))
                     {
-                        // The version uses the same offset of 30, so "33" gives version 3.
-                        // Int32.Parse throws on text that is not a number. The catch below then
-                        // returns the defaults for this value and for every value not yet read.
-                        phoenixVersion = Int32.Parse(versionValue as string) - 30;
+                        // The version reads the same way, so "33" gives version 3; an
+                        // unreadable value gives 0.
+                        phoenixVersion = PMLIntValue(versionValue) ?? 0;
                     }
 
                     if (values.TryGetValue(capabilityStatusOid, out var capabilityStatusValue))
                     {
-                        if (Int32.TryParse(capabilityStatusValue as string, out var capability))
                         {
-                            if (capability - 30 == 1)
+                            if (PMLIntValue(capabilityStatusValue) == 1)
                             {
                                 isPhoenixCapabilities2_20AuthEnabled = true;
                             }
@@ -1083,9 +1078,8 @@ namespace Norvirex.AppDevKit.Print
 
                     if (values.TryGetValue(capabilityStatusOid2, out var capabilityStatusValue2))
                     {
-                        if (Int32.TryParse(capabilityStatusValue2 as string, out var capability))
                         {
-                            if (capability - 30 == 1)
+                            if (PMLIntValue(capabilityStatusValue2) == 1)
                             {
                                 isPhoenixCapabilityScanDriverFreePath = true;
                             }
@@ -1664,12 +1658,15 @@ namespace Norvirex.AppDevKit.Print
                         if (acquired)
                         {
                             var len = 0;
-                            // WriteData may accept fewer bytes than requested, so the loop keeps
-                            // adding the returned counts until the whole request is counted. Each
-                            // call writes from offset 0, not from the running total.
+                            // WriteData may accept fewer bytes than requested, so the loop writes
+                            // the rest from the running total; an error (-1) ends the exchange.
                             do
                             {
-                                var l = con.WriteData(sendBuf, 0, sendBuf.Length);
+                                var l = con.WriteData(sendBuf, len, sendBuf.Length - len);
+                                if (l < 0)
+                                {
+                                    return result;
+                                }
                                 len += l;
                             } while (len < sendBuf.Length);
                             // The device gets one full timeout period (1000 ms) to prepare its
@@ -1785,6 +1782,15 @@ namespace Norvirex.AppDevKit.Print
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// A PML number: a SignedInteger reply as is, a String reply as its hex digits less 30
+        /// (the device sends digits as text, "31" for 1); null for anything else.
+        /// </summary>
+        public static int? PMLIntValue(object value)
+        {
+            return value is int i ? i : Int32.TryParse(value as string, out var s) ? s - 30 : (int?)null;
         }
 
         private const string EndLine = "\r\n";

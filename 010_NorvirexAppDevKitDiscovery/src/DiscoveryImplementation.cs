@@ -329,61 +329,53 @@ namespace Norvirex.AppDevKit.Discovery
                 {
                     throw new Exception("Can't get PML Value.");
                 }
-                // Every PML value is read as a string and offset by 30 before comparing with the
-                // enum value. A missing key leaves the flag false; a value that is not a string or
-                // not numeric makes TryParse yield 0, which becomes -30 and never matches.
+                // Every PML value is read as a number (PMLIntValue: an integer reply, or text digits
+                // offset by 30) before comparing with the enum value. A missing key or an
+                // unreadable value leaves the flag false.
                 if (items.TryGetValue(OidsForUpdateDeviceCapability.OidPhoenixSupportStr, out object? phoenixSupportStr))
                 {
-                    _ = int.TryParse(phoenixSupportStr as string, out int value);
-                    if (value - 30 == (int)OID_PhoenixSupport.Supported)
+                    if (SynoVexPrintUtils.PMLIntValue(phoenixSupportStr) == (int)OID_PhoenixSupport.Supported)
                     {
                         phoenixSupport = true;
                     }
                 }
                 if (items.TryGetValue(OidsForUpdateDeviceCapability.OidPhoenixVersionStr, out object? phoenixVersionStr))
                 {
-                    // Unlike the flags above, this uses int.Parse, so a non-numeric version value
-                    // throws FormatException out of the method; a missing key leaves the version
-                    // at 0.
-                    phoenixVersion = int.Parse(phoenixVersionStr as string) - 30;
+                    // A missing or unreadable version leaves it at 0.
+                    phoenixVersion = SynoVexPrintUtils.PMLIntValue(phoenixVersionStr) ?? 0;
                 }
 
                 if (items.TryGetValue(OidsForUpdateDeviceCapability.OidPhoenixCapabilityDeviceInfoStatusStr, out object? devInfoStatusStr))
                 {
-                    _ = int.TryParse(devInfoStatusStr as string, out int value);
-                    if (value - 30 == (int)OID_PhoenixCapabilityStatus.Supported)
+                    if (SynoVexPrintUtils.PMLIntValue(devInfoStatusStr) == (int)OID_PhoenixCapabilityStatus.Supported)
                     {
                         statusSupport = true;
                     }
                 }
                 if (items.TryGetValue(OidsForUpdateDeviceCapability.OidPhoenixCapabilityRemoteCopyStatusStr, out object? remoteCopyStatusStr))
                 {
-                    _ = int.TryParse(remoteCopyStatusStr as string, out int value);
-                    if (value - 30 == (int)OID_PhoenixCapabilityStatus.Supported)
+                    if (SynoVexPrintUtils.PMLIntValue(remoteCopyStatusStr) == (int)OID_PhoenixCapabilityStatus.Supported)
                     {
                         remoteCopySupport = true;
                     }
                 }
                 if (items.TryGetValue(OidsForUpdateDeviceCapability.OidPhoenixCapabilityMibSetViaPhoenixStatusStr, out object? mibSetViaPhoenixStatusStr))
                 {
-                    _ = int.TryParse(mibSetViaPhoenixStatusStr as string, out int value);
-                    if (value - 30 == (int)OID_PhoenixCapabilityStatus.Supported)
+                    if (SynoVexPrintUtils.PMLIntValue(mibSetViaPhoenixStatusStr) == (int)OID_PhoenixCapabilityStatus.Supported)
                     {
                         mibSetViaPhoenixSupport = true;
                     }
                 }
                 if (items.TryGetValue(OidsForUpdateDeviceCapability.OidPhoenixCapabilityFirmwareUpdateViaPhoenixStatusStr, out object? firmwareUpdateViaPhoenixStatusStr))
                 {
-                    _ = int.TryParse(firmwareUpdateViaPhoenixStatusStr as string, out int value);
-                    if (value - 30 == (int)OID_PhoenixCapabilityStatus.Supported)
+                    if (SynoVexPrintUtils.PMLIntValue(firmwareUpdateViaPhoenixStatusStr) == (int)OID_PhoenixCapabilityStatus.Supported)
                     {
                         firmwareUpdateViaPhoenixSupport = true;
                     }
                 }
                 if (items.TryGetValue(OidsForUpdateDeviceCapability.OidPhoenixCapabilityPjlViaPhoenixStatusStr, out object? pjlViaPhoenixStatusStr))
                 {
-                    _ = int.TryParse(pjlViaPhoenixStatusStr as string, out int value);
-                    if (value - 30 == (int)OID_PhoenixCapabilityStatus.Supported)
+                    if (SynoVexPrintUtils.PMLIntValue(pjlViaPhoenixStatusStr) == (int)OID_PhoenixCapabilityStatus.Supported)
                     {
                         pjlViaPhoenixSupport = true;
                     }
