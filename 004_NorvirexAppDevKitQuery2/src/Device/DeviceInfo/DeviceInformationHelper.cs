@@ -17,7 +17,7 @@ namespace Norvirex.AppDevKit.Query2.Device.DeviceInfo
             // Unknown maps to an all-Unknown entry and drops the suppliesMethod argument.
             if (self == SuppliesDetailedType.Unknown)
                 return new SuppliesBaseInformation(SuppliesType.Unknown, self, SuppliesMethodType.Unknown);
-            else if (self >= SuppliesDetailedType.YellowInkToner && self <= SuppliesDetailedType.BlackInkToner)
+            else if (self >= SuppliesDetailedType.BlackInkToner && self <= SuppliesDetailedType.YellowInkToner)
                 return new SuppliesBaseInformation(SuppliesType.Ink_Toner, self, suppliesMethod);
             else
                 return new SuppliesBaseInformation(SuppliesType.Paper, self, SuppliesMethodType.Unknown);

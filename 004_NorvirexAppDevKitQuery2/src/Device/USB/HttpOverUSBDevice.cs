@@ -38,7 +38,7 @@ using Norvirex.AppDevKit.Query2.Device.StatusInfo;
 using Norvirex.AppDevKit.Query2.LibraryInterface;
 using Norvirex.AppDevKit.Query2.StatusMessageResourceLib.StatusMessage;
 using Norvirex.Common.DeviceControl;
-using Norvirex.Common.DeviceControl.BrOID;
+using static Norvirex.Common.DeviceControl.BrOID;
 using Norvirex.Common.Util;
 using static Norvirex.Common.Util.RENTANIXLogger;
 

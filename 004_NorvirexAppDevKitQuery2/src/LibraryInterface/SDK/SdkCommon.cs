@@ -1,4 +1,3 @@
-using Norvirex.AppDevKit.Query2.Common.SupplyStatus;
 using Norvirex.AppDevKit.Query2.Device.DeviceInfo.Supply;
 
 namespace Norvirex.AppDevKit.Query2.LibraryInterface.SDK

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Norvirex.AppDevKit.Query2.Communication.Network.Snmp.MIB.BrOIDs;
 
 namespace Norvirex.AppDevKit.Query2.Communication.Command.Common.Message
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Norvirex.AppDevKit.Query2.Communication.USB.Connection.IF;
-using Norvirex.AppDevKit.Query2.Communication.Network.Connection.IF;
 
 namespace Norvirex.AppDevKit.Query2.Communication.Command.Common.Message
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Norvirex.AppDevKit.Query2.Communication.Common.Factory.Network;
-using Norvirex.AppDevKit.Query2.Communication.Network.Snmp.Net;
 using Norvirex.AppDevKit.Query2.Communication.Network.Connection.IF;
 using Norvirex.AppDevKit.Query2.Device.ScanCountInfo;
 using System.Threading;

@@ -2,9 +2,7 @@ using System.Threading.Tasks;
 using Norvirex.AppDevKit.Query2.Communication.Command.MIBCommand.StatusInformationMIB.BrInfoMaintenanceMIB;
 using Norvirex.AppDevKit.Query2.Communication.Common.Factory.Network;
 using Norvirex.AppDevKit.Query2.Communication.Network.Connection.IF;
-using Norvirex.AppDevKit.Query2.Communication.Network.Snmp.Net;
 using Norvirex.AppDevKit.Query2.Device.StatusInfo;
-using Norvirex.AppDevKit.Query2.LibraryInterface.ETC.StatusMessage;
 using Norvirex.AppDevKit.Query2.StatusMessageResourceLib.StatusMessage;
 using System.Threading;
 

@@ -31,7 +31,7 @@ namespace Norvirex.AppDevKit.Query2.Communication.Common.Parser.BrInfoMaintenanc
         {
             // Every type other than InkToner takes the scanner path, which needs both a remaining
             // block and a max block.
-            if (baseInfo.Type != SuppliesType.InkToner)
+            if (baseInfo.Type != SuppliesType.Ink_Toner)
             {
                 return GetSupplyStatusDocumentScanner(dataList, baseInfo);
             }
@@ -61,26 +61,26 @@ namespace Norvirex.AppDevKit.Query2.Communication.Common.Parser.BrInfoMaintenanc
                 var inkTonnerRemainCartridgeSubTankInfomation = GetInkTonnerRemainInformation(dataList, holder, isCartridge: false);
 
                 return new SimpleCartridgeStatus(
-                            suppliesBaseInfo: baseInfo,
+                            baseInfo: baseInfo,
                             statusType: statusType,
-                            remainingPerMax: remainingPerMax,
-                            remainingPer: remainingPer,
-                            cartridgeInformation: inkTonnerRemainCartridgeInfomation,
-                            subTankInformation: inkTonnerRemainCartridgeSubTankInfomation,
-                            lifePageStatusISO: lifePageStatusISO,
-                            lifePageStatusCoverage: lifePageStatusCoverage);
+                            maxNum: remainingPerMax,
+                            currentNum: remainingPer,
+                            cartridge: inkTonnerRemainCartridgeInfomation,
+                            tank: inkTonnerRemainCartridgeSubTankInfomation,
+                            isolifePageStatus: lifePageStatusISO,
+                            coveragelifePageStatus: lifePageStatusCoverage);
             }
 
             var drumLife       = GetBlockDataValue(dataList, holder.DrumLife);
             var singleDrumLife = GetBlockDataValue(dataList, holder.SingleDrumLife);
 
             return new InkTonnerSupplyStatus(
-                        suppliesBaseInfo: baseInfo,
+                        baseInfo: baseInfo,
                         statusType: statusType,
-                        remainingPerMax: remainingPerMax,
-                        remainingPer: remainingPer,
-                        lifePageStatusISO:      GetLifePageStatus(dataList, holder, baseInfo, isISO: true,  isEnableDisplyaLifePageCount: isEnableDisplyaLifePageCount),
-                        lifePageStatusCoverage: GetLifePageStatus(dataList, holder, baseInfo, isISO: false, isEnableDisplyaLifePageCount: isEnableDisplyaLifePageCount),
+                        maxNum: remainingPerMax,
+                        currentNum: remainingPer,
+                        isolifePageStatus:      GetLifePageStatus(dataList, holder, baseInfo, isISO: true,  isEnableDisplyaLifePageCount: isEnableDisplyaLifePageCount),
+                        coveragelifePageStatus: GetLifePageStatus(dataList, holder, baseInfo, isISO: false, isEnableDisplyaLifePageCount: isEnableDisplyaLifePageCount),
                         drumLife:       drumLife,
                         singleDrumLife: singleDrumLife);
         }
@@ -124,7 +124,7 @@ namespace Norvirex.AppDevKit.Query2.Communication.Common.Parser.BrInfoMaintenanc
             // A disabled life-page block still carries a count; the cleared enable flag is passed
             // on as the hardware-checked flag.
             var isCheckedHardwareDate = !lifepageBlockData.IsEnable;
-            return LifePageStatus.Create(lifePageMaxCount: lifepageMaxBlockData.Value.Value, lifePageCount: lifepageBlockData.Value.Value, isCheckedHardwareDate: isCheckedHardwareDate);
+            return LifePageStatus.Create(maxNum: lifepageMaxBlockData.Value.Value, currentNum: lifepageBlockData.Value.Value, isHyphenDisplayedInDevice: isCheckedHardwareDate);
         }
 
         static ISupplyStatus GetSupplyStatusInkToner_V1(IEnumerable<BrInfoMaintenaceBlockData> dataList, SuppliesBaseInformation baseInfo)
@@ -148,9 +148,7 @@ namespace Norvirex.AppDevKit.Query2.Communication.Common.Parser.BrInfoMaintenanc
             var remaining = GetSupplyStatusType(dataList, holder);
             var remainningPer = rawTankOfBlockData.Value.RawData[1];
 
-            // The argument order here is remaining then max, while the scanner path passes max
-            // then remaining.
-            return new InkTonnerSupplyStatus(baseInfo, remaining, remainningPer, remainningPerMax, null, null, -1, -1);
+            return new InkTonnerSupplyStatus(baseInfo, remaining, remainningPerMax, remainningPer, null, null, -1, -1);
         }
 
         static ISupplyStatus GetSupplyStatusDocumentScanner(IEnumerable<BrInfoMaintenaceBlockData> dataList, SuppliesBaseInformation baseInfo)
@@ -168,9 +166,9 @@ namespace Norvirex.AppDevKit.Query2.Communication.Common.Parser.BrInfoMaintenanc
 
             int remainingPerMax = maxRemaining.Value.Value;
             int remainingPer = remaining.Value.Value;
-            // Any count below the maximum reports LifeApproaches, so only a value at or above the
-            // maximum is Good.
-            SuppliesStatusType status = (remainingPer < remainingPerMax) ? SuppliesStatusType.LifeApproaches : SuppliesStatusType.Good;
+            // Any count below the maximum reports NearEmpty, so only a value at or above the
+            // maximum is Ready.
+            SuppliesStatusType status = (remainingPer < remainingPerMax) ? SuppliesStatusType.NearEmpty : SuppliesStatusType.Ready;
 
             return new InkTonnerSupplyStatus(baseInfo, status, remainingPerMax, remainingPer, null, null, -1, -1);
         }

@@ -1,5 +1,3 @@
-using Norvirex.AppDevKit.Query2.Communication.Command.Common.DataStructure;
-
 namespace Norvirex.AppDevKit.Query2.Communication.Network.Snmp.DeviceInfo
 {
     /// <summary>

@@ -6,26 +6,6 @@ using System.Text.RegularExpressions;
 
 namespace Norvirex.AppDevKit.Query2.ETC.OS.Win.Port
 {
-    public enum PortType
-    {
-        USB,
-        NET,
-        ETC
-    }
-
-    /// <summary>
-    /// Destination is where the data goes. It equals Name for USB and ETC ports, and holds a host
-    /// name or IP address for NET ports.
-    /// </summary>
-    public interface IPort
-    {
-        string Name { get; }
-
-        string Destination { get; }
-
-        PortType Type { get; }
-    }
-
 
     public abstract class CommomPort : IPort
     {
