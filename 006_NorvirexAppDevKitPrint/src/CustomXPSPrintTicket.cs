@@ -56,7 +56,7 @@ namespace Norvirex.AppDevKit.Print
         /// Returns null when neither MediaSize nor MediaType is set, so callers must handle having
         /// no custom ticket.
         /// </summary>
-        internal PrintTicket CreateTicket()
+        internal System.Printing.PrintTicket CreateTicket()
         {
             //Obtain PrintSchema Framework Print Ticket,
             //  to generate additional custom print properties
@@ -98,7 +98,7 @@ namespace Norvirex.AppDevKit.Print
                     // The stream has to be rewound to the start, or PrintTicket would read from
                     // the end and find no XML.
                     ms.Seek(0, SeekOrigin.Begin);
-                    return new PrintTicket(ms);
+                    return new System.Printing.PrintTicket(ms);
                 }
             }
             else

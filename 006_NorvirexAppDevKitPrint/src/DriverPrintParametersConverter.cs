@@ -139,34 +139,34 @@ namespace Norvirex.AppDevKit.Print
             bool result = true;
             if (!_rentanixCapabilities.DuplexSupport && job.PrintDuplex != Duplex.Simplex)
             {
-                validationDetail += string.Format("[PrintDuplex] : {0} is not supported. Check DuplexSupport on PrintCapabilities.", job.PrintDuplex) + Environment.NewLine;
+                validationDetail += string.Format("[PrintDuplex] : {0} is not supported. Check DuplexSupport on PrintCapabilities.", job.PrintDuplex) + System.Environment.NewLine;
                 result = false;
             }
             if (_rentanixCapabilities.MaxCopyCount < job.Copy)
             {
-                validationDetail += string.Format("[Copy] : {0} is over MaxCopyCount. Check MaxCopyCount on PrintCapabilities.", job.Copy) + Environment.NewLine;
+                validationDetail += string.Format("[Copy] : {0} is over MaxCopyCount. Check MaxCopyCount on PrintCapabilities.", job.Copy) + System.Environment.NewLine;
                 result = false;
             }
             // An empty Encodings list means no restriction. OutputBins is also allowed to be null,
             // which is how GetPrintCapabilities leaves it.
             if (_rentanixCapabilities.Encodings.Count > 0 && !_rentanixCapabilities.Encodings.Contains(job.Encoding))
             {
-                validationDetail += string.Format("[Encoding] : {0} is not supported. Check Encodings on PrintCapabilities.", job.Encoding) + Environment.NewLine;
+                validationDetail += string.Format("[Encoding] : {0} is not supported. Check Encodings on PrintCapabilities.", job.Encoding) + System.Environment.NewLine;
                 result = false;
             }
             if (_rentanixCapabilities.OutputBins != null && _rentanixCapabilities.OutputBins.Count > 0 && !_rentanixCapabilities.OutputBins.Contains(job.OutputBin))
             {
-                validationDetail += string.Format("[OutputBin] : {0} is not supported. Check OutputBins on PrintCapabilities.", job.OutputBin) + Environment.NewLine;
+                validationDetail += string.Format("[OutputBin] : {0} is not supported. Check OutputBins on PrintCapabilities.", job.OutputBin) + System.Environment.NewLine;
                 result = false;
             }
             if (!_rentanixCapabilities.EconoModeSupport && job.EconoMode)
             {
-                validationDetail += "[EconoMode] : Parameter is not supported. Check EconoModeSupport on PrintCapabilities." + Environment.NewLine;
+                validationDetail += "[EconoMode] : Parameter is not supported. Check EconoModeSupport on PrintCapabilities." + System.Environment.NewLine;
                 result = false;
             }
             if (!_rentanixCapabilities.CopyPrintSupport && job.DefaultTicket.CopyPrint)
             {
-                validationDetail += "[CopyPrint] : Parameter is not supported. Check CopyPrintSupport on PrintCapabilities." + Environment.NewLine;
+                validationDetail += "[CopyPrint] : Parameter is not supported. Check CopyPrintSupport on PrintCapabilities." + System.Environment.NewLine;
                 result = false;
             }
 
@@ -187,31 +187,31 @@ namespace Norvirex.AppDevKit.Print
             if (_rentanixCapabilities.MediaSizes.Count > 0 &&
                 (!_rentanixCapabilities.MediaSizes.Contains(rentanixTicket.PagePaper.SizeType) || GetCustomXPSMediaSize(rentanixTicket.PagePaper.SizeType, rentanixTicket.PagePaper.Borderless) == null))
             {
-                validationDetail += string.Format("[PagePaper.SizeType] : {0} is not supported. Check MediaSizes on PrintCapabilities", rentanixTicket.PagePaper.SizeType) + Environment.NewLine;
+                validationDetail += string.Format("[PagePaper.SizeType] : {0} is not supported. Check MediaSizes on PrintCapabilities", rentanixTicket.PagePaper.SizeType) + System.Environment.NewLine;
                 result = false;
             }
             if (_rentanixCapabilities.MediaTypes.Count > 0 && !_rentanixCapabilities.MediaTypes.Contains(rentanixTicket.MediaType))
             {
-                validationDetail += string.Format("[MediaType] : {0} is not supported. Check MediaTypes on PrintCapabilities.", rentanixTicket.MediaType) + Environment.NewLine;
+                validationDetail += string.Format("[MediaType] : {0} is not supported. Check MediaTypes on PrintCapabilities.", rentanixTicket.MediaType) + System.Environment.NewLine;
                 result = false;
             }
             if (_rentanixCapabilities.Colors.Count > 0 && !_rentanixCapabilities.Colors.Contains(rentanixTicket.Color))
             {
-                validationDetail += string.Format("[Color] : {0} is not supported. Check Colors on PrintCapabilities.", rentanixTicket.Color) + Environment.NewLine;
+                validationDetail += string.Format("[Color] : {0} is not supported. Check Colors on PrintCapabilities.", rentanixTicket.Color) + System.Environment.NewLine;
                 result = false;
             }
             // Only dpi is compared. The Resolutions list is never empty, because the converter
             // falls back to 600x600.
             if (!IsResolutionContained(_rentanixCapabilities.Resolutions, rentanixTicket.PageInputResolution))
             {
-                validationDetail += string.Format("[PageInputResolution] : {0} is not supported. Check Resolutions on PrintCapabilities.", rentanixTicket.PageInputResolution) + Environment.NewLine;
+                validationDetail += string.Format("[PageInputResolution] : {0} is not supported. Check Resolutions on PrintCapabilities.", rentanixTicket.PageInputResolution) + System.Environment.NewLine;
                 result = false;
             }
             // Auto always passes, since trays map only AutoTray and ManualTray and an Auto request
             // is not expected in that list.
-            if (rentanixTicket.Tray != PrintInputTray.Auto && _rentanixCapabilities.Trays.Count > 0 && !_rentanixCapabilities.Trays.Contains(rentanixTicket.Tray))
+            if (rentanixTicket.Tray != PrintInputTray.AutoTray && _rentanixCapabilities.Trays.Count > 0 && !_rentanixCapabilities.Trays.Contains(rentanixTicket.Tray))
             {
-                validationDetail += string.Format("[Tray] : {0} is not supported. Check Trays on PrintCapabilities.", rentanixTicket.Tray) + Environment.NewLine;
+                validationDetail += string.Format("[Tray] : {0} is not supported. Check Trays on PrintCapabilities.", rentanixTicket.Tray) + System.Environment.NewLine;
                 result = false;
             }
             // Draft is accepted whenever Eco is among the supported qualities, even if Draft
@@ -225,29 +225,29 @@ namespace Norvirex.AppDevKit.Print
             }
             else if (_rentanixCapabilities.PageOutputQualities.Count > 0 && !_rentanixCapabilities.PageOutputQualities.Contains(rentanixTicket.PageOutputQuality))
             {
-                validationDetail += string.Format("[PageOutputQuality] : {0} is not supported. Check PageOutputQualities on PrintCapabilities.", rentanixTicket.PageOutputQuality) + Environment.NewLine;
+                validationDetail += string.Format("[PageOutputQuality] : {0} is not supported. Check PageOutputQualities on PrintCapabilities.", rentanixTicket.PageOutputQuality) + System.Environment.NewLine;
                 result = false;
             }
             // Scaling, layouts and layout directions have no empty-list exemption. An empty list
             // rejects every value.
             if (!this._rentanixCapabilities.ScalingTypes.Contains(rentanixTicket.PageScale.ScalingType))
             {
-                validationDetail += string.Format("[PageScale.ScalingType] : {0} is not supported. Check ScalingTypes on PrintCapabilities.", rentanixTicket.PageScale.ScalingType) + Environment.NewLine;
+                validationDetail += string.Format("[PageScale.ScalingType] : {0} is not supported. Check ScalingTypes on PrintCapabilities.", rentanixTicket.PageScale.ScalingType) + System.Environment.NewLine;
                 result = false;
             }
             if (!_rentanixCapabilities.Layouts.Contains(rentanixTicket.Layout))
             {
-                validationDetail += string.Format("[Layout] : {0} is not supported. Check Layouts on PrintCapabilities.", rentanixTicket.Layout) + Environment.NewLine;
+                validationDetail += string.Format("[Layout] : {0} is not supported. Check Layouts on PrintCapabilities.", rentanixTicket.Layout) + System.Environment.NewLine;
                 result = false;
             }
             if (!_rentanixCapabilities.LayoutDirections.Contains(rentanixTicket.LayoutDirection))
             {
-                validationDetail += string.Format("[LayoutDirection] : {0} is not supported. Check LayoutDirections on PrintCapabilities.", rentanixTicket.LayoutDirection) + Environment.NewLine;
+                validationDetail += string.Format("[LayoutDirection] : {0} is not supported. Check LayoutDirections on PrintCapabilities.", rentanixTicket.LayoutDirection) + System.Environment.NewLine;
                 result = false;
             }
             if (!_rentanixCapabilities.CopyPrintSupport && rentanixTicket.CopyPrint)
             {
-                validationDetail += "[CopyPrint] : CopyPrint is not supported. Check CopyPrintSupport on PrintCapabilities." + Environment.NewLine;
+                validationDetail += "[CopyPrint] : CopyPrint is not supported. Check CopyPrintSupport on PrintCapabilities." + System.Environment.NewLine;
                 result = false;
             }
             return result;

@@ -57,7 +57,7 @@ namespace Norvirex.AppDevKit.Print {
             }
         }
         
-        public virtual PrintTicket DefaultPrintTicket {
+        public virtual System.Printing.PrintTicket DefaultPrintTicket {
             get {
                 if (_queue == null) throw new InvalidOperationException();
                 return _queue.DefaultPrintTicket;
@@ -80,7 +80,7 @@ namespace Norvirex.AppDevKit.Print {
             }
         }
 
-        public virtual RENTANIXValidationResult MergeAndValidatePrintTicket(PrintTicket basePrintTicket, PrintTicket deltaPrintTicket) {
+        public virtual RENTANIXValidationResult MergeAndValidatePrintTicket(System.Printing.PrintTicket basePrintTicket, System.Printing.PrintTicket deltaPrintTicket) {
             if (_queue == null) throw new InvalidOperationException();
             return (RENTANIXValidationResult)_queue.MergeAndValidatePrintTicket(basePrintTicket, deltaPrintTicket);
         }
@@ -92,12 +92,12 @@ namespace Norvirex.AppDevKit.Print {
             return (RENTANIXXpsDocumentWriter)PrintQueue.CreateXpsDocumentWriter(_queue);
         }
 
-        public virtual PrintCapabilities GetPrintCapabilities(PrintTicket printTicket) {
+        public virtual System.Printing.PrintCapabilities GetPrintCapabilities(System.Printing.PrintTicket printTicket) {
             if (_queue == null) throw new InvalidOperationException();
             return _queue.GetPrintCapabilities(printTicket);
         }
 
-        public virtual MemoryStream GetPrintCapabilitiesAsXml(PrintTicket printTicket) {
+        public virtual MemoryStream GetPrintCapabilitiesAsXml(System.Printing.PrintTicket printTicket) {
             if (_queue == null) throw new InvalidOperationException();
             return _queue.GetPrintCapabilitiesAsXml(printTicket);
         }
@@ -108,7 +108,7 @@ namespace Norvirex.AppDevKit.Print {
         /// </summary>
         public virtual PrintSystemJobInfo GetJobInfo(string jobName) {
             if (_queue == null) throw new InvalidOperationException();
-            PrintSystemJobInfoCollection jobCollection = _queue.GetPrintJobInfoCollection();
+            PrintJobInfoCollection jobCollection = _queue.GetPrintJobInfoCollection();
             
             foreach (PrintSystemJobInfo info in jobCollection) {
                 if (info != null) {
@@ -205,7 +205,7 @@ namespace Norvirex.AppDevKit.Print {
         protected RENTANIXSerializerWriterCollator() {
         }
 
-        public virtual void Write(Visual visual, PrintTicket printTicket) {
+        public virtual void Write(Visual visual, System.Printing.PrintTicket printTicket) {
             if (_collator == null) throw new InvalidOperationException();
             _collator.Write(visual, printTicket);
         }
@@ -242,7 +242,7 @@ namespace Norvirex.AppDevKit.Print {
         /// A subclass instance built through the protected constructor holds a default
         /// ValidationResult, so this returns whatever that default holds.
         /// </summary>
-        public virtual PrintTicket ValidatedPrintTicket {
+        public virtual System.Printing.PrintTicket ValidatedPrintTicket {
             get {
                 return _result.ValidatedPrintTicket;
             }
@@ -271,7 +271,7 @@ namespace Norvirex.AppDevKit.Print {
         protected RENTANIXXpsDocumentWriter() {
         }
         
-        public virtual RENTANIXSerializerWriterCollator CreateVisualsCollator(PrintTicket jobTicket, PrintTicket documentTicket) {
+        public virtual RENTANIXSerializerWriterCollator CreateVisualsCollator(System.Printing.PrintTicket jobTicket, System.Printing.PrintTicket documentTicket) {
             if (_writer == null) throw new InvalidOperationException();
             return (RENTANIXSerializerWriterCollator)_writer.CreateVisualsCollator(jobTicket, documentTicket);
         }

@@ -15,13 +15,9 @@ using System.Windows.Xps.Serialization;
 
 using System.Windows.Threading;
 
-using Norvirex.AppDevKit.Base;
-using Norvirex.AppDevKit.Base.WinDesktop;
 using Norvirex.AppDevKit.Common;
 
-using Norvirex.AppDevKit.Model;
 
-using Norvirex.AppDevKit.Common.PrintSchema;
 
 
 
