@@ -74,8 +74,8 @@ namespace Norvirex.AppDevKit.Print
             MediaSizes = new List<MediaSize> { MediaSize.Letter, MediaSize.A4 };
             // Max and Min custom sizes are equal by default, so the custom range allows just one
             // size.
-            MaxCustomMediaSize = new RectSize() { Width = 8500, Height = 11000, Unit = MeasurementUnit.Micrometer };
-            MinCustomMediaSize = new RectSize() { Width = 8500, Height = 11000, Unit = MeasurementUnit.Micrometer };
+            MaxCustomMediaSize = new RectSize() { Width = 8500, Height = 11000, Unit = MeasurementUnit.MilliInch };
+            MinCustomMediaSize = new RectSize() { Width = 8500, Height = 11000, Unit = MeasurementUnit.MilliInch };
             MediaTypes = new List<PrintMediaType> { PrintMediaType.PlainPaper };
             Trays = new List<PrintInputTray> { PrintInputTray.DefaultTray };
             OutputBins = new List<PrintOutputBin>() { PrintOutputBin.AutoSelect };

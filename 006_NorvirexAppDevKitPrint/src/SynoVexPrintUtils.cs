@@ -1283,20 +1283,20 @@ namespace Norvirex.AppDevKit.Print
             {
                 if (capabilities.MediaSizes.Contains(MediaSize.A3))
                 {
-                    capabilities.MaxCustomMediaSize = new RectSize { Width = 11690, Height = 16540, Unit = MeasurementUnit.Micrometer };
+                    capabilities.MaxCustomMediaSize = new RectSize { Width = 11690, Height = 16540, Unit = MeasurementUnit.MilliInch };
                 }
                 else
                 {
-                    capabilities.MaxCustomMediaSize = new RectSize { Width = 8500, Height = 11000, Unit = MeasurementUnit.Micrometer };
+                    capabilities.MaxCustomMediaSize = new RectSize { Width = 8500, Height = 11000, Unit = MeasurementUnit.MilliInch };
                 }
 
                 if (capabilities.MediaSizes.Contains(MediaSize.Photo_L))
                 {
-                    capabilities.MaxCustomMediaSize = new RectSize { Width = 3500, Height = 5000, Unit = MeasurementUnit.Micrometer };
+                    capabilities.MinCustomMediaSize = new RectSize { Width = 3500, Height = 5000, Unit = MeasurementUnit.MilliInch };
                 }
                 else
                 {
-                    capabilities.MaxCustomMediaSize = new RectSize { Width = 4130, Height = 5830, Unit = MeasurementUnit.Micrometer };
+                    capabilities.MinCustomMediaSize = new RectSize { Width = 4130, Height = 5830, Unit = MeasurementUnit.MilliInch };
                 }
             }
             else
