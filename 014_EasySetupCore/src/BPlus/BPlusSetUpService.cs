@@ -1,6 +1,7 @@
 using TorvoVia.ZALDENO;
 using TorvoVia.ZALDENO.WebCallback;
 using TorvoVia.Data;
+using TorvoVia.SSS;
 using EasySetup.Core.ZALDENO;
 using EasySetup.Core.DeviceSearching;
 using EasySetup.Core.Log;
@@ -51,7 +52,7 @@ namespace EasySetup.Core.BPlus
             webPageListenService = bpulsEnrollService;
             bpulsEnrollService.Initialize(state =>
             {
-                DebugLog.WriteLog($"Enroll state:{state}");
+                DebugLog.WriteLog($"Enroll state:{state}", DebugLog.LogTypeDebug);
                 switch (state)
                 {
                     case BplusEnrollState.NotEnroll:
@@ -63,7 +64,7 @@ namespace EasySetup.Core.BPlus
                     case BplusEnrollState.AlreadyEnrolled:
                         callback.Invoke(BplusEnrollResult.AlreadyEnrolled);
                         break;
-                    case BplusEnrollState.BOCBOLLinkOnly:
+                    case BplusEnrollState.OnlyBOCBOLLink:
                         callback.Invoke(BplusEnrollResult.BOCBOLLinkOnly);
                         break;
                     // Unlike the other page methods, an unrecognised enroll state here is reported
@@ -111,10 +112,10 @@ namespace EasySetup.Core.BPlus
                     case BpssApiState.Success:
                         callback.Invoke(BpssApiResult.Success);
                         break;
-                    case BpssApiState.InvalidResponse_Success:
+                    case BpssApiState.Failed_InvalidResponse_Success:
                         callback.Invoke(BpssApiResult.Failed_InvalidResponse_Success);
                         break;
-                    case BpssApiState.NotSuccess:
+                    case BpssApiState.Failed_NotSuccess:
                         callback.Invoke(BpssApiResult.Failed_NotSuccess);
                         break;
                     case BpssApiState.Failed_Listening:
@@ -156,7 +157,7 @@ namespace EasySetup.Core.BPlus
                     case BenefitSelectionState.Failed_Listening:
                         callback.Invoke(BenefitSelectionResult.Failed_Listening);
                         break;
-                    case BenefitSelectionState.Failed_InvalidResponse:
+                    case BenefitSelectionState.Failed_InvalidResponse_Selection:
                         callback.Invoke(BenefitSelectionResult.Failed_InvalidResponse_Selection);
                         break;
                     case BenefitSelectionState.Failed_Selection_Null:
@@ -278,7 +279,7 @@ namespace EasySetup.Core.BPlus
                     case SubscriptionBenefitState.Failed_Listening:
                         callback.Invoke(SubscriptionBenefitResult.Failed_Listening);
                         break;
-                    case SubscriptionBenefitState.Failed_InvalidResponse:
+                    case SubscriptionBenefitState.Failed_InvalidResponse_Enroll:
                         callback.Invoke(SubscriptionBenefitResult.Failed_InvalidResponse_Enroll);
                         break;
                     case SubscriptionBenefitState.Failed_Enroll_Null:
@@ -336,11 +337,11 @@ namespace EasySetup.Core.BPlus
                 // example "model=X&language=fr". The default shop takes only "q=X".
                 queryParam = $"model={modelName}";
                 queryParam += "&language=" + AppLangService.GetResourceID(langID).Substring(0, 2);
-                url = shenlongConfig.Equals(Config.serverQA) ? shopUrlCAForQa : shopUrlCAForProd;
+                url = shenlongConfig.Equals(Config.Qas) ? shopUrlCAForQa : shopUrlCAForProd;
             }
             else
             {
-                url = shenlongConfig.Equals(Config.serverQA) ? shopUrlForQa : shopUrlForProd;
+                url = shenlongConfig.Equals(Config.Qas) ? shopUrlForQa : shopUrlForProd;
             }
 
             // The whole string is escaped after it is joined. Characters such as spaces in the
@@ -357,13 +358,13 @@ namespace EasySetup.Core.BPlus
             List<ServiceType> services = deviceInfo.ServicesList;
             if (services == null)
             {
-                DebugLog.WriteLog($"services.Contains({checkService}):false serviceList == null ");
+                DebugLog.WriteLog($"services.Contains({checkService}):false serviceList == null ", DebugLog.LogTypeDebug);
                 return false;
             }
 
             if (services.Contains(checkService))
             {
-                DebugLog.WriteLog($"services.Contains({checkService}):true");
+                DebugLog.WriteLog($"services.Contains({checkService}):true", DebugLog.LogTypeDebug);
                 return true;
             }
 
@@ -426,10 +427,10 @@ namespace EasySetup.Core.BPlus
                 {
                     case PrinterType.Ink_or_Cobra:
                     case PrinterType.Ink_Printer:
-                        category = TorvoVia.ZALDENO.ReplaceCountInfo.DeviceCategory.InkPrinter;
+                        category = TorvoVia.ZALDENO.ReplaceCountInfo.DeviceCategory.Ink;
                         break;
                     case PrinterType.Laser_Printer:
-                        category = TorvoVia.ZALDENO.ReplaceCountInfo.DeviceCategory.LaserPrinter;
+                        category = TorvoVia.ZALDENO.ReplaceCountInfo.DeviceCategory.Laser;
                         break;
                     default:
                         break;
@@ -439,7 +440,7 @@ namespace EasySetup.Core.BPlus
             // A device without an IC chip is always reported as NoICChip_Compatible. This
             // overrides every category chosen above, including Tank, but the colour type and
             // counts are kept.
-            ReplaceCountInfo replaceCountInfo = new ReplaceCountInfo(isNoICChip ? DeviceCategory.NoICChip_Compatible : category, colorType, replaceCountBlack, replaceCountCyan, replaceCountMagenta, replaceCountYellow);
+            ReplaceCountInfo replaceCountInfo = new ReplaceCountInfo(isNoICChip ? DeviceCategory.NoICChip : category, colorType, replaceCountBlack, replaceCountCyan, replaceCountMagenta, replaceCountYellow);
 
             // The values are read back from the built object rather than the locals, so the log
             // shows what the constructor actually stored.
@@ -450,7 +451,7 @@ namespace EasySetup.Core.BPlus
             debugMsg += $"ReplaceCountInfo.ReplaceCountMagenta: {replaceCountInfo.ReplaceCountMagenta}\n";
             debugMsg += $"ReplaceCountInfo.ReplaceCountYellow: {replaceCountInfo.ReplaceCountYellow}\n";
             debugMsg += "############ GetReplaceCountInfo End ############\n";
-            DebugLog.WriteLog(debugMsg);
+            DebugLog.WriteLog(debugMsg, DebugLog.LogTypeDebug);
             return replaceCountInfo;
         }
 

@@ -217,11 +217,11 @@ namespace EasySetup.Core.DeviceSearching
             {
                 if (ModelName.StartsWith("Rendatix", StringComparison.OrdinalIgnoreCase))
                 {
-                    // Strips the first eight characters, the length of "Rendatix" plus one
+                    // Strips the first nine characters, the length of "Rendatix" plus one
                     // separator; e.g. "Rendatix XYZ-100" becomes "XYZ-100". A model name that is
-                    // exactly "Rendatix" makes Remove throw because fewer than eight characters
+                    // exactly "Rendatix" makes Remove throw because fewer than nine characters
                     // remain.
-                    return ModelName.Remove(0, 8);
+                    return ModelName.Remove(0, 9);
                 }
                 return ModelName;
             }

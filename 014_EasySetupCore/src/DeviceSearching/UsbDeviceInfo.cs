@@ -84,7 +84,7 @@ namespace EasySetup.Core.DeviceSearching
         /// <summary>
         /// 会社名
         /// </summary>
-        public static readonly string COMPANY_NAME = "Contoso";
+        public static readonly string COMPANY_NAME = "Rendatix";
         /// <summary>
         /// USBプレフィックス
         /// </summary>

@@ -2,7 +2,7 @@ namespace EasySetup.Core.MIB
 {
     /// <summary>
     /// Zero is Offline, so a default value reads as Offline; Unknown is -1, after the positive
-    /// values 0 through 7.
+    /// values 0 through 8.
     /// </summary>
     public enum SuppliesStatusType
     {
@@ -46,6 +46,11 @@ namespace EasySetup.Core.MIB
         /// カートリッジなし・故障
         /// </summary>
         CartridgeError = 7,
+
+        /// <summary>
+        /// ICチップ未装着
+        /// </summary>
+        ICChipNotInserted = 8,
 
         /// <summary>
         /// 状態不明

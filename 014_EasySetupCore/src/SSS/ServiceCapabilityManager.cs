@@ -18,10 +18,10 @@ namespace EasySetup.Core.SSS
         // factory to create BPlusSetUpService (default: production implementation)
         private readonly Func<FoundDeviceInfo, ServiceCapability, IBPlusSetUpService> _bplusFactory;
         /// <summary>
-        /// The trailing space is part of the prefix, so "Fabrikam X" matches but "FabrikamX" gets
+        /// The trailing space is part of the prefix, so "Rendatix X" matches but "RendatixX" gets
         /// the prefix added again.
         /// </summary>
-        private readonly string companyName = "Fabrikam ";
+        private readonly string companyName = "Rendatix ";
         /// <summary>
         /// Compared with Environment.OSVersion major only; on .NET Framework the reported version
         /// depends on the application manifest.
@@ -180,7 +180,7 @@ namespace EasySetup.Core.SSS
                 return false;
             }
 
-            if (deviceInfo.PanelTypes is UiAttribute.LCDTypes.None)
+            if (deviceInfo.PanelTypes is PanelTypes.Undefined)
             {
                 DebugLog.WriteLog($"[ShouldServiceSetup] Cannot get the panel type of the device.", DebugLog.LogTypeDebug);
                 return false;

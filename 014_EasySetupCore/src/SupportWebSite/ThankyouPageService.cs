@@ -1,6 +1,5 @@
 using EasySetup.Core.BidServer;
 using EasySetup.Core.DeviceSearching;
-using EasySetup.Core.Resource;
 
 namespace EasySetup.Core.SupportWebSite
 {

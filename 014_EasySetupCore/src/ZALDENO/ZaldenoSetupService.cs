@@ -244,7 +244,7 @@ namespace EasySetup.Core.ZALDENO
             {
                 switch (state)
                 {
-                    case LoginState.Success:
+                    case LoginState.Login:
 
                         callback.Invoke(LoginResult.Login);
                         break;
@@ -287,8 +287,8 @@ namespace EasySetup.Core.ZALDENO
             zaldenoLoginService.Initialize((state) => {
                 switch (state)
                 {
-                    case OAuthState.StateIsValid: callback.Invoke(OAuthResult.Success); break;
-                    case OAuthState.AccessTokenFailure: DebugLog.WriteLog($"OAuth Failed : {state}", DebugLog.LogTypeCritical); break;
+                    case OAuthState.Success: callback.Invoke(OAuthResult.Success); break;
+                    case OAuthState.Failed_CannotGetAccessToken: DebugLog.WriteLog($"OAuth Failed : {state}", DebugLog.LogTypeCritical); break;
                     default: DebugLog.WriteLog($"OAuth Failed : {state}", DebugLog.LogTypeCritical); break;
                 }
             });
@@ -365,7 +365,7 @@ namespace EasySetup.Core.ZALDENO
                 await ServiceSetupLogInformation.Instance.WriteErrorLog(deviceException.ErrorCode.ConvertToString(), deviceInfo);
             }
 
-            if (deviceLinkStatus == DeviceLinkStatusResponse.DeviceLinkStatus.Link)
+            if (deviceLinkStatus == DeviceLinkStatusResponse.DeviceLinkStatus.Linked)
             {
                 return true;
             }
@@ -453,13 +453,13 @@ namespace EasySetup.Core.ZALDENO
 
             switch (linkUser)
             {
-                case DeviceLinkStatusResponse.LinkUser.Me: return LinkStatus.me;
-                case DeviceLinkStatusResponse.LinkUser.Another: return LinkStatus.another;
-                case DeviceLinkStatusResponse.LinkUser.None: return LinkStatus.NoLinked;
+                case DeviceLinkStatusResponse.LinkUser.me: return LinkStatus.me;
+                case DeviceLinkStatusResponse.LinkUser.another: return LinkStatus.another;
+                case DeviceLinkStatusResponse.LinkUser.none: return LinkStatus.NoLinked;
                 // With an unrecognised user value, anything other than NoLink is treated as linked
                 // to this account.
                 default:
-                    if (linkStatus == DeviceLinkStatusResponse.DeviceLinkStatus.NoLink) return LinkStatus.NoLinked;
+                    if (linkStatus == DeviceLinkStatusResponse.DeviceLinkStatus.NotLinked) return LinkStatus.NoLinked;
                     return LinkStatus.me;
             }
         }
