@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using EasySetup.Core;
+using EasySetup.Core.CooperationSystem;
+using EasySetup.Core.DeviceSearching;
+using EasySetup.Core.MIB;
+using VendorWebServer;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// 014's setup-guidance job as the wizard's InitialSetupGuidance dialog calls it, after
+    /// ApplicationService.Instance.Initialize, against the vendor web stand-in on a free loopback port.
+    /// </summary>
+    [Collection("Core settings")]
+    public class CoreGuidanceTests : IDisposable
+    {
+        private static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(ApplicationService).Assembly.Location), "settings.json");
+        private readonly string shippedSettings = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.json"));
+        private readonly WebServer server;
+
+        public CoreGuidanceTests()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "data", "core", "web"))) dir = dir.Parent;
+            server = new WebServer(FreePort(), Path.Combine(dir.FullName, "data", "core", "web"));
+            server.Start();
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            File.WriteAllText(SettingsPath, shippedSettings);
+            ApplicationService.Instance.Initialize(false);
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static void Start(string serverUrl)
+        {
+            File.WriteAllText(SettingsPath, @"{
+  ""DebugInformation"": {
+    ""EnvironmentInfoOverwrite"": { ""CountryCode"": ""us"", ""LanguageCode"": ""en"", ""OSCode"": ""W10_0_x64"" },
+    ""ServerInformation"": { ""ServerUrlOverwrite"": """ + serverUrl + @""" } }
+}");
+            ApplicationService.Instance.Initialize(false);
+        }
+
+        private static FoundDeviceInfo Device() =>
+            new FoundDeviceInfo("Rendatix XYZ-100", "BRN001", "127.0.0.1", "E7X001", "00:11:22:33:44:55", "", 0, 0, ConnectionTypes.Network)
+            {
+                DeviceSetupGuideCapability = new DeviceSetupGuideCapability(InstallPanelType.Led, true, false, CTGShakeType.BK, true),
+            };
+
+        [Fact]
+        public async Task GuidanceUrl_IsTheManualUrlTheServerGivesForTheDeviceAndItsCapability()
+        {
+            Start(server.ServerUrl + "/");
+            var result = await new DeviceSetupGuidanceRequestService().GetGuidanceUrl(Device());
+
+            Assert.Equal(DeviceSetupGuidanceRequestError.None, result.Error);
+            Assert.Equal(server.ServerUrl + "/manual.vendor.example/xyz100/setup.html", result.SetupGuidanceUrl);
+            Assert.Contains("GET /update.vendor.example/device/redirect.aspx?country=us&lang=en&device=XYZ-100&redirecttype=8&panel=led&fax=y&cordless_phone=n&shake=bk&scan=y", server.Requests);
+        }
+
+        [Fact]
+        public async Task GuidanceUrl_UnreachableServerIsAServerConnectionFailure()
+        {
+            Start("http://127.0.0.1:" + FreePort() + "/");
+            var result = await new DeviceSetupGuidanceRequestService().GetGuidanceUrl(Device());
+
+            Assert.Equal(DeviceSetupGuidanceRequestError.ServerConnectionFailure, result.Error);
+            Assert.Null(result.SetupGuidanceUrl);
+        }
+    }
+}
