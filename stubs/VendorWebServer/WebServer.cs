@@ -4,7 +4,8 @@
 // (<data>/<host>/<path>); when that path is a folder, the file whose name lists query pairs
 // ("redirecttype=7.xml", "country=zz&redirecttype=7.xml") that all appear in the request answers,
 // the one with the most pairs winning. In text files "{ServerUrl}" stands for this server's own
-// base address. Anything else gets 404.
+// base address. Anything else gets 404. Any method is answered the same way; request bodies (the
+// consent record's POST) are kept with the request line.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -22,7 +23,7 @@ namespace VendorWebServer
 
         public string ServerUrl { get; }
 
-        /// <summary>Every request received, as "GET /path?query".</summary>
+        /// <summary>Every request received, as "GET /path?query" (a body follows after a space).</summary>
         public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
         public WebServer(int port, string dataDirectory)
@@ -64,6 +65,13 @@ namespace VendorWebServer
         {
             var request = context.Request;
             var line = request.HttpMethod + " " + request.Url.PathAndQuery;
+            if (request.HasEntityBody)
+            {
+                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                {
+                    line += " " + reader.ReadToEnd();
+                }
+            }
             Requests.Enqueue(line);
             Console.WriteLine(line);
 

@@ -21,7 +21,7 @@ namespace EasySetup.Core.ConsentManagement
 
         public TransferPermitCheckerService()
         {
-            ServerUrl = ConsentManagementSettingService.Instance.TransferPermitCheckerServerURL;
+            ServerUrl = ApplicationSettings.ServerInformationData.ApplyServerUrlOverwrite(ConsentManagementSettingService.Instance.TransferPermitCheckerServerURL);
             ServerCode = ConsentManagementSettingService.Instance.TransferPermitCheckerCode;
             CountryCode = EnvironmentService.GetEnvironmentInfo().CountryCode;
         }

@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using EasySetup.Core;
+using EasySetup.Core.ConsentManagement;
 using EasySetup.Core.CooperationSystem;
 using EasySetup.Core.DeviceSearching;
 using EasySetup.Core.MIB;
@@ -13,17 +15,18 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 014's setup-guidance job as the wizard's InitialSetupGuidance dialog calls it, after
-    /// ApplicationService.Instance.Initialize, against the vendor web stand-in on a free loopback port.
+    /// 014's setup-guidance job (InitialSetupGuidance dialog) and consent record (SetupComplete page)
+    /// as the wizard calls them, after ApplicationService.Instance.Initialize, against the vendor web
+    /// stand-in on a free loopback port.
     /// </summary>
     [Collection("Core settings")]
-    public class CoreGuidanceTests : IDisposable
+    public class CoreJobsTests : IDisposable
     {
         private static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(ApplicationService).Assembly.Location), "settings.json");
         private readonly string shippedSettings = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.json"));
         private readonly WebServer server;
 
-        public CoreGuidanceTests()
+        public CoreJobsTests()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!Directory.Exists(Path.Combine(dir.FullName, "data", "core", "web"))) dir = dir.Parent;
@@ -47,11 +50,11 @@ namespace Tests
             return port;
         }
 
-        private static void Start(string serverUrl)
+        private static void Start(string serverUrl, string country = "us")
         {
             File.WriteAllText(SettingsPath, @"{
   ""DebugInformation"": {
-    ""EnvironmentInfoOverwrite"": { ""CountryCode"": ""us"", ""LanguageCode"": ""en"", ""OSCode"": ""W10_0_x64"" },
+    ""EnvironmentInfoOverwrite"": { ""CountryCode"": """ + country + @""", ""LanguageCode"": ""en"", ""OSCode"": ""W10_0_x64"" },
     ""ServerInformation"": { ""ServerUrlOverwrite"": """ + serverUrl + @""" } }
 }");
             ApplicationService.Instance.Initialize(false);
@@ -82,6 +85,32 @@ namespace Tests
 
             Assert.Equal(DeviceSetupGuidanceRequestError.ServerConnectionFailure, result.Error);
             Assert.Null(result.SetupGuidanceUrl);
+        }
+    
+        [Fact]
+        public async Task Consent_IsRecordedAtTheServerWhereTheTransferCheckPermitsIt()
+        {
+            Start(server.ServerUrl + "/");
+            var result = await new LAMgmtService(Device(), AppLangID.English_UnitedStates, useTestServer: true).TrySendAgreementAsync();
+
+            Assert.Equal(LAMgmtResultCode.Success, result.ResultCode);
+            Assert.Contains("GET /dev-check-transfer.vendor.example/api/StagingCheckTransfer?code=YOUR_TEST_TRANSFER_PERMIT_CHECK_CODE&country=us", server.Requests);
+            var post = Assert.Single(server.Requests, e => e.StartsWith("POST /global.azure-devices-provisioning.net/YOUR_TEST_ID_SCOPE/registrations/test-pc-1/consent "));
+            Assert.Contains("\"CLIENT_ID\":\"E7X001\"", post);
+            Assert.Contains("\"CONSENT_DOCUMENT_ID\":\"BILPE0001-001-00EN-US\"", post);
+            Assert.Contains("\"PRODUCT_SERIES_NAME\":\"XYZ-100\"", post);
+        }
+
+        [Fact]
+        public async Task Consent_IsNotSentWhereTheTransferCheckRefusesOrTheDeviceIsUnknown()
+        {
+            Start(server.ServerUrl + "/", country: "zz");
+            var refused = await new LAMgmtService(Device(), AppLangID.English_UnitedStates, useTestServer: true).TrySendAgreementAsync();
+            var noDevice = await new LAMgmtService(null, AppLangID.English_UnitedStates, useTestServer: true).TrySendAgreementAsync();
+
+            Assert.Equal(LAMgmtResultCode.TransferPermissionError, refused.ResultCode);
+            Assert.Equal(LAMgmtResultCode.NoDeviceParameterError, noDevice.ResultCode);
+            Assert.DoesNotContain(server.Requests, e => e.StartsWith("POST "));
         }
     }
 }
