@@ -5,10 +5,12 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using EasySetup.Core;
+using EasySetup.Core.BidServer;
 using EasySetup.Core.ConsentManagement;
 using EasySetup.Core.CooperationSystem;
 using EasySetup.Core.DeviceSearching;
 using EasySetup.Core.MIB;
+using EasySetup.Core.SupportWebSite;
 using VendorWebServer;
 using Xunit;
 
@@ -53,6 +55,7 @@ namespace Tests
         private static void Start(string serverUrl, string country = "us")
         {
             File.WriteAllText(SettingsPath, @"{
+  ""WebUrlInformation"": { ""ThankyouPageURL"": ""http://127.0.0.1/thanks?country={0}&lang={1}&model={2}&serial={3}&bid={4}&key={5}"" },
   ""DebugInformation"": {
     ""EnvironmentInfoOverwrite"": { ""CountryCode"": """ + country + @""", ""LanguageCode"": ""en"", ""OSCode"": ""W10_0_x64"" },
     ""ServerInformation"": { ""ServerUrlOverwrite"": """ + serverUrl + @""" } }
@@ -111,6 +114,22 @@ namespace Tests
             Assert.Equal(LAMgmtResultCode.TransferPermissionError, refused.ResultCode);
             Assert.Equal(LAMgmtResultCode.NoDeviceParameterError, noDevice.ResultCode);
             Assert.DoesNotContain(server.Requests, e => e.StartsWith("POST "));
+        }
+    
+        private class ThankyouPage : ThankyouPageService
+        {
+            public ThankyouPage(FoundDeviceInfo device) : base(device) { }
+            public string Url => CreateUrl();
+        }
+
+        [Fact]
+        public void ThankyouPage_UrlIsBuiltFromTheSettingAndTheDevice()
+        {
+            Start(server.ServerUrl + "/");
+            var bid = BidManagementService.Instance.BID;
+
+            Assert.Equal("http://127.0.0.1/thanks?country=us&lang=en&model=XYZ-100&serial=E7X001&bid=" + bid + "&key=ESWin", new ThankyouPage(Device()).Url);
+            Assert.False(string.IsNullOrEmpty(bid));
         }
     }
 }
