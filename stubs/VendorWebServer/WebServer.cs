@@ -1,12 +1,18 @@
 // Stand-in for the vendor's web servers (the update server's model list and setup guidance, the
-// download lists, package files and model icons): a loopback HTTP server that answers each GET
-// from the files under its data folder. The request path names the file
-// (<data>/<host>/<path>); when that path is a folder, the file whose name lists query pairs
-// ("redirecttype=7.xml", "country=zz&redirecttype=7.xml") that all appear in the request answers,
-// the one with the most pairs winning. In text files "{ServerUrl}" stands for this server's own
-// base address. Anything else gets 404.
+// download lists, package files and model icons, the support server's capabilities, the account
+// API): a loopback HTTP server that answers each request, whatever its method, from the files
+// under its data folder. The request path names the file (<data>/<host>/<path>); when that path
+// is a folder, the file whose name lists pairs ("redirecttype=7.xml", "country=zz&redirecttype=7.xml")
+// that all appear in the request answers, the one with the most pairs winning; a pair names a
+// query parameter, else a request header ("Authorization=Bearer t1"), else a state key, and a file
+// named "default" answers when no other does. In text files "{ServerUrl}" stands for this server's
+// own base address. A ".http" file is a whole answer: a status line ("HTTP/1.1 201 Created"),
+// header lines, an empty line and the body; its "Set-State: key=value" headers are not sent but
+// kept in memory as state, which later requests match (e.g. a device linked by a POST).
+// Anything else gets 404.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -22,8 +28,11 @@ namespace VendorWebServer
 
         public string ServerUrl { get; }
 
-        /// <summary>Every request received, as "GET /path?query".</summary>
+        /// <summary>Every request received, as "GET /path?query", followed by " body" when it has one.</summary>
         public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
+
+        /// <summary>State set by the answers' Set-State headers.</summary>
+        public ConcurrentDictionary<string, string> State { get; } = new ConcurrentDictionary<string, string>();
 
         public WebServer(int port, string dataDirectory)
         {
@@ -64,7 +73,8 @@ namespace VendorWebServer
         {
             var request = context.Request;
             var line = request.HttpMethod + " " + request.Url.PathAndQuery;
-            Requests.Enqueue(line);
+            var posted = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
+            if (posted.Length > 0) line += " " + posted;
             Console.WriteLine(line);
 
             var response = context.Response;
@@ -72,6 +82,10 @@ namespace VendorWebServer
             if (path == null)
             {
                 response.StatusCode = 404;
+            }
+            else if (Path.GetExtension(path) == ".http")
+            {
+                AnswerWhole(response, File.ReadAllText(path).Replace("{ServerUrl}", ServerUrl));
             }
             else
             {
@@ -85,7 +99,30 @@ namespace VendorWebServer
                 response.ContentLength64 = body.Length;
                 response.OutputStream.Write(body, 0, body.Length);
             }
+            Requests.Enqueue(line);
             response.Close();
+        }
+
+        private void AnswerWhole(HttpListenerResponse response, string text)
+        {
+            var lines = text.Replace("\r\n", "\n").Split('\n');
+            response.StatusCode = int.Parse(lines[0].Split(' ')[1]);
+            var i = 1;
+            for (; i < lines.Length && lines[i].Length > 0; i++)
+            {
+                var header = lines[i].Split(new[] { ':' }, 2);
+                var value = header[1].Trim();
+                if (header[0] == "Set-State")
+                {
+                    var pair = value.Split(new[] { '=' }, 2);
+                    State[pair[0]] = pair[1];
+                }
+                else if (header[0] == "Content-Type") response.ContentType = value;
+                else response.Headers[header[0]] = value;
+            }
+            var body = Encoding.UTF8.GetBytes(string.Join("\n", lines.Skip(i + 1)));
+            response.ContentLength64 = body.Length;
+            response.OutputStream.Write(body, 0, body.Length);
         }
 
         private string FindFile(HttpListenerRequest request)
@@ -101,13 +138,19 @@ namespace VendorWebServer
                 return null;
             }
 
-            // Picks the file whose query pairs all match, preferring the most specific one.
+            // Picks the file whose pairs all match, preferring the most specific one.
             return Directory.GetFiles(path)
-                .Select(file => new { file, pairs = Path.GetFileNameWithoutExtension(file).Split('&').Select(p => p.Split(new[] { '=' }, 2)).ToList() })
-                .Where(e => e.pairs.All(p => p.Length == 2 && string.Equals(request.QueryString[p[0]], p[1], StringComparison.OrdinalIgnoreCase)))
+                .Select(file => new { file, name = Path.GetFileNameWithoutExtension(file) })
+                .Select(e => new { e.file, pairs = e.name == "default" ? new List<string[]>() : e.name.Split('&').Select(p => p.Split(new[] { '=' }, 2)).ToList() })
+                .Where(e => e.pairs.All(p => p.Length == 2 && string.Equals(Value(request, p[0]), p[1], StringComparison.OrdinalIgnoreCase)))
                 .OrderByDescending(e => e.pairs.Count)
                 .Select(e => e.file)
                 .FirstOrDefault();
+        }
+
+        private string Value(HttpListenerRequest request, string key)
+        {
+            return request.QueryString[key] ?? request.Headers[key] ?? (State.TryGetValue(key, out var value) ? value : null);
         }
 
         private static string ContentType(string path)

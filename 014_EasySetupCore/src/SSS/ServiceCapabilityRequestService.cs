@@ -30,6 +30,7 @@ namespace EasySetup.Core.SSS
         {
             Config sssConfig = ApplicationService.Instance.Settings?.DebugInformation?.ServerInformation?.ShenlongSupportServerConfig ?? new Config();
             sssService = new ShenlongSupportServerService(sssConfig);
+            ServiceConfiguration.UrlOverwrite = ApplicationSettings.ServerInformationData.ApplyServerUrlOverwrite;
         }
 
         public Task<ServiceCapability> GetServiceCapabilityResponse(string modelName, string country, AppLangID langID)

@@ -1,3 +1,5 @@
+using System;
+
 namespace TorvoVia.SSS
 {
     /// <summary>
@@ -24,6 +26,12 @@ namespace TorvoVia.SSS
 
         /// <summary>SSSのAPI利用時に付与するクライアント名</summary>
         public const string ClientName = "YOUR_CLIENT_NAME";
+
+        /// <summary>
+        /// Rewrites each request URL before it is sent, so that the caller's server setting can
+        /// point the fixed hosts at another server; by default the URL is kept.
+        /// </summary>
+        public static Func<string, string> UrlOverwrite { get; set; } = url => url;
 
         /// <summary>
         /// SSSへのアクセスURLを取得

@@ -39,7 +39,7 @@ namespace TorvoVia.SSS
                 // The query is built by plain concatenation. For example, model "X1", country "JP"
                 // and lang "ja" give host +
                 // "/capabilities/v1?model=X1&country_spec=JP&language=ja".
-                var requestUrl = ServiceConfiguration.GetClientUrl(_config) + @"/capabilities/v1?model=" + modelName + "&country_spec=" + countryName + "&language=" + lang;
+                var requestUrl = ServiceConfiguration.UrlOverwrite(ServiceConfiguration.GetClientUrl(_config) + @"/capabilities/v1?model=" + modelName + "&country_spec=" + countryName + "&language=" + lang);
                 // The client name and the environment key are sent as Basic authentication.
                 var result = await httpService.GetResponseContent(requestUrl, ServiceConfiguration.ClientName, ServiceConfiguration.GetClientKey(_config)).ConfigureAwait(false);
                 // A null Value means either a non-success status or a caught exception. Both are
