@@ -96,6 +96,54 @@ namespace Tests
         }
     }
 
+    /// <summary>The wizard's link and first-setup pages through 014's services.</summary>
+    public class WizardLinkTests : IClassFixture<TorvoViaFixture>, IDisposable
+    {
+        private readonly VendorWebServer.WebServer cloud = new VendorWebServer.WebServer(AccountTests.FreePort(), AccountTests.DataPath("cloud"));
+        private readonly PrinterWebApi.PrinterWebApi printer = new PrinterWebApi.PrinterWebApi(AccountTests.FreePort()) { DeviceToken = "DT-E7X001", Panel = "2" };
+        private readonly EasySetup.Core.DeviceSearching.FoundDeviceInfo device;
+
+        public WizardLinkTests(TorvoViaFixture profile)
+        {
+            cloud.Start();
+            printer.Start();
+            device = new EasySetup.Core.DeviceSearching.FoundDeviceInfo("MFC-X", "node", printer.Host, "E7X001", "", "", 0, 0, EasySetup.Core.DeviceSearching.ConnectionTypes.Network);
+        }
+
+        public void Dispose()
+        {
+            printer.Dispose();
+            cloud.Dispose();
+        }
+
+        [Fact]
+        public async Task LinkBocZaldeno_LinksThePrinter_AndTheLinkStatusFollows()
+        {
+            await new ZaldenoAccountService().SaveZaldenoAccountInfo(new TokenInfo { AccessToken = "acc-1" });
+            var capability = new EasySetup.Core.SSS.ServiceCapability("MFC-X") { BaseUrl = cloud.ServerUrl + "/zaldeno.example/api" };
+            var service = new EasySetup.Core.ZALDENO.ZaldenoSetupService(device, capability);
+            Assert.Equal(EasySetup.Core.ZALDENO.LinkStatus.NoLinked, await service.GetLinkStatus());
+
+            var results = new List<EasySetup.Core.ZALDENO.LinkBocZaldenoResult>();
+            await service.LinkBocZaldeno(r => { lock (results) results.Add(r); });
+
+            Assert.Equal(EasySetup.Core.ZALDENO.LinkBocZaldenoState.Finishing, results.Last().state);
+            Assert.Equal(EasySetup.Core.ZALDENO.LinkStatus.me, await service.GetLinkStatus());
+            Assert.True(await service.CheckBocZaldenoLink());
+        }
+
+        [Fact]
+        public async Task AdminPasswordAndSetupStart_ArePostedToThePrinter()
+        {
+            var setup = new EasySetup.Core.MIB.Phoenix.DeviceInitialSetupStartService(device);
+            Assert.True(await setup.SetAdminPassword("n3w-pass"));
+            Assert.Equal("n3w-pass", printer.Mib["1.3.6.1.4.1.2435.2.3.9.4.2.1.5.8.2.1.0"]);
+            Assert.True(await setup.StartDeviceSetup());
+            Assert.Equal("2", printer.Mib["1.3.6.1.4.1.2435.2.3.9.4.2.1.5.1.2.90.0"]);
+            Assert.Equal(16, printer.Mib["1.3.6.1.4.1.2435.2.3.9.4.2.1.5.8.1.6.0"].Length);
+        }
+    }
+
     /// <summary>The printer's registration status, read by SNMP from the agent stand-in.</summary>
     [Collection("snmp")]
     public class BocStatusTests : IClassFixture<SnmpAgentFixture>
