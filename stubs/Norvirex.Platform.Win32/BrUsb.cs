@@ -72,7 +72,7 @@ namespace Norvirex.Platform.Win32
             return ReadDeviceList().Any(d => d.VendorID == vendorId && d.ProductID == productId && d.SerialNumber == serial);
         }
 
-        private static List<UsbDeviceInfo> ReadDeviceList()
+        internal static List<UsbDeviceInfo> ReadDeviceList()
         {
             string path = Environment.GetEnvironmentVariable(DeviceListVariable);
             if (string.IsNullOrEmpty(path))

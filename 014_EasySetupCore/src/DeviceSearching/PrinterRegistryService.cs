@@ -34,6 +34,10 @@ namespace EasySetup.Core.DeviceSearching
 
         public static string GetPortName(string printerDevInstID)
         {
+            if (SetupDiService.UsesBusStandIn)
+            {
+                return Norvirex.Platform.Win32.UsbDeviceTree.GetDeviceParameter(printerDevInstID, REG_VALUENAME_PORTNAME) as string;
+            }
             // The instance ID becomes a relative key path under Enum, so each backslash-separated
             // part selects a nested key.
             string subkey = string.Format(REG_KEY_DEVICE_PARAMETERS_FORMAT, printerDevInstID);

@@ -22,11 +22,15 @@ namespace EasySetup.Core.DeviceSearching
 
             // USB devices are enumerated locally through SetupDi and reported before network
             // discovery starts. USB is then removed so the discovery library only searches the
-            // remaining connection types.
+            // remaining connection types; with none left the search ends here.
             if (connections.Contains(ConnectionType.USB))
             {
                 await SearchUsbDevices(callbackAction);
                 connections.Remove(ConnectionType.USB);
+                if (connections.Count == 0)
+                {
+                    return;
+                }
             }
 
             DiscoverCondition condition = new DiscoverCondition()

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Microsoft.Win32;
+using Norvirex.Platform.Win32;
 
 namespace EasySetup.Core.DeviceSearching
 {
@@ -11,6 +13,12 @@ namespace EasySetup.Core.DeviceSearching
     /// </summary>
     public class SetupDiService
     {
+        /// <summary>
+        /// SetupAPI, the device registry and System.Printing are Windows only; elsewhere the USB bus's
+        /// stand-in (Norvirex.Platform.Win32.UsbDeviceTree) answers for them.
+        /// </summary>
+        internal static readonly bool UsesBusStandIn = Environment.OSVersion.Platform != PlatformID.Win32NT;
+
         #region Native method
         /// <summary>
         /// SetupDi native method
@@ -394,6 +402,12 @@ namespace EasySetup.Core.DeviceSearching
         /// </remarks>
         public static List<UInt32> GetMatchedDeviceInstanceList(string vendorID = null, string productID = null)
         {
+            if (UsesBusStandIn)
+            {
+                return UsbDeviceTree.PresentDevices().Where(devInst =>
+                    (string.IsNullOrEmpty(vendorID) || GetDeviceInstanceIDString(devInst).IndexOf(vendorID, StringComparison.OrdinalIgnoreCase) >= 0)
+                    && (string.IsNullOrEmpty(productID) || GetDeviceInstanceIDString(devInst).IndexOf(productID, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+            }
             // Set is limited to present devices that expose the USB device interface, so only root
             // USB devices are returned, not their child functions.
             var usbClassGuid = new Guid(NativeMethods.GUID_USB_DEVICE_INTERFACE_CLASS);
@@ -573,6 +587,10 @@ namespace EasySetup.Core.DeviceSearching
         {
             // デバイスインスタンスIDのパス文字列を取得
             var devInstIDStr = GetDeviceInstanceIDString(devInst);
+            if (UsesBusStandIn)
+            {
+                return UsbDeviceTree.GetDeviceParameter(devInstIDStr, REG_KEY_DEVICEIF_GUID) as string == REG_VALUE_HTTP_USB_BRIDGE_DEVICEIF_GUID;
+            }
             // レジストリパスを作成
             var registryPath = $@"SYSTEM\CurrentControlSet\Enum\{devInstIDStr}\Device Parameters";
 
@@ -759,6 +777,11 @@ namespace EasySetup.Core.DeviceSearching
         /// <returns>デバイス インスタンスIDを取得する</returns>
         private static NativeMethods.CMResult GetDeviceInstanceID(UInt32 devInst)
         {
+            if (UsesBusStandIn)
+            {
+                var id = UsbDeviceTree.GetDeviceID(devInst);
+                return StandInResult(id != null, id);
+            }
             string devInstIDStr = null;
             int size = NativeMethods.MAX_SIZE;
             // Allocated memory is freed on every path below, because CM_Get_Device_ID does not
@@ -813,6 +836,8 @@ namespace EasySetup.Core.DeviceSearching
         private static NativeMethods.CMResult GetParentDevInst(UInt32 devInst)
         {
             UInt32 parentDevInst = 0;
+            if (UsesBusStandIn)
+                return StandInResult(UsbDeviceTree.GetParent(devInst, out parentDevInst), parentDevInst);
 
             // The out value is boxed even on failure. Callers must check ErrorCode before trusting
             // Value.
@@ -827,6 +852,8 @@ namespace EasySetup.Core.DeviceSearching
         private static NativeMethods.CMResult GetChildDevInst(UInt32 devInst)
         {
             UInt32 childDevInst = 0;
+            if (UsesBusStandIn)
+                return StandInResult(UsbDeviceTree.GetChild(devInst, out childDevInst), childDevInst);
 
             return new NativeMethods.CMResult((NativeMethods.CrPrefixedErrorCode)NativeMethods.CM_Get_Child(out childDevInst, devInst, 0), (object)childDevInst);
         }
@@ -839,8 +866,15 @@ namespace EasySetup.Core.DeviceSearching
         private static NativeMethods.CMResult GetSiblingDevInst(UInt32 devInst)
         {
             UInt32 siblingDevInst = 0;
+            if (UsesBusStandIn)
+                return StandInResult(UsbDeviceTree.GetSibling(devInst, out siblingDevInst), siblingDevInst);
 
             return new NativeMethods.CMResult((NativeMethods.CrPrefixedErrorCode)NativeMethods.CM_Get_Sibling(out siblingDevInst, devInst, 0), (object)siblingDevInst);
+        }
+
+        private static NativeMethods.CMResult StandInResult(bool found, object value)
+        {
+            return new NativeMethods.CMResult(found ? NativeMethods.CrPrefixedErrorCode.CR_SUCCESS : NativeMethods.CrPrefixedErrorCode.CR_NO_SUCH_DEVNODE, value);
         }
         #endregion
 
@@ -856,6 +890,8 @@ namespace EasySetup.Core.DeviceSearching
             // The result is empty rather than null when the property is missing or unreadable, so
             // callers comparing with string.Equals get false and not an exception.
             string propertyValueStr = string.Empty;
+            if (UsesBusStandIn)
+                return UsbDeviceTree.GetProperty(devInst, property) ?? propertyValueStr;
 
             RegistryValueKind regDataType;
             UInt32 length = 0;

@@ -30,7 +30,7 @@ namespace EasySetup.Core.DeviceSearching
         public string GetUsbPort(string printerDevInstID, string printerDriverName = null)
         {
             // プリントキュー情報を取得
-            var printQueueInfo = (!string.IsNullOrEmpty(printerDriverName) ? this.GetPrintQueueInfoList(printerDriverName) : new List<PrintQueueInfo>())
+            var printQueueInfo = (!string.IsNullOrEmpty(printerDriverName) && !SetupDiService.UsesBusStandIn ? this.GetPrintQueueInfoList(printerDriverName) : new List<PrintQueueInfo>())
                 .FirstOrDefault(e => string.Equals(e.DeviceInstanceID, printerDevInstID, StringComparison.OrdinalIgnoreCase));
             if (printQueueInfo != null)
             {

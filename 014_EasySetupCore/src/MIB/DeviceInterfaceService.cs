@@ -43,14 +43,14 @@ namespace EasySetup.Core.MIB
 
         private async Task<MIBCommunicationService.MIBRequestResult> GetRequest(string destination, string oid)
         {
-            // Makes up to five attempts, counting down from MIB_RETRY_COUNT.
+            // Makes up to five attempts, counting down from MIB_RETRY_COUNT; only a timeout is retried.
             for(var count = MIB_RETRY_COUNT; count > 0; --count)
             {
                 MIBCommunicationService.MIBRequestResult result = null;
 
                 result = await MIBCommunicationService.GetRequest(destination, oid);
 
-                if (result.Error != MIBCommunicationService.MibRequestErrorType.Success || result.Error != MIBCommunicationService.MibRequestErrorType.RequestTimeoutPortUnreachable)
+                if (result.Error != MIBCommunicationService.MibRequestErrorType.RequestTimeoutPortUnreachable)
                 {
                     return result;
                 }
