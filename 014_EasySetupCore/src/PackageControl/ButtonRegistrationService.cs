@@ -14,7 +14,7 @@ namespace EasySetup.Core.PackageControl
     /// </summary>
     public class ButtonRegistrationService
     {
-        private const string belvaRexFileName = @"BelvaRex\BelvaRex.exe";
+        private static readonly string belvaRexFileName = Path.Combine("BelvaRex", "BelvaRex.exe");
         private const string registArg = "REGISTER";
         private const string unRegistArg = "UNREGISTER";
 
