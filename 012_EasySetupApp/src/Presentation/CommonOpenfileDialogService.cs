@@ -1,21 +1,23 @@
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System.IO;
+using System.Windows.Forms;
 
 namespace EasySetup.App.Presentation
 {
     public class CommonOpenFileDialogService
     {
+        // Folder picker: WinForms' FolderBrowserDialog (the WindowsAPICodePack dialog is not served).
         public static string SelectDirectory(string initialDirectory)
         {
-            CommonOpenFileDialog dialog = new CommonOpenFileDialog();
-            dialog.IsFolderPicker = true;
-            if (Directory.Exists(initialDirectory))
+            using (var dialog = new FolderBrowserDialog())
             {
-                dialog.InitialDirectory = initialDirectory;
-            }
-            if (dialog.ShowDialog() == CommonFileDialogResult.Ok)
-            {
-                return dialog.FileName;
+                if (Directory.Exists(initialDirectory))
+                {
+                    dialog.SelectedPath = initialDirectory;
+                }
+                if (dialog.ShowDialog() == DialogResult.OK)
+                {
+                    return dialog.SelectedPath;
+                }
             }
 
             return null;

@@ -231,7 +231,7 @@ namespace EasySetup.App.ViewModel.Sub
             FileLanguageInfo fileLanguageInfo = this.SetupInformationContainer.DownloadListRequestResult.GetFullPackageInfo().GetDefaultFileLanguageInfo();
             // A new service is created on each attempt, replacing the one used by the previous
             // attempt.
-            fullPackageControlService = PackageControlBaseService.CreateService(SoftwareID.FullPackage, fileLanguageInfo.URL, null);
+            fullPackageControlService = PackageControlBaseService.CreateService(SoftwareID.FullPackageV1, fileLanguageInfo.URL, null);
 
             // Setting Downloading first disables Retry while the download is in progress.
             ViewState = ViewStateType.Downloading;

@@ -1,4 +1,5 @@
 using EasySetup.Core.DeviceSearching;
+using EasySetup.Core.BidServer;
 using EasySetup.Core.SupportWebSite;
 using GalaSoft.MvvmLight.Command;
 

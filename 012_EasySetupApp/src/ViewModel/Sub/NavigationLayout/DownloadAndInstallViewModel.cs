@@ -781,7 +781,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 switch (status)
                 {
                     case RunStatusType.Extracted:
-                        if (packageControlService.SoftwareID == SoftwareID.iPrintAndScan)
+                        if (packageControlService.SoftwareID == SoftwareID.FullPackageV2)
                         {
                             var analyzeService = new FullPackageAnalyzeService(packageControlService.ExtractedRootDirectoryPath);
                             var targetModelName = SetupInformationContainer.SelectedDeviceInfo?.ModelNameWithoutVendorName ?? string.Empty;

@@ -219,7 +219,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             this.searchDeviceService.Stop();
             this.timer.Stop();
 
-            DebugLog.WriteLog("Target Device Not Founded", DebugLog.LogTypeDebug, null);
+            DebugLog.WriteLog("Target Device Not Founded", DebugLog.LogTypeDebug);
         }
 
         private async Task CheckConnectedDeviceExists()

@@ -315,7 +315,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     var softwareDispObj = new SoftwareDispObj(item.Item1, item.Item2);
                     softwareDispObj.PropertyChanged += SoftwareDispObj_PropertyChanged;
                     //本体ソフト以外のものは無効にしておく
-                    if (ShouldShowIppConfirm() && item.Item1 != SoftwareID.FullPackage)
+                    if (ShouldShowIppConfirm() && item.Item1 != SoftwareID.FullPackageV2)
                     {
                         softwareDispObj.IsEnabled = false;
                     }
@@ -362,7 +362,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 string furl = null;
                 switch (item)
                 {
-                    case SoftwareID.FullPackage:
+                    case SoftwareID.FullPackageV2:
                         // Throws if DownloadListRequestResult is null; only the members after the
                         // Get calls are null-checked.
                         furl = result.GetFullPackageInfo()?.GetDefaultFileLanguageInfo()?.URL;
