@@ -109,6 +109,23 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Licence_NextOnlyWhenAcceptedThenModelServer()
+        {
+            Start();
+            var eula = Register(new EULAViewModel(container));
+            eula.ViewLoadedCommand.Execute(null);
+            eula.IsLicenseAgreed = false;
+            Assert.False(eula.RTrans3Button.IsEnabled);
+
+            eula.IsLicenseAgreed = true;
+            eula.IsSendInfomationAgreed = true;
+            Assert.True(eula.RTrans3Button.IsEnabled);
+            Assert.Equal(TransitionActionType.Normal, await eula.OnRTrans3ButtonClickCommand());
+            Assert.True(container.SendInformationAgreed);
+            Assert.Equal(SubViewID.ModelInformationServerView, eula.NextViewID);
+        }
+
+        [Fact]
         public async Task ModelServer_LoadsTheModelListAndLeadsToModelChoice()
         {
             Start();
