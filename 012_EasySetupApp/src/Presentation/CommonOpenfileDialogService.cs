@@ -1,23 +1,21 @@
+using Microsoft.WindowsAPICodePack.Dialogs;
 using System.IO;
-using System.Windows.Forms;
 
 namespace EasySetup.App.Presentation
 {
     public class CommonOpenFileDialogService
     {
-        // Folder picker: WinForms' FolderBrowserDialog (the WindowsAPICodePack dialog is not served).
         public static string SelectDirectory(string initialDirectory)
         {
-            using (var dialog = new FolderBrowserDialog())
+            CommonOpenFileDialog dialog = new CommonOpenFileDialog();
+            dialog.IsFolderPicker = true;
+            if (Directory.Exists(initialDirectory))
             {
-                if (Directory.Exists(initialDirectory))
-                {
-                    dialog.SelectedPath = initialDirectory;
-                }
-                if (dialog.ShowDialog() == DialogResult.OK)
-                {
-                    return dialog.SelectedPath;
-                }
+                dialog.InitialDirectory = initialDirectory;
+            }
+            if (dialog.ShowDialog() == CommonFileDialogResult.Ok)
+            {
+                return dialog.FileName;
             }
 
             return null;
