@@ -8,7 +8,7 @@ using EasySetup.Core.SettingInformation;
 using EasySetup.Core.SSS;
 using EasySetup.Core.StatusChecker;
 using EasySetup.Core.SupportWebSite;
-using EasySetup.Core.SupportWebSite;
+using static EasySetup.Core.SupportWebSite.OpenSupportWebSiteService;
 using GalaSoft.MvvmLight.Command;
 using System;
 using System.Linq;
