@@ -42,7 +42,7 @@ namespace Tests
             Directory.CreateDirectory(list);
             Directory.CreateDirectory(Path.Combine(dir, "downloads"));
             File.Copy(Path.Combine(Packages.Bin, "data", "packages", "web", "dl.vendor.example", "list", "prod=pkg100.xml"), Path.Combine(list, "prod=pkg100.xml"));
-            server = new WebServer(Packages.FreePort(), Path.Combine(dir, "web"));
+            server = new WebServer(AccountTests.FreePort(), Path.Combine(dir, "web"));
             server.Start();
             File.WriteAllText(SettingsPath, @"{
   ""ModelGenerationInformation"": { ""ModelNamesByGeneration"": [] },

@@ -25,7 +25,7 @@ namespace Tests
     {
         private static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(ApplicationService).Assembly.Location), "settings.json");
         private readonly string shippedSettings = File.ReadAllText(SettingsPath);
-        private readonly WebServer server = new WebServer(FreePort(), FindData("web"));
+        private readonly WebServer server = new WebServer(AccountTests.FreePort(), CoreTests.FindData("web"));
         private readonly SetupInformationContainer container = new SetupInformationContainer();
 
         public AppTests()
@@ -43,24 +43,7 @@ namespace Tests
             ApplicationService.Instance.Initialize(false);
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
-        private static string FindData(string name)
-        {
-            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                var path = Path.Combine(dir.FullName, "data", "core", name);
-                if (Directory.Exists(path)) return path;
-            }
-            throw new DirectoryNotFoundException(name);
-        }
 
         /// <summary>The App's start: settings.json beside the Core assembly, then Initialize.</summary>
         private void Start(string serverUrl = null, string customize = "{}")
@@ -141,7 +124,7 @@ namespace Tests
         [Fact]
         public async Task ModelServer_UnreachableServerWaitsForRetry()
         {
-            Start(serverUrl: "http://127.0.0.1:" + FreePort() + "/");
+            Start(serverUrl: "http://127.0.0.1:" + AccountTests.FreePort() + "/");
             var page = Register(new ModelInformationServerViewModel(container));
 
             Assert.False(await Task.Run(async () =>

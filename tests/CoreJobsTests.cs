@@ -32,7 +32,7 @@ namespace Tests
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!Directory.Exists(Path.Combine(dir.FullName, "data", "core", "web"))) dir = dir.Parent;
-            server = new WebServer(FreePort(), Path.Combine(dir.FullName, "data", "core", "web"));
+            server = new WebServer(AccountTests.FreePort(), Path.Combine(dir.FullName, "data", "core", "web"));
             server.Start();
         }
 
@@ -43,14 +43,6 @@ namespace Tests
             ApplicationService.Instance.Initialize(false);
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         private static void Start(string serverUrl, string country = "us")
         {
@@ -83,7 +75,7 @@ namespace Tests
         [Fact]
         public async Task GuidanceUrl_UnreachableServerIsAServerConnectionFailure()
         {
-            Start("http://127.0.0.1:" + FreePort() + "/");
+            Start("http://127.0.0.1:" + AccountTests.FreePort() + "/");
             var result = await new DeviceSetupGuidanceRequestService().GetGuidanceUrl(Device());
 
             Assert.Equal(DeviceSetupGuidanceRequestError.ServerConnectionFailure, result.Error);

@@ -23,7 +23,7 @@ namespace Tests
     {
         private static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(ApplicationService).Assembly.Location), "settings.json");
         private readonly string shippedSettings = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.json"));
-        private readonly WebServer server = new WebServer(FreePort(), FindData("web"));
+        private readonly WebServer server = new WebServer(AccountTests.FreePort(), FindData("web"));
 
         public CoreTests()
         {
@@ -37,16 +37,8 @@ namespace Tests
             ApplicationService.Instance.Initialize(false);
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
-        private static string FindData(string name)
+        internal static string FindData(string name)
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
             {
@@ -104,7 +96,7 @@ namespace Tests
             Assert.Equal(SupportModelRequestError.None, refused.Error);
             Assert.Equal(CooperationSystemServerError.UnsupportedRegion, refused.ProductInfo.Error);
 
-            Start(serverUrl: "http://127.0.0.1:" + FreePort() + "/");
+            Start(serverUrl: "http://127.0.0.1:" + AccountTests.FreePort() + "/");
             var unreachable = await new SupportModelRequestService().GetSupportModelList();
             Assert.Equal(SupportModelRequestError.ConnectionFailure, unreachable.Error);
             Assert.Null(unreachable.ProductInfo);
@@ -145,7 +137,7 @@ namespace Tests
         {
             Start();
             var unknown = await new DownloadListRequestService().GetDownloadList(server.ServerUrl + "/dl.vendor.example/list?prod=none");
-            var unreachable = await new DownloadListRequestService().GetDownloadList("http://127.0.0.1:" + FreePort() + "/dl.vendor.example/list?prod=xyz100");
+            var unreachable = await new DownloadListRequestService().GetDownloadList("http://127.0.0.1:" + AccountTests.FreePort() + "/dl.vendor.example/list?prod=xyz100");
 
             Assert.Equal(DownloadListRequestError.ConnectionFailure, unknown.Error);
             Assert.Equal(DownloadListRequestError.ConnectionFailure, unreachable.Error);

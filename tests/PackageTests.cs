@@ -24,14 +24,6 @@ namespace Tests
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         public static byte[] StandIn => File.ReadAllBytes(Path.Combine(Bin, "InstallerStandIn.exe"));
 
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>A zip of the stand-in under each name and 100 kB of package data.</summary>
         public static byte[] Zip(params string[] exeNames)
@@ -84,7 +76,7 @@ namespace Tests
             }
             Environment.SetEnvironmentVariable("INSTALLER_STANDIN", dir);
             ApplicationService.Instance.Initialize(false);
-            server = new WebServer(Packages.FreePort(), Web);
+            server = new WebServer(AccountTests.FreePort(), Web);
             server.Start();
         }
 
