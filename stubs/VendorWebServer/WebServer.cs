@@ -76,6 +76,7 @@ namespace VendorWebServer
             var posted = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
             if (posted.Length > 0) line += " " + posted;
             Console.WriteLine(line);
+            Requests.Enqueue(line);
 
             var response = context.Response;
             var path = FindFile(request);
@@ -99,7 +100,6 @@ namespace VendorWebServer
                 response.ContentLength64 = body.Length;
                 response.OutputStream.Write(body, 0, body.Length);
             }
-            Requests.Enqueue(line);
             response.Close();
         }
 
