@@ -30,9 +30,7 @@ namespace Tests
 
         public CoreJobsTests()
         {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "data", "core", "web"))) dir = dir.Parent;
-            server = new WebServer(AccountTests.FreePort(), Path.Combine(dir.FullName, "data", "core", "web"));
+            server = new WebServer(AccountTests.FreePort(), CoreTests.FindData("web"));
             server.Start();
         }
 
