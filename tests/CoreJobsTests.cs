@@ -22,25 +22,8 @@ namespace Tests
     /// stand-in on a free loopback port.
     /// </summary>
     [Collection("Core settings")]
-    public class CoreJobsTests : IDisposable
+    public class CoreJobsTests : CoreWebTest
     {
-        private static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(ApplicationService).Assembly.Location), "settings.json");
-        private readonly string shippedSettings = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.json"));
-        private readonly WebServer server;
-
-        public CoreJobsTests()
-        {
-            server = new WebServer(AccountTests.FreePort(), CoreTests.FindData("web"));
-            server.Start();
-        }
-
-        public void Dispose()
-        {
-            server.Dispose();
-            File.WriteAllText(SettingsPath, shippedSettings);
-            ApplicationService.Instance.Initialize(false);
-        }
-
 
         private static void Start(string serverUrl, string country = "us")
         {

@@ -15,17 +15,16 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 014's web jobs as the wizard calls them, after ApplicationService.Instance.Initialize, against
-    /// the vendor web stand-in serving tests/data/core/web on a free loopback port.
+    /// A test of 014 against the vendor web stand-in (tests/data/core/web) on a free loopback port; the
+    /// shipped settings.json is put back and read again after each test.
     /// </summary>
-    [Collection("Core settings")]
-    public class CoreTests : IDisposable
+    public abstract class CoreWebTest : IDisposable
     {
-        private static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(ApplicationService).Assembly.Location), "settings.json");
-        private readonly string shippedSettings = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.json"));
-        private readonly WebServer server = new WebServer(AccountTests.FreePort(), FindData("web"));
+        protected static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(ApplicationService).Assembly.Location), "settings.json");
+        protected readonly string shippedSettings = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.json"));
+        protected readonly WebServer server = new WebServer(AccountTests.FreePort(), CoreTests.FindData("web"));
 
-        public CoreTests()
+        protected CoreWebTest()
         {
             server.Start();
         }
@@ -36,7 +35,15 @@ namespace Tests
             File.WriteAllText(SettingsPath, shippedSettings);
             ApplicationService.Instance.Initialize(false);
         }
+    }
 
+    /// <summary>
+    /// 014's web jobs as the wizard calls them, after ApplicationService.Instance.Initialize, against
+    /// the vendor web stand-in serving tests/data/core/web on a free loopback port.
+    /// </summary>
+    [Collection("Core settings")]
+    public class CoreTests : CoreWebTest
+    {
 
         internal static string FindData(string name)
         {
