@@ -155,7 +155,8 @@ namespace EasySetup.Core.Log
             NoEvent = 0,
             Passed = 1,
             Failed = 2,
-            Restart = 3
+            Restart = 3,
+            DoSetup = 4
         }
 
         /// <summary>

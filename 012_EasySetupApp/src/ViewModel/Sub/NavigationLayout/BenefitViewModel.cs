@@ -49,7 +49,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
                     viewState = value;
                     if (viewState == ViewStateType.ShouldSkip) {
                         // Entering ShouldSkip ends the page on its own. It stops the loading
-                        // timer, logs a Completed result in the background, and raises the
+                        // timer, logs a Passed result in the background, and raises the
                         // transition to setup completion, all without a property change
                         // notification. A later assignment of ShouldSkip does nothing, because the
                         // guard only reacts to a change.
@@ -116,7 +116,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
             get {
                 return tryItNowCommand ??= new RelayCommand(async () => {
                     ServiceSetupLogInformation.Instance.BenefitPageDisplayTime.StopTimeMeasure();
-                    await WriteLogWithExit(ServiceSetupLogInformation.ResultType.Passed);
+                    await WriteLogWithExit(ServiceSetupLogInformation.ResultType.DoSetup);
                     // Account token lookup needs zaldenoSetupService, which Initialize creates. This
                     // command therefore depends on the view having loaded first.
                     var exist = await zaldenoSetupService.CheckExistAccountToken(true);
@@ -272,8 +272,8 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
             }
             ServiceSetupLogInformation.Instance.BenefitPageResult = type;
 
-            // The service log is written here only for Completed. For DoSetup it is not written on
-            // this path.
+            // The service log is written here only for Passed (finished or skipped). For DoSetup it is
+            // not written on this path.
             if (ServiceSetupLogInformation.ResultType.Passed.Equals(type)) {
                 await ServiceSetupLogInformation.Instance.WriteServiceLog(this.SetupInformationContainer.SelectedDeviceInfo);
             } else {
@@ -288,7 +288,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
 
             // DoSetup only records the setup type and result. Any other result finishes the setup
             // log for the selected device, with an empty product name when no product is selected.
-            if (ServiceSetupLogInformation.ResultType.Passed.Equals(type)) {
+            if (ServiceSetupLogInformation.ResultType.DoSetup.Equals(type)) {
                 BplusServiceSetupLogInformation.Instance.ServiceTypeResult = BplusServiceSetupLogInformation.ServiceType.Bplus;
                 BplusServiceSetupLogInformation.Instance.BenefitPageResult = BplusServiceSetupLogInformation.ResultType.Passed;
             } else {
