@@ -46,19 +46,15 @@ namespace Tests
         }
 
         [Fact]
-        public async Task LinkBocZaldeno_RefusedOnThePrinterOrWrongPassword_EndsInItsFailedState()
+        public async Task LinkBocZaldeno_WrongPasswordThenRefusedOnThePrinter_EndsInItsFailedState()
         {
             printer.Panel = "3";
             var service = await Service();
-            await service.LinkBocZaldeno(Collect);
-            AccountTests.WaitFor(() => results.Count == 2);
-            Assert.Equal(new[] { LinkBocZaldenoState.UserConfirming, LinkBocZaldenoState.FailedUserConfirming }, results.Select(r => r.state).ToArray());
-            Assert.Equal((LinkBocZaldenoError.AuthorizationError_Refuse, "BS0102-00000003"), (results[1].error, results[1].errorCode));
-
-            results.Clear();
-            await (await Service()).LinkBocZaldeno(Collect, "wrong");
-            AccountTests.WaitFor(() => results.Count == 2);
-            Assert.Equal(new[] { LinkBocZaldenoState.PasswordConfirming, LinkBocZaldenoState.FailedPasswordConfirming }, results.Select(r => r.state).ToArray());
+            await service.LinkBocZaldeno(Collect, "wrong");
+            AccountTests.WaitFor(() => results.Count == 4);
+            Assert.Equal(new[] { LinkBocZaldenoState.PasswordConfirming, LinkBocZaldenoState.FailedPasswordConfirming, LinkBocZaldenoState.UserConfirming, LinkBocZaldenoState.FailedUserConfirming },
+                results.Select(r => r.state).ToArray());
+            Assert.Equal((LinkBocZaldenoError.AuthorizationError_Refuse, "BS0102-00000003"), (results[3].error, results[3].errorCode));
 
             Assert.Equal(LinkStatus.NoLinked, await service.GetLinkStatus());
             Assert.DoesNotContain(cloud.Requests, r => r.Contains("link_device_to_account"));

@@ -58,9 +58,10 @@ namespace Tests
             Assert.Equal(DeviceLinkStatusResponse.DeviceLinkStatus.Linked, await CloudStatus());
             Assert.Contains("DELETE /phoenix/approval_tokens/A1", printer.Requests);
 
-            // Linking it a second time is refused by the cloud.
+            // Linking it a second time, with the right password (no panel), is refused by the cloud.
             states = await Link("right");
-            Assert.Equal(RegisterServiceState.FailedLinkingAccount, states.Last().State);
+            Assert.Equal(new[] { RegisterServiceState.PasswordConfirming, RegisterServiceState.RegisteringBoc, RegisterServiceState.LinkingAccount, RegisterServiceState.FailedLinkingAccount },
+                states.Select(s => s.State).ToArray());
             Assert.IsType<TorvoVia.ZALDENO.Exceptions.InitializationAlreadyRegisteredException>(states.Last().Error);
         }
 
@@ -72,7 +73,8 @@ namespace Tests
             Assert.Equal(new[] { RegisterServiceState.UserConfirming, RegisterServiceState.FailedUserConfirming }, refused.Select(s => s.State).ToArray());
 
             var wrong = await Link("wrong");
-            Assert.Equal(new[] { RegisterServiceState.PasswordConfirming, RegisterServiceState.FailedPasswordConfirming }, wrong.Select(s => s.State).ToArray());
+            Assert.Equal(new[] { RegisterServiceState.PasswordConfirming, RegisterServiceState.FailedPasswordConfirming, RegisterServiceState.UserConfirming, RegisterServiceState.FailedUserConfirming },
+                wrong.Select(s => s.State).ToArray());
 
             Assert.Equal(1, printer.OnlineFunctionsStatus);
             Assert.Equal(DeviceLinkStatusResponse.DeviceLinkStatus.NotLinked, await CloudStatus());
@@ -124,10 +126,12 @@ namespace Tests
             var service = new EasySetup.Core.ZALDENO.ZaldenoSetupService(device, capability);
             Assert.Equal(EasySetup.Core.ZALDENO.LinkStatus.NoLinked, await service.GetLinkStatus());
 
+            // A refused admin password goes on to approval on the printer's panel.
             var results = new List<EasySetup.Core.ZALDENO.LinkBocZaldenoResult>();
-            await service.LinkBocZaldeno(r => { lock (results) results.Add(r); });
+            await service.LinkBocZaldeno(r => { lock (results) results.Add(r); }, "wrong");
 
-            Assert.Equal(EasySetup.Core.ZALDENO.LinkBocZaldenoState.Finishing, results.Last().state);
+            Assert.Equal(new[] { "PasswordConfirming", "FailedPasswordConfirming", "UserConfirming", "RegisteringBoc", "LinkingAccount", "Finishing" },
+                results.Select(r => r.state.ToString()).ToArray());
             Assert.Equal(EasySetup.Core.ZALDENO.LinkStatus.me, await service.GetLinkStatus());
             Assert.True(await service.CheckBocZaldenoLink());
         }

@@ -175,7 +175,9 @@ namespace Tests
             using (var fake = new FakePrinterAndAccount { AdminPassword = "right" })
             {
                 var states = await Link(fake, "wrong");
-                Assert.Equal(new[] { RegisterServiceState.PasswordConfirming, RegisterServiceState.FailedPasswordConfirming }, states.Select(s => s.State).ToArray());
+                // this fake answers 401 to any request without the password, the panel's approval request too
+                Assert.Equal(new[] { RegisterServiceState.PasswordConfirming, RegisterServiceState.FailedPasswordConfirming, RegisterServiceState.UserConfirming, RegisterServiceState.FailedUserConfirming },
+                    states.Select(s => s.State).ToArray());
                 Assert.Equal("BS0101-01910001", Code(states[1].Error));
 
                 states = await Link(fake, "right");

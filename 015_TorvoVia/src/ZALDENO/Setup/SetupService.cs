@@ -10,7 +10,8 @@ namespace TorvoVia.ZALDENO.Setup
     /// approval on the device (by the admin password, or by the user on the device's panel), the
     /// device's registration and token, the link through the account API, then clean-up of the
     /// approval. Each step is reported to the callback; a failing step reports its Failed state
-    /// with the exception and ends the run.
+    /// with the exception and ends the run, but for a refused password, after which the user is
+    /// asked to approve on the device's panel.
     /// </summary>
     public class SetupService : ISetupService
     {
@@ -30,25 +31,37 @@ namespace TorvoVia.ZALDENO.Setup
 
         /// <summary>
         /// With a password the device approves the request itself once the password is accepted;
-        /// without one the user confirms it on the device.
+        /// without one, or after a refused password, the user confirms it on the device.
         /// </summary>
         public async Task RegisterService(Action<RegisterServiceState, Exception> callback, string password = null)
         {
-            var withPassword = password != null;
-            var client = new PhoenixClient(withPassword ? AdminUser : null, password);
-            var controller = new PhoenixController(_ipAddress, client);
-            _phoenixClient = client;
-            _phoenixController = controller;
             _aborted = false;
+            var approved = default(SetupResult<bool>);
+            if (password != null)
+            {
+                callback(RegisterServiceState.PasswordConfirming, null);
+                approved = await Connect(AdminUser, password).RequestApprove(false).ConfigureAwait(false);
+                if (_aborted) return;
+                if (!approved.Value)
+                {
+                    // A refused password: the user is asked to approve on the device's panel instead.
+                    callback(RegisterServiceState.FailedPasswordConfirming, approved.Exception);
+                }
+            }
 
-            callback(withPassword ? RegisterServiceState.PasswordConfirming : RegisterServiceState.UserConfirming, null);
-            var approved = await controller.RequestApprove(!withPassword).ConfigureAwait(false);
-            if (_aborted) return;
             if (!approved.Value)
             {
-                callback(withPassword ? RegisterServiceState.FailedPasswordConfirming : RegisterServiceState.FailedUserConfirming, approved.Exception);
-                return;
+                callback(RegisterServiceState.UserConfirming, null);
+                approved = await Connect(null, null).RequestApprove(true).ConfigureAwait(false);
+                if (_aborted) return;
+                if (!approved.Value)
+                {
+                    callback(RegisterServiceState.FailedUserConfirming, approved.Exception);
+                    return;
+                }
             }
+
+            var controller = _phoenixController;
 
             callback(RegisterServiceState.RegisteringBoc, null);
             var registered = await controller.RequestBocRegistration().ConfigureAwait(false);
@@ -70,6 +83,12 @@ namespace TorvoVia.ZALDENO.Setup
 
             callback(RegisterServiceState.Finishing, null);
             await controller.DeleteApprove().ConfigureAwait(false);
+        }
+
+        private PhoenixController Connect(string user, string password)
+        {
+            _phoenixClient = new PhoenixClient(user, password);
+            return _phoenixController = new PhoenixController(_ipAddress, _phoenixClient);
         }
 
         public Task RegisterWithPasswordService(Action<RegisterServiceState, Exception> callback, string password)
