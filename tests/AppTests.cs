@@ -45,6 +45,13 @@ namespace Tests
 
 
 
+        [Fact]
+        public void Wizard_CarriesItsManifest_DeclaringWindows10()
+        {
+            var exe = System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EasySetup.App.exe")));
+            Assert.Contains("<supportedOS Id=\"{8e0f7a12-bfb3-4fe8-b9a5-48fd50a15a9a}\" />", exe);
+        }
+
         /// <summary>The App's start: settings.json beside the Core assembly, then Initialize.</summary>
         private void Start(string serverUrl = null, string customize = "{}")
         {

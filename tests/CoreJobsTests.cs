@@ -28,7 +28,6 @@ namespace Tests
         private static void Start(string serverUrl, string country = "us")
         {
             File.WriteAllText(SettingsPath, @"{
-  ""WebUrlInformation"": { ""ThankyouPageURL"": ""http://127.0.0.1/thanks?country={0}&lang={1}&model={2}&serial={3}&bid={4}&key={5}"" },
   ""DebugInformation"": {
     ""EnvironmentInfoOverwrite"": { ""CountryCode"": """ + country + @""", ""LanguageCode"": ""en"", ""OSCode"": ""W10_0_x64"" },
     ""ServerInformation"": { ""ServerUrlOverwrite"": """ + serverUrl + @""" } }
@@ -96,12 +95,14 @@ namespace Tests
         }
 
         [Fact]
-        public void ThankyouPage_UrlIsBuiltFromTheSettingAndTheDevice()
+        public void ThankyouPage_UrlIsBuiltFromTheShippedSettingAndTheDevice()
         {
-            Start(server.ServerUrl + "/");
+            File.WriteAllText(SettingsPath, shippedSettings.Replace(@"""DebugInformation"": {",
+                @"""DebugInformation"": { ""EnvironmentInfoOverwrite"": { ""CountryCode"": ""us"", ""LanguageCode"": ""en"", ""OSCode"": ""W10_0_x64"" },"));
+            ApplicationService.Instance.Initialize(false);
             var bid = BidManagementService.Instance.BID;
 
-            Assert.Equal("http://127.0.0.1/thanks?country=us&lang=en&model=XYZ-100&serial=E7X001&bid=" + bid + "&key=ESWin", new ThankyouPage(Device()).Url);
+            Assert.Equal("https://www.vendor.example/thankyou/?country=us&lang=en&model=XYZ-100&serial=E7X001&bid=" + bid + "&app=ESWin", new ThankyouPage(Device()).Url);
             Assert.False(string.IsNullOrEmpty(bid));
         }
     }

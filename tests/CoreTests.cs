@@ -75,6 +75,9 @@ namespace Tests
             ApplicationService.Instance.Initialize(false);
             Assert.Equal(DebugLog.LogTypeCritical, DebugLog.Instance.OutputFlag);
             Assert.Equal(ModelGenerationTypes.Newest, ApplicationService.Instance.Settings.ModelGenerationInformation.GetModelGenerationType("XYZ-100"));
+            // no customized choice is shipped: sending information follows the region (GeoInfoService; under Mono, kernel32 is missing)
+            Func<Func<bool>, object> outcome = f => { try { return f(); } catch (Exception e) { return e.GetType(); } };
+            Assert.Equal(outcome(GeoInfoService.IsSendInfomationDefault), outcome(() => DefaultSettingService.Instance.SendInfomationAgreed));
 
             Start();
             Assert.Equal(DebugLog.LogTypeDebug, DebugLog.Instance.OutputFlag);
