@@ -80,9 +80,14 @@ namespace Tests
             server.Start();
         }
 
+        private const string StatusMonitorKey = @"SOFTWARE\Rendatix\InstalledInformation\Rendatix\StatusMonitor";
+        private const string IPrintAndScanKey = @"SOFTWARE\Rendatix\iPrint&Scan";
+
         public void Dispose()
         {
             server.Dispose();
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(StatusMonitorKey, false);
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(IPrintAndScanKey, false);
             Environment.SetEnvironmentVariable("INSTALLER_STANDIN", null);
             Directory.Delete(dir, true);
             Directory.Delete(DirectoryManager.ExtractDirectoryPath, true);
@@ -109,6 +114,7 @@ namespace Tests
         public async Task FullPackage_IsDownloadedWithProgressExtractedAndItsInstallerRunForTheDevice()
         {
             File.WriteAllBytes(Path.Combine(Files, "pkg100_full.exe"), Packages.SelfExtractor(Packages.Zip("Driver/Setup.exe")));
+            File.WriteAllText(Path.Combine(dir, "installs.txt"), "Setup.exe " + StatusMonitorKey + "\n");
             var url = (await DownloadList()).GetFullPackageInfo().GetDefaultFileLanguageInfo().URL;
             var service = PackageControlBaseService.CreateService(SoftwareID.FullPackageV2, url);
             Assert.IsType<FullPackageControlServiceV2>(service);
@@ -129,6 +135,11 @@ namespace Tests
             Assert.Equal(RunStatusType.Extracted, Assert.Single(statuses));
             Assert.True(File.Exists(Path.Combine(service.ExtractedRootDirectoryPath, "Driver", "Setup.exe")));
             Assert.Equal(new[] { "Setup.exe\t/Lang=" + AppLangService.GetFullPackageLangDatFileSuffixName(AppLangID.English_UnitedStates) + "\t/Model=XYZ-100\t/IP=127.0.0.1" }, Runs);
+
+            // the setup-complete page then starts the status monitor the package installed, through libs/
+            StatusMonitorService.RunIfInstalled();
+            for (var i = 0; i < 100 && Runs.Length < 2; i++) Thread.Sleep(100);
+            Assert.Equal("BrLaunchSmUserMode.exe\t" + Path.Combine(dir, "StatusMonitor.exe"), Runs.Last());
         }
 
         [Fact]
@@ -202,6 +213,7 @@ namespace Tests
         {
             File.WriteAllBytes(Path.Combine(Files, "pkg100_fwtool.exe"), Packages.StandIn);
             File.WriteAllBytes(Path.Combine(Files, "ips_setup.exe"), Packages.StandIn);
+            File.WriteAllText(Path.Combine(dir, "installs.txt"), "ips_setup.exe " + IPrintAndScanKey + "\n");
             var list = await DownloadList();
             var container = new PackageControlContainer();
             container.Add(PackageControlBaseService.CreateService(SoftwareID.iPrintAndScan, list.GetIPrintAndScanPackageInfo().GetDefaultFileLanguageInfo().URL), true);
@@ -220,25 +232,21 @@ namespace Tests
             // the firmware update tool is started and not waited for
             for (var i = 0; i < 100 && Runs.Length < 2; i++) Thread.Sleep(100);
             Assert.Equal(new[] { "ips_setup.exe\t-q\t-norestart", "pkg100_fwtool.exe" }, Runs);
+
+            // the setup-complete page then starts the installed iPrint&Scan for the device, through libs/
+            Assert.True(container.TryGetValue(SoftwareID.iPrintAndScan, out var ips));
+            ((IPrintAndScanPackageControlService)ips).RunIfInstalled(networkDevice);
+            for (var i = 0; i < 100 && Runs.Length < 3; i++) Thread.Sleep(100);
+            Assert.Equal("BrLaunchUserMode.exe\t" + Path.Combine(dir, "iPrint&Scan.exe") + "\tdummy\t--currentdevice\tXYZ-100\t--interface\tnet\t--ipaddress\t127.0.0.1\t--nodename\tBRN001", Runs.Last());
         }
 
         [Fact]
-        public void ScanKeyTool_IsStartedWithTheNetworkOrUsbDevice()
+        public void ScanKeyTool_ShippedInLibs_IsStartedWithTheNetworkOrUsbDevice()
         {
-            var tool = Path.Combine(Path.GetDirectoryName(typeof(WiaEventService).Assembly.Location), "libs", "BrScanKeyEventMgr.exe");
             var service = new WiaEventService();
-            Assert.False(service.RegisterWithNetwork("Key", "BRN001", "127.0.0.1"));
-            File.WriteAllBytes(tool, Packages.StandIn);
-            try
-            {
-                Assert.True(service.RegisterWithNetwork("Key", "BRN001", "127.0.0.1"));
-                Assert.True(service.RegisterWithUSB("Key", 1273, 291));
-                Assert.False(service.RegisterWithUSB("Key", -1, 291));
-            }
-            finally
-            {
-                File.Delete(tool);
-            }
+            Assert.True(service.RegisterWithNetwork("Key", "BRN001", "127.0.0.1"));
+            Assert.True(service.RegisterWithUSB("Key", 1273, 291));
+            Assert.False(service.RegisterWithUSB("Key", -1, 291));
             Assert.Equal(new[] { "BrScanKeyEventMgr.exe\t/E\t/I=127.0.0.1\t/N=BRN001\t/A=Key", "BrScanKeyEventMgr.exe\t/E\t/V=1273\t/P=291\t/A=Key" }, Runs);
         }
     }
