@@ -54,12 +54,11 @@ namespace AppControl.InterService
                 // and a cancelled source cannot be reused.
                 pipeConnectCancellationTokenSource?.Dispose();
                 pipeConnectCancellationTokenSource = new CancellationTokenSource();
-                // An async lambda passed to Thread becomes async void: the thread ends at the
-                // first await that does not complete synchronously, and the loop continues on the
-                // thread pool. Join in StopServer therefore does not wait for the loop to finish.
-                _thread = new Thread(async state =>
+                // The thread blocks until the listening loop has finished, so Join in StopServer
+                // waits for the loop to finish.
+                _thread = new Thread(state =>
                 {
-                    await ListenClient(state);
+                    ListenClient(state).GetAwaiter().GetResult();
                 });
                 _thread.Start();
                 logger.OutputLog("Start Server...", nameof(StartServer));
