@@ -66,7 +66,7 @@ namespace AppControl.Service
                 logger.OutputLog(ex.Message, "ProcessCommandRequest");
                 return new CommandResult<RESPONSE>
                 {
-                    Status = status,
+                    Status = status == CommandStatus.Success ? CommandStatus.Error : status,
                     ErrorMessage = ex.Message
                 };
             }
