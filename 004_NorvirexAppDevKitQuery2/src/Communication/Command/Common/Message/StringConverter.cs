@@ -41,7 +41,7 @@ namespace Norvirex.AppDevKit.Query2.Communication.Command.Common.Message
                 return ConvertFromRoman8(data.ToArray());
             }
 
-            return charset.ToEncoding().GetString([.. data], 0, data.Count());
+            return (charset.ToEncoding() ?? Encoding.UTF8).GetString([.. data], 0, data.Count());
         }
 
         /// <summary>
