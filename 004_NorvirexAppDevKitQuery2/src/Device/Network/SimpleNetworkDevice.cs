@@ -113,14 +113,12 @@ namespace Norvirex.AppDevKit.Query2.Device.Network
         /// </summary>
         /// <param name="token"><see cref="CancellationToken"/></param>
         /// <returns><see cref="DiagnosisData"/></returns>
-        public Task<DiagnosisData> QueryDiagnosisInformation(CancellationToken? token = null)
+        public async Task<DiagnosisData> QueryDiagnosisInformation(CancellationToken? token = null)
         {
-            // The connection is disposed as soon as QueryAsync returns its task, not when the task
-            // completes. This is fine only if QueryAsync finishes using the connection
-            // synchronously.
+            // The connection is disposed when the query task completes.
             using (NetworkCommunicationByPJL networkCommunication = new NetworkCommunicationByPJL(_Factory, IPAddress))
             {
-                return DiagnosisPJLCommand.QueryAsync(networkCommunication, token);
+                return await DiagnosisPJLCommand.QueryAsync(networkCommunication, token);
             }
         }
 
