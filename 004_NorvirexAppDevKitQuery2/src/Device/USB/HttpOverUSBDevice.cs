@@ -370,8 +370,8 @@ namespace Norvirex.AppDevKit.Query2.Device.USB
             }
             List<ScanCountInformation> lstScanCount = new List<ScanCountInformation>();
             // The scan source type is the position in the result list plus 1.
-            // QuerySerializedDataList drops objects missing from the reply, so a missing counter
-            // shifts later counters to the wrong source type.
+            // QuerySerializedDataList keeps a null entry for an object missing from the reply, so
+            // a missing counter is skipped and later counters keep their source type.
             for (int i = 0; i < lstSerializedDataList.Count; ++i)
             {
                 if (!int.TryParse(lstSerializedDataList[i], out var iScanCount))
@@ -535,9 +535,9 @@ namespace Norvirex.AppDevKit.Query2.Device.USB
         {
             // This lookup passes no index, so for indexed parameters it only returns the whole
             // cached entry if that is a string. The cached entries for indexed parameters are
-            // string arrays, so the cast below throws InvalidCastException when the batch cache
-            // holds them; callers with an index check the cache themselves first.
-            var strResult = QueryDataInTupleCollection<string, QueryParam>(lstQueryCache, pQueryParam, default(uint?));
+            // string arrays, which give null here so the device is queried; callers with an
+            // index check the cache themselves first.
+            var strResult = QueryDataInTupleCollection<object, QueryParam>(lstQueryCache, pQueryParam, default(uint?)) as string;
             if (null != strResult)
             {
                 return strResult;
@@ -672,7 +672,7 @@ namespace Norvirex.AppDevKit.Query2.Device.USB
 
         /// <summary>
         /// Returns reply values in the order of pMibList, not reply order; objects absent from the
-        /// reply are skipped, so the list can be shorter than the request. Returns null when the
+        /// reply give null entries, so the list has the length of the request. Returns null when the
         /// URL or HTTP request fails.
         /// </summary>
         private async Task<List<string>> QuerySerializedDataList(List<BrMIB> pMibList, CancellationToken? token = null)
@@ -702,16 +702,18 @@ namespace Norvirex.AppDevKit.Query2.Device.USB
 
             foreach (var objMibItem in lstMibList)
             {
+                string strFound = null;
                 foreach (var r in responseBody)
                 {
                     BrMIB objMIB = r.Item1;
                     string strResult = r.Item2;
                     if (Equals(objMibItem, objMIB))
                     {
-                        lstResult.Add(strResult);
+                        strFound = strResult;
                         break;
                     }
                 }
+                lstResult.Add(strFound);
             }
             return lstResult;
         }
@@ -765,11 +767,17 @@ namespace Norvirex.AppDevKit.Query2.Device.USB
 
             foreach (var s in lstSerializedDataList)
             {
+                if (null == s)
+                {
+                    continue;
+                }
                 strRet = strRet + s + ",";
             }
-            // Strips the trailing comma; an empty result list would leave strRet empty and
-            // Substring(0, -1) would throw.
-            strRet = strRet.Substring(0, strRet.Length - 1);
+            // Strips the trailing comma; an empty strRet is returned as it is.
+            if (0 < strRet.Length)
+            {
+                strRet = strRet.Substring(0, strRet.Length - 1);
+            }
             return strRet;
         }
 
@@ -1089,17 +1097,17 @@ namespace Norvirex.AppDevKit.Query2.Device.USB
                     return blnFound;
                 }
 
-                string strMachinePageCountInfo = string.Empty;
+                string strMachinePageCountInfo = null;
 
-                string strMachineReplaceCountInfo = string.Empty;
+                string strMachineReplaceCountInfo = null;
 
-                string strMachineJamsCountInfo = string.Empty;
+                string strMachineJamsCountInfo = null;
 
-                string strMachineCoverageInfo = string.Empty;
+                string strMachineCoverageInfo = null;
 
-                string strMachineNextCareInfo = string.Empty;
+                string strMachineNextCareInfo = null;
 
-                string strMachineMaintenceInfo = string.Empty;
+                string strMachineMaintenceInfo = null;
 
                 List<ScanCountInformation> lstScanCountInfo = null;
 
