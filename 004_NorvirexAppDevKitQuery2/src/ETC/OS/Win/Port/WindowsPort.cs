@@ -92,7 +92,7 @@ namespace Norvirex.AppDevKit.Query2.ETC.OS.Win.Port
                 // This is null when the key or the value is missing, and also when the value is
                 // not a string. Registry access errors are caught below and also give null.
                 var ipAddress = Microsoft.Win32.Registry.GetValue(RegistryBaseKey + portName, entryName, null) as string;
-                return ipAddress != null ? new NetworkPort(portName, ipAddress, NetworkPortDestinationType.NodeName) : null;
+                return !string.IsNullOrEmpty(ipAddress) ? new NetworkPort(portName, ipAddress, NetworkPortDestinationType.NodeName) : null;
             }
             catch
             {
@@ -124,7 +124,7 @@ namespace Norvirex.AppDevKit.Query2.ETC.OS.Win.Port
                      .Where(info => info.ContainerID == containerID).Where(info => info.Service == "WSDPrintDevice")
                      .FirstOrDefault();
 
-                return wsdEntry?.IPAddressString != null ? new NetworkPort(portName, wsdEntry.IPAddressString, NetworkPortDestinationType.IPAddress) : null;
+                return !string.IsNullOrEmpty(wsdEntry?.IPAddressString) ? new NetworkPort(portName, wsdEntry.IPAddressString, NetworkPortDestinationType.IPAddress) : null;
             }
             catch
             {
