@@ -252,7 +252,7 @@ namespace Norvirex.AppDevKit.Query2.ETC.OS.Win
         /// <summary>
         /// This is declared as returning Int32, so success is tested as nonzero, not as true.
         /// </summary>
-        [DllImport("winspool.drv", SetLastError = true)]
+        [DllImport("winspool.drv", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern Int32 GetPrinterDriverW(IntPtr hPrinter, string pEnvironment, int dwLevel, IntPtr pPrinter, Int32 cbBuf, out Int32 pcbNeeded);
         /// <summary>
         /// Throws Win32Exception if the printer cannot be opened or read, and a plain Exception if
