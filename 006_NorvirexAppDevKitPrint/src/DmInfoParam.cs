@@ -261,8 +261,14 @@ namespace Norvirex.AppDevKit.Print
             }
             else
             {
-                // String values are sent as given, with no type code or length prefix.
-                return input.ToString();
+                // String values are sent as their bytes in hex, after the type code and length.
+                StringBuilder builder = new StringBuilder();
+                byte keyCode = (byte)valueType;
+                byte[] array = Encoding.UTF8.GetBytes(input.ToString());
+                string values = string.Join("", array.Select(e => e.ToString("X2")).ToArray());
+                string bufferSizeInHex = array.Length.ToString("X2");
+                builder.Append(keyCode.ToString("X2")).Append(bufferSizeInHex).Append(values);
+                return builder.ToString();
             }
         }
 
@@ -299,7 +305,7 @@ namespace Norvirex.AppDevKit.Print
                 String Oid = null;
                 {
                     // Messages of 8 or more hex digits are parsed as carrying an OID; "8400" (a
-                    // Set reply) stops before this and then fails on the value read below.
+                    // Set reply) stops before this and is returned without a value.
                     if (asciihex.Length >= 8)
                     {
                         pos += 2;
@@ -340,6 +346,13 @@ namespace Norvirex.AppDevKit.Print
                         }
                         Oid = oidBuilder.ToString();
                     }
+                }
+
+                if (asciihex.Length < 8)
+                {
+                    DmInfoParam shortResult = new DmInfoParam(command);
+                    shortResult.Error = error;
+                    return shortResult;
                 }
 
                 // The value block follows the OID: type byte, length byte, then the content.
