@@ -263,6 +263,7 @@ namespace Norvirex.AppDevKit.Print
                     }
                 }
             }
+            bmp.AddDirtyRect(new Int32Rect(0, 0, w, h));
             bmp.Unlock();
 
             var img = new Image
@@ -464,6 +465,10 @@ namespace Norvirex.AppDevKit.Print
                 {
                     // refFirstOrientationで決定する
                     orient = refFirstOrientation;
+                    if (layout == PrintLayout.Layout_2in1)
+                    {
+                        orient = orient == PageOrientation.Portrait ? PageOrientation.Landscape : PageOrientation.Portrait;
+                    }
                 }
 
                 needAutoRotation = true;
@@ -797,7 +802,8 @@ namespace Norvirex.AppDevKit.Print
 
         /// <summary>
         /// Maps a page index to a grid column x and row y. The "Left/Bottom" directions fill
-        /// columns first, and the others fill rows first. Layouts that are not listed give 0,0.
+        /// columns first, and the others fill rows first; for 2-in-1, the "Bottom then" directions
+        /// stack the two pages. Layouts that are not listed give 0,0.
         /// </summary>
         private static void ConvertIndexToArray(int index, PrintLayout layout, PrintLayoutDirection direction, out int x, out int y)
         {
@@ -809,7 +815,7 @@ namespace Norvirex.AppDevKit.Print
                     return;
                 case PrintLayout.Layout_2in1:
                     {
-                        if (direction == PrintLayoutDirection.LeftThenBottom || direction == PrintLayoutDirection.BottomThenLeft)
+                        if (direction == PrintLayoutDirection.BottomThenRight || direction == PrintLayoutDirection.BottomThenLeft)
                         {
                             x = 0;
                             y = index % 2;
