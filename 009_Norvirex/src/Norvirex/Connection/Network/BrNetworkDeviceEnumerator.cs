@@ -76,6 +76,8 @@ namespace Norvirex.Connection.Network
 
         private object _lockObj = new object();
 
+        private readonly object _queryLock = new object();
+
         public BrNetworkDeviceEnumerator(List<string> searchAddresses, BrNetworkDeviceFoundCallback callback, bool alwaysIncludeBroadcast = false)
         {
             // Explicit broadcast and any-address entries are dropped here, and broadcast addresses
@@ -385,13 +387,13 @@ namespace Norvirex.Connection.Network
         {
             try
             {
+                lock (_queryLock)
                 using (var client = CreateSnmpClient())
                 {
                     if (client.Connect(deviceInfo.IPAddress))
                     {
-                        // These query objects are shared fields, so calls running in parallel for
-                        // different devices evaluate into the same objects and can read one
-                        // another's results.
+                        // These query objects are shared fields, so calls for different devices
+                        // run one at a time under _queryLock.
                         var oids = new List<MIBQueryObject>()
                         {
                             _oidNodeName,
