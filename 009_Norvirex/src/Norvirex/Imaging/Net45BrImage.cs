@@ -570,7 +570,7 @@ namespace Norvirex.Imaging
                     // Both the read and the write go through the locked buffer, so unlocking
                     // writes the changes back.
                     srcData = this._bitmap.LockBits(new Rectangle(0, 0, _bitmap.Width, _bitmap.Height),
-                        ImageLockMode.WriteOnly, format);
+                        ImageLockMode.ReadWrite, format);
                     int indexA;
                     int indexR;
                     int indexG;
