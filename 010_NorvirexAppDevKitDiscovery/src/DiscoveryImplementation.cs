@@ -133,8 +133,8 @@ namespace Norvirex.AppDevKit.Discovery
         /// <summary>
         /// Shared query objects and string forms of the OIDs used to read device capabilities. The
         /// status sub-OIDs append .1, .2, .5, .6 and .11 to the capability status OID; the USB path
-        /// reads these strings, the network path reads the Oids list. The two lists must stay in
-        /// step when a capability is added.
+        /// reads these strings, the network path builds query objects of these types per call.
+        /// The two must stay in step when a capability is added.
         /// </summary>
         class OidsForUpdateDeviceCapability
         {
@@ -235,20 +235,25 @@ namespace Norvirex.AppDevKit.Discovery
                 {
                     BrOID oid;
                     oid = new(client);
+                    OID_PhoenixSupport oidPhoenixSupport = new();
+                    OID_PhoenixVersion oidPhoenixVersion = new();
+                    OID_PhoenixCapabilityStatus oidPhoenixCapabilityStatus = new();
+                    OID_PhoenixCapabilityType oidPhoenixCapabilityType = new();
+                    OID_PrintIPrintInfo oidPrintIPrintInfo = new();
                     // Queries all capability OIDs in one request with a 1000 timeout and 3
-                    // retries. The query objects are static and shared, so concurrent calls on
-                    // different devices evaluate into the same objects.
-                    oid.EvaluateOIDs(OidsForUpdateDeviceCapability.Oids, 1000, 3);
+                    // retries. The query objects belong to this call, so concurrent calls on
+                    // different devices do not share results.
+                    oid.EvaluateOIDs(new List<MIBQueryObject>() { oidPhoenixSupport, oidPhoenixVersion, oidPhoenixCapabilityStatus, oidPhoenixCapabilityType, oidPrintIPrintInfo }, 1000, 3);
                     // Capability and panel values are read only if both the support flag and
                     // version were evaluated; otherwise every flag stays false and the panel stays
                     // Unknown.
-                    if (OidsForUpdateDeviceCapability.OidPhoenixSupport.IsEvaluated() && OidsForUpdateDeviceCapability.OidPhoenixVersion.IsEvaluated())
+                    if (oidPhoenixSupport.IsEvaluated() && oidPhoenixVersion.IsEvaluated())
                     {
-                        phoenixSupport = ((BooleanMIBQueryObject)OidsForUpdateDeviceCapability.OidPhoenixSupport).GetValue() ?? false;
-                        phoenixVersion = ((IntegerMIBQueryObject)OidsForUpdateDeviceCapability.OidPhoenixVersion).GetValue() ?? 0;
+                        phoenixSupport = ((BooleanMIBQueryObject)oidPhoenixSupport).GetValue() ?? false;
+                        phoenixVersion = ((IntegerMIBQueryObject)oidPhoenixVersion).GetValue() ?? 0;
 
-                        int[]? CapabilityTypes = ((ArraysMIBQueryObject<int>)OidsForUpdateDeviceCapability.OidPhoenixCapabilityType)?.GetValue()?.ToArray();
-                        int[]? CapabilityStatus = ((ArraysMIBQueryObject<int>)OidsForUpdateDeviceCapability.OidPhoenixCapabilityStatus)?.GetValue()?.ToArray();
+                        int[]? CapabilityTypes = ((ArraysMIBQueryObject<int>)oidPhoenixCapabilityType)?.GetValue()?.ToArray();
+                        int[]? CapabilityStatus = ((ArraysMIBQueryObject<int>)oidPhoenixCapabilityStatus)?.GetValue()?.ToArray();
 
                         // Type and status arrays are paired by index, so they are used only when
                         // their lengths match; when both are null the lengths compare equal and
@@ -282,11 +287,11 @@ namespace Norvirex.AppDevKit.Discovery
                                 }
                             }
                         }
-                        if(OidsForUpdateDeviceCapability.OidPrintIPrintInfo?.IsEvaluated() ?? false)
+                        if(oidPrintIPrintInfo?.IsEvaluated() ?? false)
                         {
                             // The panel type comes from field ID17 of the parsed info, falling
                             // back to Unknown when parsing gives nothing.
-                            panelType = OidsForUpdateDeviceCapability.OidPrintIPrintInfo?.GetBRJPCInfo()?.ID17 ?? OID_PrintIPrintInfo.BRJPCInfo.PanelType.Unknown;
+                            panelType = oidPrintIPrintInfo?.GetBRJPCInfo()?.ID17 ?? OID_PrintIPrintInfo.BRJPCInfo.PanelType.Unknown;
                         }
                     }
                 }
