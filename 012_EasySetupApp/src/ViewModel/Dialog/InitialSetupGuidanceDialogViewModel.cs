@@ -211,10 +211,10 @@ namespace EasySetup.App.ViewModel.Dialog
                     async () =>
                     {
                         ViewState = ViewStateType.Waiting;
-                        // No URL means the earlier request for it failed, so the whole
+                        // No URL, no engine or no source means an earlier step failed, so the whole
                         // initialisation runs again. Otherwise the page is only reloaded, and
                         // NavigationCompleted then sets the state.
-                        if (guidanceUrl == null)
+                        if (guidanceUrl == null || SetupGuidanceWebView.CoreWebView2 == null || SetupGuidanceWebView.Source == null)
                         {
                             await Initialize();
                         }
@@ -260,7 +260,15 @@ namespace EasySetup.App.ViewModel.Dialog
         {
             // The URL is fetched only once and reused on retries.
             guidanceUrl = guidanceUrl ?? await CreateGuidanceUrl();
-            await InitializeWebView();
+            try
+            {
+                await InitializeWebView();
+            }
+            catch (Exception ex)
+            {
+                DebugLog.WriteLog($"Failed initialization for WebView2 {ex}", DebugLog.LogTypeCritical);
+                ViewState = ViewStateType.FailedToLoad;
+            }
             if (ViewState != ViewStateType.FailedToLoad)
             {
                 try
