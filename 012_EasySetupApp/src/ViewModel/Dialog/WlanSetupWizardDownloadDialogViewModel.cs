@@ -172,6 +172,11 @@ namespace EasySetup.App.ViewModel.Dialog
         /// </summary>
         private async Task StartDownload()
         {
+            if (wlanSetupWizardControlService == null)
+            {
+                ViewState = ViewStateType.FailedToDownload;
+                return;
+            }
             // Progress callbacks may arrive on a worker thread, so the bound property is set
             // through the UI dispatcher.
             var result = await wlanSetupWizardControlService.DownloadAsync((p) =>
@@ -243,8 +248,8 @@ namespace EasySetup.App.ViewModel.Dialog
         public WlanSetupWizardDownloadDialogViewModel(WlanSetupWizardDownloadDialogService dialogService, SetupInformationContainer container)
         {
             this.dialogService = dialogService;
-            // May return null when the download list holds no wizard URL, and the commands then
-            // dereference it without checking.
+            // May return null when the download list holds no wizard URL; StartDownload then
+            // shows the download failure state.
             this.wlanSetupWizardControlService = CreateWlanWizControlServiceInstance(container);
             appLangID = container.SelectedLangID;
         }
