@@ -298,8 +298,11 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // the download or the run fails.
             Core.Log.SetupLogInformation.Instance.SetIsDownloadedWlanWizardLog(true);
             WlanWizardControlBaseService service = this.CreateWlanWizControlServiceInstance();
-            // With no package URL for either tool, the view stays in InquiringServer with both
-            // buttons disabled.
+            // With no package URL for either tool, the view shows the connection failure state.
+            if (service == null)
+            {
+                this.ViewState = ViewStateType.ConnectionFailure;
+            }
             if (service != null)
             {
                 var downloadResult = await service.DownloadAsync(
