@@ -112,9 +112,17 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 {
                     downloadDirectoryPath = value;
                     RaisePropertyChanged(() => DownloadDirectoryPath);
-                    // Next is enabled only while the path names an existing folder; a null or
-                    // empty path disables it. The check runs only when the value actually changes.
-                    RTrans3Button.IsEnabled = Directory.Exists(DownloadDirectoryPath);
+                    // While the path names an existing folder, Next follows the software choice;
+                    // otherwise, a null or empty path included, it is disabled. The check runs only
+                    // when the value actually changes.
+                    if (Directory.Exists(DownloadDirectoryPath))
+                    {
+                        RaiseTransitionButtonState();
+                    }
+                    else
+                    {
+                        RTrans3Button.IsEnabled = false;
+                    }
                 }
             }
         }
