@@ -419,7 +419,11 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         {
             ServiceSetupLogInformation.Instance.OpenLearnMoreLink = ServiceSetupLogInformation.EventPattern.Occurred;
             e.Handled = true;
-            Process.Start(e.Uri);
+            if (Uri.TryCreate(e.Uri, UriKind.Absolute, out Uri newUri) &&
+                (newUri.Scheme == Uri.UriSchemeHttp || newUri.Scheme == Uri.UriSchemeHttps))
+            {
+                Process.Start(newUri.AbsoluteUri);
+            }
         }
 
         #endregion
