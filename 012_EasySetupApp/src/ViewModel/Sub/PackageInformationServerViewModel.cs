@@ -377,13 +377,13 @@ namespace EasySetup.App.ViewModel.Sub
         {
             bool result = false;
 
-            if(!string.IsNullOrEmpty(this.SetupInformationContainer.DownloadListRequestResult?.GetWlanWizPackageInfo()?.GetDefaultFileLanguageInfo().URL))
+            if(!string.IsNullOrEmpty(this.SetupInformationContainer.DownloadListRequestResult?.GetWlanWizPackageInfo()?.GetDefaultFileLanguageInfo()?.URL))
             {
                 result = true;
                 return result;
             }
             
-            if(!string.IsNullOrEmpty(this.SetupInformationContainer.DownloadListRequestResult?.GetWlanWizOdmPackageInfo()?.GetDefaultFileLanguageInfo().URL))
+            if(!string.IsNullOrEmpty(this.SetupInformationContainer.DownloadListRequestResult?.GetWlanWizOdmPackageInfo()?.GetDefaultFileLanguageInfo()?.URL))
             {
                 result = true;
                 return result;
