@@ -107,11 +107,12 @@ namespace HttpToUsbBridgeClient
                     else if (_portNum == _portNumMax)
                     {
                         result =  ResultCode.ApiPortNumOutOfRange;
+                        _portNum = 50000;
                         break;
                     }
 
-                    // The port advances even on a failed call, and it is never reset, so a second
-                    // call starts where the first left off.
+                    // The port advances even on a failed call, and it is reset only after the last
+                    // port fails, so a later call either reuses the answering port or probes all again.
                     _portNum += 10;
 
                 } while (_portNum <= _portNumMax);
