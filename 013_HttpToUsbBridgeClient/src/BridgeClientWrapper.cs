@@ -93,10 +93,9 @@ namespace HttpToUsbBridgeClient
                         // If client were null, code_url would be null and this line throws, which
                         // the catch turns into OtherFailure.
                         result = (code_url.Item1, code_url.Item2);
-                        // Failed results are cached too, and the first entry for a key is never
-                        // replaced, so a later cache hit reports NoErrors with that stored URL,
-                        // even an empty one.
-                        if (!urlContainer.ContainsKey(key))
+                        // Only successful results are cached, and the first entry for a key is never
+                        // replaced, so a later cache hit reports NoErrors with that stored URL.
+                        if (result.Code == ResultCode.NoErrors && !urlContainer.ContainsKey(key))
                         {
                             urlContainer.Add(key, result.Url);
                         }
