@@ -140,6 +140,14 @@ namespace EasySetup.Core.DeviceSearching
             /// <returns>結果</returns>
             [DllImport("setupapi.dll", CharSet = CharSet.Auto, SetLastError = true)]
             public static extern bool SetupDiRemoveDevice(IntPtr deviceInfoSet, ref SP_DEVINFO_DATA deviceInfoData);
+
+            /// <summary>
+            /// デバイス情報セットを破棄する
+            /// </summary>
+            /// <param name="deviceInfoSet">DeviceInfoセットハンドル</param>
+            /// <returns>結果</returns>
+            [DllImport("setupapi.dll", SetLastError = true)]
+            public static extern bool SetupDiDestroyDeviceInfoList(IntPtr deviceInfoSet);
             #endregion
 
             #region Windows structure
@@ -456,8 +464,8 @@ namespace EasySetup.Core.DeviceSearching
                     devInstList.Add(deviceInfoData.DevInst);
                 }
 
-                // The device info set is never destroyed here, so each call leaves the set handle
-                // allocated.
+                // The device info set is destroyed here before the list is returned.
+                NativeMethods.SetupDiDestroyDeviceInfoList(deviceInfoSet);
                 return devInstList;
 
             }
@@ -692,9 +700,8 @@ namespace EasySetup.Core.DeviceSearching
                 while (NativeMethods.SetupDiEnumDeviceInfo(deviceInfoSet, memberIndex, ref deviceInfoData))
                 {
                     var res = GetDeviceInstanceID(deviceInfoData.DevInst);
-                    // Unlike the listing method, a failing or non-matching device ends the whole
-                    // scan with break rather than skipping to the next device. Any device before
-                    // the bridge that fails the VID/PID filter stops the search.
+                    // Unlike the listing method, a device whose ID cannot be read ends the whole
+                    // scan with break. A device that fails the VID/PID filter is skipped.
                     if (res.ErrorCode != NativeMethods.CrPrefixedErrorCode.CR_SUCCESS)
                         break;
                     var devInstIDStr = res.Value as string;
@@ -705,13 +712,15 @@ namespace EasySetup.Core.DeviceSearching
                     if (!string.IsNullOrEmpty(vendorID)
                         && devInstIDStr.IndexOf(vendorID, StringComparison.OrdinalIgnoreCase) < 0)
                     {
-                        break;
+                        memberIndex++;
+                        continue;
                     }
                     // プロダクトID
                     if (!string.IsNullOrEmpty(productID)
                         && devInstIDStr.IndexOf(productID, StringComparison.OrdinalIgnoreCase) < 0)
                     {
-                        break;
+                        memberIndex++;
+                        continue;
                     }
 
                     if (IsHttpToUsbBridgeInstance(deviceInfoData.DevInst))
@@ -744,6 +753,7 @@ namespace EasySetup.Core.DeviceSearching
                     // next item could be skipped.
                     memberIndex++;
                 }
+                NativeMethods.SetupDiDestroyDeviceInfoList(deviceInfoSet);
                 // Every path returns false, so callers cannot use the result to tell whether a
                 // reinstall happened.
                 return false;
