@@ -225,8 +225,11 @@ namespace EasySetup.Core
                     break;
                 }
                 
-                // A null or empty WMI value is kept as it is, so currentUserName can end up null
-                // or empty.
+                // A null or empty WMI value falls back to the running user name.
+                if (string.IsNullOrEmpty(user))
+                {
+                    user = Environment.UserName;
+                }
                 if (!string.IsNullOrEmpty(user))
                 {
                     //预定有域用户和工作组用户
