@@ -133,7 +133,8 @@ namespace EasySetup.Core.MIB
 
         /// <summary>
         /// Support is checked again here, so this works without LoadDeviceSettings; every OID is
-        /// still written after a failure, and the result is false if any single write failed.
+        /// still written after a failure, and the result is false if any single write failed; an
+        /// operational flag the device does not support counts as written, as in SettingsCanBeChanged.
         /// </summary>
         public async Task<bool> ChangeSettings(List<string> oidList, int value)
         {
@@ -145,7 +146,8 @@ namespace EasySetup.Core.MIB
                 foreach (var oid in oidList)
                 {
                     result = await SetRequest(DestinationPort, oid, value);
-                    if (result.Error != MIBCommunicationService.MibRequestErrorType.Success)
+                    if (result.Error != MIBCommunicationService.MibRequestErrorType.Success
+                        && !(oid == MIB_BOC_OPE_ENABLE && result.Error == MIBCommunicationService.MibRequestErrorType.Unsupported))
                     {
                         succeed = false;
                     }
