@@ -43,7 +43,10 @@ namespace EasySetup.Core.PackageControl
             try
             {
                 brMfcWizardProcess = Process.Start(DownloadedFilePath, arguments);
-                brMfcWizardProcess.WaitForExit(PROCESS_WAITTIME_MILISEC);
+                if (!brMfcWizardProcess.WaitForExit(PROCESS_WAITTIME_MILISEC) || brMfcWizardProcess.ExitCode != 0)
+                {
+                    return new RunResult(RunErrorType.FailedToRun);
+                }
                 return new RunResult(RunErrorType.Success);
             }
             catch (Exception ex) 
