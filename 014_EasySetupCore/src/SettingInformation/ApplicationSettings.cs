@@ -260,9 +260,11 @@ namespace EasySetup.Core.SettingInformation
             {
                 var fileInfo = new FileInfo(fullPath);
 
-                // This is an ordinal substring test, not a test of folder boundaries. The path
-                // only has to contain customPath somewhere.
-                var isFullPath = fileInfo.FullName.Contains(customPath);
+                // The path must be customPath itself or lie inside it, compared on folder
+                // boundaries.
+                var rootPath = Path.GetFullPath(customPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+                var isFullPath = fileInfo.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Equals(rootPath, StringComparison.OrdinalIgnoreCase)
+                    || fileInfo.FullName.StartsWith(rootPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
 
                 return isFullPath;
             }
@@ -612,6 +614,10 @@ namespace EasySetup.Core.SettingInformation
                     // Desktop is checked first, and only one keyword is expanded. For example,
                     // "Desktop\Setup" becomes the user's desktop folder followed by "\Setup". Any
                     // later MyDocuments keyword is left as text.
+                    if (downloadDirectoryPath == null || Path.IsPathRooted(downloadDirectoryPath))
+                    {
+                        return downloadDirectoryPath;
+                    }
                     if (downloadDirectoryPath.IndexOf(SPECIAL_FOLDER_KEY_DESKTOP) >= 0)
                     {
                         return downloadDirectoryPath.Replace(SPECIAL_FOLDER_KEY_DESKTOP, Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
