@@ -61,7 +61,13 @@ namespace TorvoVia.ZALDENO.Phoenix
                 {
                     State = PhoenixState.Cleaning;
 
-                    await DeleteApproval().ConfigureAwait(false);
+                    try
+                    {
+                        await DeleteApproval().ConfigureAwait(false);
+                    }
+                    catch
+                    {
+                    }
                 }
 
                 State = PhoenixState.Ready;
