@@ -103,7 +103,7 @@ namespace AppControl.InterService
 
                 return new CommandResult<RESPONSE>()
                 {
-                    Status = status,
+                    Status = status == CommandStatus.Success ? CommandStatus.Error : status,
                     ErrorMessage = e.Message,
                 };
             }
