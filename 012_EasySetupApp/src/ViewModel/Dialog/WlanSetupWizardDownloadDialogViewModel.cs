@@ -262,7 +262,7 @@ namespace EasySetup.App.ViewModel.Dialog
         WlanWizardControlBaseService CreateWlanWizControlServiceInstance(SetupInformationContainer container)
         {
             // 通常モードの場合は、WLAN設定ウィザードの情報から、Wlan定ウィザード制御クラスのインスタンスを作成します。
-            var url = container.DownloadListRequestResult?.GetWlanWizPackageInfo()?.GetDefaultFileLanguageInfo().URL;
+            var url = container.DownloadListRequestResult?.GetWlanWizPackageInfo()?.GetDefaultFileLanguageInfo()?.URL;
             // The normal wizard package takes priority; the ODM package is used only when the
             // normal one has no URL.
             if (!string.IsNullOrEmpty(url))
@@ -274,7 +274,7 @@ namespace EasySetup.App.ViewModel.Dialog
             }
 
             // カスタマイズモードの場合は、カスタマイズWLAN設定ウィザードの情報から、Wlan定ウィザード制御クラスのインスタンスを作成します。
-            url = container.DownloadListRequestResult?.GetWlanWizOdmPackageInfo()?.GetDefaultFileLanguageInfo().URL;
+            url = container.DownloadListRequestResult?.GetWlanWizOdmPackageInfo()?.GetDefaultFileLanguageInfo()?.URL;
             if (!string.IsNullOrEmpty(url))
             {
                 return new WlanWizardOdmControlService(url, SoftwareID.WlanWizardOdm);

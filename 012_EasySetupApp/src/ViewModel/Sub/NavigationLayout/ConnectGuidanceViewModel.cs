@@ -101,10 +101,10 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // missing download list or package gives null here and is treated like an empty URL.
             if (string.IsNullOrEmpty(SetupInformationContainer.DownloadListRequestResult?
                 .GetWlanWizPackageInfo()?
-                .GetDefaultFileLanguageInfo().URL) &&
+                .GetDefaultFileLanguageInfo()?.URL) &&
                 string.IsNullOrEmpty(SetupInformationContainer.DownloadListRequestResult?
                 .GetWlanWizOdmPackageInfo()?
-                .GetDefaultFileLanguageInfo().URL))
+                .GetDefaultFileLanguageInfo()?.URL))
             {
                 return false;
             }

@@ -345,7 +345,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         {
             string tmpUrl = string.Empty;
             // Default ConfigModel: WlanWizard
-            tmpUrl = this.SetupInformationContainer.DownloadListRequestResult?.GetWlanWizPackageInfo()?.GetDefaultFileLanguageInfo().URL;
+            tmpUrl = this.SetupInformationContainer.DownloadListRequestResult?.GetWlanWizPackageInfo()?.GetDefaultFileLanguageInfo()?.URL;
             if (!string.IsNullOrEmpty(tmpUrl))
             {
                 List<string> mdlList = this.SetupInformationContainer.SelectedProduct?.Product?.MdlList;
@@ -353,7 +353,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             }
 
             // ODM ConfigModel: WlanWizardODM
-            tmpUrl = this.SetupInformationContainer.DownloadListRequestResult?.GetWlanWizOdmPackageInfo()?.GetDefaultFileLanguageInfo().URL;
+            tmpUrl = this.SetupInformationContainer.DownloadListRequestResult?.GetWlanWizOdmPackageInfo()?.GetDefaultFileLanguageInfo()?.URL;
             if (!string.IsNullOrEmpty(tmpUrl))
             {
                 // Unlike the standard tool, the ODM service is built without the model list.

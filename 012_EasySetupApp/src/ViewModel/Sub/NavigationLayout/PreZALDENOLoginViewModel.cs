@@ -59,12 +59,12 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             string tmpUrl = default;
             // If wlanwizard/wlanwizardodm URL is not NULL then only call Wi-Fi flow
             tmpUrl = this.SetupInformationContainer.DownloadListRequestResult?.GetWlanWizPackageInfo()
-                ?.GetDefaultFileLanguageInfo().URL;
+                ?.GetDefaultFileLanguageInfo()?.URL;
 
             if (string.IsNullOrEmpty(tmpUrl))
             {
                 tmpUrl = this.SetupInformationContainer.DownloadListRequestResult?.GetWlanWizOdmPackageInfo()
-                    ?.GetDefaultFileLanguageInfo().URL;
+                    ?.GetDefaultFileLanguageInfo()?.URL;
 
                 if (string.IsNullOrEmpty(tmpUrl))
                 {
