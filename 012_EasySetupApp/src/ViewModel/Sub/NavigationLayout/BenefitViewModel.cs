@@ -200,8 +200,13 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout {
             if (BenefitPageWebView.CoreWebView2 == null) {
                 // The browser's user data is kept under the app's local root directory instead of
                 // the default folder.
-                var webView2Env = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync(null, DirectoryManager.LocalRootDirectoryPath);
-                await BenefitPageWebView.EnsureCoreWebView2Async(webView2Env);
+                try {
+                    var webView2Env = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync(null, DirectoryManager.LocalRootDirectoryPath);
+                    await BenefitPageWebView.EnsureCoreWebView2Async(webView2Env);
+                } catch (Exception e) {
+                    DebugLog.WriteLog($"Failed initialization for WebView2 {e}", DebugLog.LogTypeCritical);
+                    ViewState = ViewStateType.ShouldSkip;
+                }
             }
         }
 

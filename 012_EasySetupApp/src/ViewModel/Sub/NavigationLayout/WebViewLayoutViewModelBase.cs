@@ -291,9 +291,17 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         {
             if (WebViewPage.CoreWebView2 == null)
             {
-                CoreWebView2Environment environment = await CoreWebView2Environment.CreateAsync(null, DirectoryManager.LocalRootDirectoryPath);
+                try
+                {
+                    CoreWebView2Environment environment = await CoreWebView2Environment.CreateAsync(null, DirectoryManager.LocalRootDirectoryPath);
 
-                await WebViewPage.EnsureCoreWebView2Async(environment);
+                    await WebViewPage.EnsureCoreWebView2Async(environment);
+                }
+                catch (Exception ex)
+                {
+                    DebugLog.WriteLog($"Failed initialization for WebView2 {ex}", DebugLog.LogTypeCritical);
+                    ViewState = ViewStateType.Error;
+                }
 
                 App app = System.Windows.Application.Current as App;
 
