@@ -162,6 +162,10 @@ namespace Tests
             Assert.Contains("GET /dl.vendor.example/list?prod=xyz100", server.Requests);
             // The model has a Wi-Fi wizard package and no cloud service: the interface choice.
             Assert.Equal(SubViewID.SelectInterfaceView, page.NextViewID);
+
+            // A Wi-Fi wizard package without a default-language file counts as no Wi-Fi.
+            container.DownloadListRequestResult.GetWlanWizPackageInfo().GetDefaultFileLanguageInfo().IsDefault = false;
+            Assert.Equal(SubViewID.ConnectGuidanceView, page.NextViewID);
         }
     }
 }

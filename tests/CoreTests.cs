@@ -85,6 +85,19 @@ namespace Tests
         }
 
         [Fact]
+        public void Settings_DownloadFolder_IsKeptAsAFullPathAndDefaultsWhenNull()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "Desktop", "Setup");
+            File.WriteAllText(SettingsPath, @"{ ""CustomizeInformation"": { ""DownloadDirectoryPath"": """ + folder + @""" } }");
+            ApplicationService.Instance.Initialize(false);
+            Assert.Equal(folder, DefaultSettingService.Instance.DownloadDirectoryPath);
+
+            File.WriteAllText(SettingsPath, @"{ ""CustomizeInformation"": { ""DownloadDirectoryPath"": null } }");
+            ApplicationService.Instance.Initialize(false);
+            Assert.Equal(DirectoryManager.DownloadDirectoryPath, DefaultSettingService.Instance.DownloadDirectoryPath);
+        }
+
+        [Fact]
         public async Task ModelList_ReturnsTheServersModelsFilteredBySettings()
         {
             Start();

@@ -34,6 +34,9 @@ namespace Tests
                 Assert.Equal((ResultCode.NoErrors, "http://localhost:8080"), wrapper.GetDeviceUrl("04f9", "0001"));
                 Assert.Equal((ResultCode.NoErrors, "http://localhost:51234"), wrapper.GetDeviceUrl("04F9", "02A1"));
                 Assert.Equal(ResultCode.NotFoundDevice, wrapper.GetDeviceUrl("04f9", "7777").Code);
+                // a failed lookup is not kept for the identifier
+                Assert.Equal(ResultCode.NotFoundDevice, wrapper.GetDeviceUrl("04f9", "7777", "id").Code);
+                Assert.Equal(ResultCode.NotFoundDevice, wrapper.GetDeviceUrl("04f9", "7777", "id").Code);
             }
         }
 
@@ -45,6 +48,13 @@ namespace Tests
             Assert.Equal(ResultCode.ApiPortNumOutOfRange, wrapper.CanConnectToBridge());
             Assert.Equal((ResultCode.OtherFailure, ""), wrapper.GetDeviceUrl("04f9", "0001", ""));
             Assert.Equal(ResultCode.InvalidArgument, wrapper.GetDeviceUrl("4f9", "0001", "x").Code);
+
+            // a bridge that starts after a failed probe is found by the next one
+            using (var bridge = new HttpToUsbBridge.BridgeServer(Path.Combine(BaseDir, "data", "bridge-devices.txt")))
+            {
+                bridge.Start();
+                Assert.Equal(ResultCode.NoErrors, wrapper.CanConnectToBridge());
+            }
         }
     }
 

@@ -238,6 +238,10 @@ namespace Tests
             ((IPrintAndScanPackageControlService)ips).RunIfInstalled(networkDevice);
             for (var i = 0; i < 100 && Runs.Length < 3; i++) Thread.Sleep(100);
             Assert.Equal("BrLaunchUserMode.exe\t" + Path.Combine(dir, "iPrint&Scan.exe") + "\tdummy\t--currentdevice\tXYZ-100\t--interface\tnet\t--ipaddress\t127.0.0.1\t--nodename\tBRN001", Runs.Last());
+
+            // an installer that exits with an error code has failed
+            File.WriteAllText(Path.Combine(dir, "exitcodes.txt"), "ips_setup.exe 3\n");
+            Assert.Equal(RunErrorType.FailedToRun, (await ips.RunAsync(null, new InstallOption { FoundDeviceInfo = networkDevice })).ErrorType);
         }
 
         [Fact]

@@ -132,6 +132,18 @@ namespace Tests
 
             Assert.True(await service.DisableSettings());
             Assert.Equal(new[] { 1, 0, 0 }, values());
+
+            // a device without the operational flag is switched on all the same
+            var operational = fixture.Table.Get(BocLogService.MIB_BOC_OPE_ENABLE);
+            fixture.Table.Set(BocLogService.MIB_BOC_OPE_ENABLE, null);
+            try
+            {
+                Assert.True(await service.EnableSettings());
+            }
+            finally
+            {
+                fixture.Table.Set(BocLogService.MIB_BOC_OPE_ENABLE, operational);
+            }
         }
 
         [Fact]
