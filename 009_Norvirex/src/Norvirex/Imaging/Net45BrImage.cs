@@ -620,26 +620,26 @@ namespace Norvirex.Imaging
                                 //色調*色調率+明度
                                 fRed -= 0.5f;
                                 fGreen -= 0.5f;
-                                float fBlue2 = fBlue - 0.5f;
+                                fBlue -= 0.5f;
 
                                 // 色調率計算
                                 fRed *= calcContrast;
                                 fGreen *= calcContrast;
-                                var fBlue3 = fBlue2 * calcContrast;
+                                fBlue *= calcContrast;
 
                                 fRed += 0.5f;
                                 fGreen += 0.5f;
-                                var fBlue4 = fBlue3 + 0.5f;
+                                fBlue += 0.5f;
 
                                 // エッジを取る
                                 fRed *= 255.0f;
                                 fGreen *= 255.0f;
-                                var fBlue5 = fBlue4 * 255.0f;
+                                fBlue *= 255.0f;
 
                                 // ClipToByte
                                 red = (int)fRed;
                                 green = (int)fGreen;
-                                blue = (int)fBlue5;
+                                blue = (int)fBlue;
                                 // 色調処理下で出たエッジを再修正（おそらく面質の問題）
                                 if (red < 0)
                                 {
