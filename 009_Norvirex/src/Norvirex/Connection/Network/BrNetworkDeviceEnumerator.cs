@@ -118,14 +118,14 @@ namespace Norvirex.Connection.Network
             List<BrIPAddress> ipAddressList = new List<BrIPAddress>();
             if (addresses != null)
             {
-                foreach (string address1 in addresses)
+                foreach (string address in addresses)
                 {
-                    BrIPAddress address2;
-                    if (BrIPAddress.TryParse(address1, out address2))
+                    BrIPAddress ipAddress;
+                    if (BrIPAddress.TryParse(address, out ipAddress))
                     {
-                        if (BrIPAddress.LimitedBroadcast.Equals(address2) == false && BrIPAddress.Any.Equals(address2) == false)
+                        if (BrIPAddress.LimitedBroadcast.Equals(ipAddress) == false && BrIPAddress.Any.Equals(ipAddress) == false)
                         {
-                            ipAddressList.Add(address2);
+                            ipAddressList.Add(ipAddress);
                         }                        
                     }
                 }
