@@ -783,7 +783,7 @@ namespace Norvirex.AppDevKit.Print
 
         private static double PageToNUpCanvasOffset(int nCanvas, double fImageL, double fOffsetL)
         {
-            // The per-cell gap, scaled the same way. It is unused in the shown code.
+            // The per-cell gap, scaled the same way. Nothing calls it.
             return fImageL * fOffsetL / (nCanvas * fImageL + 2 * (nCanvas - 1) * fOffsetL);
         }
 

@@ -78,14 +78,12 @@ namespace AppControl.InterService
                             throw new Exception(CommonCommand.DeserializeFromJson<ErrorMessage>(CommonCommand.ConvertByteArrayToString(commandResponse.Content, CodePage.UTF_8)).Message);
                         }
 
-                        var v = CommonCommand.DeserializeFromJson<RESPONSE>(CommonCommand.ConvertByteArrayToString(commandResponse.Content, CodePage.UTF_8));
-                        var result2 = new CommandResult<RESPONSE>()
+                        var body = CommonCommand.DeserializeFromJson<RESPONSE>(CommonCommand.ConvertByteArrayToString(commandResponse.Content, CodePage.UTF_8));
+                        return new CommandResult<RESPONSE>()
                         {
                             Status = status,
-                            Result = v,
+                            Result = body,
                         };
-
-                        return result2;
                     }
                     else
                     {
