@@ -57,7 +57,7 @@ namespace Tests
             var query = AccountTests.Query(started.Url);
             using (var web = new WebClient())
             {
-                web.DownloadString(query["redirect_uri"] + "?" + answer);
+                web.DownloadString(query["redirect_uri"] + "?" + answer + (query.ContainsKey("state") ? "&state=" + query["state"] : ""));
             }
             return query;
         }

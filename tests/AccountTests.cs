@@ -206,7 +206,7 @@ namespace Tests
                 var query = Query(started.Url);
                 using (var web = new WebClient())
                 {
-                    Assert.Contains("Complete", web.DownloadString(query["redirect_uri"] + "?" + choice));
+                    Assert.Contains("Complete", web.DownloadString(query["redirect_uri"] + "?" + choice + (query.ContainsKey("state") ? "&state=" + query["state"] : "")));
                 }
                 WaitFor(reported);
                 return query["login_token"];

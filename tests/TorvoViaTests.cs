@@ -120,10 +120,13 @@ namespace Tests
                 {
                     Assert.Contains("Complete", browser.DownloadString(query["redirect_uri"] + "?token=tok-123&token_type=Bearer&state=" + query["state"] + "&cancel=0"));
                     WaitFor(() => states.Count == 1);
-                    browser.DownloadString(query["redirect_uri"] + "?cancel=1");
+                    // A redirect that does not bring back the sent state saves no token.
+                    browser.DownloadString(query["redirect_uri"] + "?token=forged&state=forged&cancel=0");
                     WaitFor(() => states.Count == 2);
+                    browser.DownloadString(query["redirect_uri"] + "?cancel=1");
+                    WaitFor(() => states.Count == 3);
                 }
-                Assert.Equal(new[] { LoginState.Login, LoginState.Cancel }, states.ToArray());
+                Assert.Equal(new[] { LoginState.Login, LoginState.Login, LoginState.Cancel }, states.ToArray());
 
                 TokenInfo stored = null;
                 for (int i = 0; i < 100 && stored == null; i++) { stored = await new ZaldenoAccountService().LoadZaldenoAccountInfo(); Thread.Sleep(20); }

@@ -24,6 +24,9 @@ namespace TorvoVia.ZALDENO.WebCallback
 
         protected WebCallbackListenerService _webCallbackListenerService;
 
+        /// <summary>The state parameter last sent in a page URL; a callback must bring it back.</summary>
+        private string _state;
+
         public BaseWebPageListenService(string baseUrl = null)
         {
             _localizeService = new LocalizeService();
@@ -44,7 +47,7 @@ namespace TorvoVia.ZALDENO.WebCallback
 
         protected string CreateStateParam()
         {
-            return Guid.NewGuid().ToString("N");
+            return _state = Guid.NewGuid().ToString("N");
         }
 
         /// <summary>
@@ -110,7 +113,8 @@ namespace TorvoVia.ZALDENO.WebCallback
         }
 
         /// <summary>
-        /// Returns null when there is no token. The other fields may be null.
+        /// Returns null when there is no token, or when the state is not the one last sent. The
+        /// other fields may be null.
         /// </summary>
         protected TokenInfo CreateTokenInfo(IDictionary<string, string> result)
         {
@@ -119,7 +123,7 @@ namespace TorvoVia.ZALDENO.WebCallback
             result.TryGetValue("expires_in", out string expiresIn);
             result.TryGetValue("state", out string state);
 
-            if (string.IsNullOrEmpty(accessToken))
+            if (string.IsNullOrEmpty(accessToken) || state != _state)
             {
                 return null;
             }
