@@ -76,8 +76,13 @@ namespace Tests
             server.StartServer();
             try
             {
+                // A client that resets right after connecting leaves the server accepting.
+                using (var reset = new TcpClient()) { reset.LingerState = new LingerOption(true, 0); reset.Connect(IPAddress.Loopback, port); }
+                System.Threading.Thread.Sleep(300);
                 var client = new NetworkCommandServiceClient("127.0.0.1", port, 0x01, CodePage.UTF_8);
-                Assert.Equal(CommandStatus.Success, client.ProcessCommandRequest((byte)Definition.CommandKind.RegisterDevice, Info("N")).Status);
+                var registered = System.Threading.Tasks.Task.Run(() => client.ProcessCommandRequest((byte)Definition.CommandKind.RegisterDevice, Info("N")));
+                Assert.True(registered.Wait(5000));
+                Assert.Equal(CommandStatus.Success, registered.Result.Status);
                 Assert.Contains("N", plugin.Ids);
                 var err = client.ProcessCommandRequest((byte)Definition.CommandKind.UnregisterDevice, Info("M"));
                 Assert.Equal(CommandStatus.Error, err.Status);

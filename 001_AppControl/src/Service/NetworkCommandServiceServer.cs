@@ -63,9 +63,20 @@ namespace AppControl.Service
                 {
                     if (_listener.Pending())
                     {
-                        TcpClient client = _listener.AcceptTcpClientAsync().Result;
+                        TcpClient client = null;
+                        try
+                        {
+                            client = _listener.AcceptTcpClientAsync().Result;
 
-                        logger.OutputLog("Connection is established from " + client.Client.RemoteEndPoint.ToString() + ".", "ListenClient");
+                            logger.OutputLog("Connection is established from " + client.Client.RemoteEndPoint.ToString() + ".", "ListenClient");
+                        }
+                        catch (Exception e)
+                        {
+                            // A client that resets right after connecting ends only its own connection.
+                            logger.OutputLog(e.Message, "ListenClient");
+                            client?.Close();
+                            continue;
+                        }
 
                         Task.Run(() =>
                         {
