@@ -128,6 +128,10 @@ namespace Tests
             var genuine = Assert.IsType<SupplyGenuineStatus>(supplies[2]);
             Assert.Equal((SupplyGenuineColorType.Black, SupplyGenuineType.Genuine), (genuine.GenuineColorType, genuine.GenuineType));
 
+            // A device with only the old two-byte block (maximum, remaining) is read from that block.
+            var old = Assert.IsType<InkTonnerSupplyStatus>(new BrInfoMaintenanceParser().Parse(order, false, "DATA=A1,01,02,64,28,31,01,01,02\r\n").Single());
+            Assert.Equal((SuppliesStatusType.NearEmpty, 100, 40), (old.StatusType, old.MaxNum, old.CurrentNum));
+
             Assert.Throws<CommandResponceParseException>(() => new BrInfoMaintenanceParser().Parse(order, false, "DATA=81,01,ZZ"));
         }
 

@@ -47,8 +47,13 @@ namespace Norvirex.AppDevKit.Query2.Communication.Common.Parser.BrInfoMaintenanc
             var holder = new SupplyIdHodler(baseInfo.DetailedType);
 
             var remaining = dataList.FindOrNull((int)holder.RemainningID);
-            // A missing or disabled remaining block reads as 0 percent rather than unknown, while
-            // the status can still come from its own block.
+            // Without the remaining block, a device that reports the old block is read by V1.
+            if (remaining == null && dataList.FindOrNull((int)holder.OldRemainningID) != null)
+            {
+                return null;
+            }
+            // A missing or disabled remaining block, on a device without the old block, reads as
+            // 0 percent rather than unknown, while the status can still come from its own block.
             var remainingPer = (remaining == null) ? 0 : remaining.Value.Value;
             var remainingPerMax = 100;
             var statusType = GetSupplyStatusType(dataList, holder);
