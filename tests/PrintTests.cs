@@ -64,7 +64,7 @@ namespace Tests
             File.WriteAllLines(list, new[] { "VendorID,ProductID,SerialNumber,VendorName,ModelName", "1273,291,E7X001,Rendatix,XX-1000" });
             File.WriteAllLines(table, File.ReadAllLines(SnmpAgentFixture.DataPath("print-printer.oids")).Concat(new[]
             {
-                "INFO.CONFIG str PAPERS [2 ENUMERATED]| A4| LETTER|LANGUAGES [2 ENUMERATED]| PCLXL| POSTSCRIPT",
+                "INFO.CONFIG str PAPERS [3 ENUMERATED]| A4| LETTER| na_monarch_3.875x7.5in|LANGUAGES [2 ENUMERATED]| PCLXL| POSTSCRIPT",
                 "INFO.BRMODELINFO str COLORS=1|ENGINE=\"LASER\"",
             }));
             var pjl = new PjlPort.PjlPort(table, 0);
@@ -80,7 +80,7 @@ namespace Tests
                 PrintServiceResult result = SynoVexPrintUtils.GetUSBPrinterSpec(device, out BrDeviceSpec spec);
 
                 Assert.Equal(PrintState.Success, result.State);
-                Assert.Equal(new List<BrMediaSize> { BrMediaSize.A4, BrMediaSize.LETTER }, spec.PrinterSpec.SupportMedia);
+                Assert.Equal(new List<BrMediaSize> { BrMediaSize.A4, BrMediaSize.LETTER, BrMediaSize.MONARCH }, spec.PrinterSpec.SupportMedia);
                 Assert.Equal(new List<BrColorProcessing> { BrColorProcessing.BlackWhite }, spec.PrinterSpec.SupportPrintColor);
                 Assert.False(spec.PrinterSpec.SupportPrintDuplex);
                 Assert.Equal(BrPrinterPDL.Urf, spec.PrinterSpec.DefaultPDLType);
@@ -121,6 +121,14 @@ namespace Tests
             Assert.Equal(BrPrintOrientation.Auto, p.orientation);
             Assert.Equal(BrPaperFeedingTray.Tray2, p.inputTray);
             Assert.Equal(BrPrintCollate.Collate, p.collate);
+
+            Assert.Equal(new List<BrMediaSize> { BrMediaSize.JISB6, BrMediaSize.MONARCH, BrMediaSize.JENVCHOU3, BrMediaSize.YOU4 },
+                new[] { MediaSize.JISB6, MediaSize.Monarch, MediaSize.Chou3, MediaSize.You4 }.Select(size =>
+                {
+                    ticket.PagePaper.SizeType = size;
+                    return SynoVexPrintUtils.GetBrPrintParameters(ticket, 300, Duplex.Simplex, BrContentType.Normal, 1, false,
+                        BrPrintColorMatching.None, null, BrPrinterPDL.Urf).paperSize;
+                }).ToList());
 
             ticket.PagePaper.SizeType = MediaSize.A10;
             Assert.Throws<ArgumentException>(() => SynoVexPrintUtils.GetBrPrintParameters(ticket, 300, Duplex.Simplex, BrContentType.Normal, 1, false,

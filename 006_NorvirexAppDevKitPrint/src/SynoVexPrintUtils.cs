@@ -372,6 +372,8 @@ namespace Norvirex.AppDevKit.Print
                     return BrMediaSize.LEGAL;
                 case MediaSize.Ledger:
                     return BrMediaSize.LEDGER;
+                case MediaSize.Monarch:
+                    return BrMediaSize.MONARCH;
                 case MediaSize.Index_4x6:
                     return BrMediaSize.POSTCARD;
                 case MediaSize.BrQuarterLetter:
@@ -382,8 +384,14 @@ namespace Norvirex.AppDevKit.Print
                     return BrMediaSize.JISB4;
                 case MediaSize.JISB5:
                     return BrMediaSize.JISB5;
+                case MediaSize.JISB6:
+                    return BrMediaSize.JISB6;
                 case MediaSize.Hagaki:
                     return BrMediaSize.HAGAKI;
+                case MediaSize.Chou3:
+                    return BrMediaSize.JENVCHOU3;
+                case MediaSize.You4:
+                    return BrMediaSize.YOU4;
                 case MediaSize.Photo_L:
                     return BrMediaSize.LBAN;
                 case MediaSize.Legal2:
@@ -1872,7 +1880,7 @@ namespace Norvirex.AppDevKit.Print
             {"na_5x7_5x7in", BrMediaSize.PHOTO_10x15cm},
             {"na_index-4x6_4x6in", BrMediaSize.POSTCARD},
             {"na_foolscap_8.5x13in", BrMediaSize.LEGAL2},
-            {"na_monarch_3.875x7.5in", BrMediaSize.LEGAL2},
+            {"na_monarch_3.875x7.5in", BrMediaSize.MONARCH},
             {"oe_photo-l_3.5x5in", BrMediaSize.LBAN},
             {"om_folio_210x330mm", BrMediaSize.LEGAL2},
             {"jpn_hagaki_100x148mm", BrMediaSize.HAGAKI},
