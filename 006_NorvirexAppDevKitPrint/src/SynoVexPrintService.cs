@@ -410,6 +410,9 @@ namespace Norvirex.AppDevKit.Print
                         // Throws when a document has no images. The catch below turns that into
                         // ErrorOthers before any page is produced.
                         var numTotal = CountPrintPages(job);
+                        // numTotal is padded by one for an odd duplex total, so the last page is
+                        // found by the unpadded sheet count instead.
+                        var numSheets = job.Documents.Sum(d => CountPrintPages(d, job.DefaultTicket));
 
                         callback.PrintTotalPagesCallback(
                             new PrintServiceResult() { State = PrintState.InProcessing }, numTotal);
@@ -545,7 +548,7 @@ namespace Norvirex.AppDevKit.Print
                                 callback.PrintPreviewCallback(
                                         new PrintServiceResult()
                                         {
-                                            State = ((pageIndex < numTotal) ? PrintState.InProcessingPageSent : PrintState.Success)
+                                            State = ((pageIndex < numSheets) ? PrintState.InProcessingPageSent : PrintState.Success)
                                         }, prevImage);
                                 ++pageIndex;
                             }
@@ -1045,6 +1048,10 @@ namespace Norvirex.AppDevKit.Print
 
             private Dictionary<int, int> _pageProgresses = new Dictionary<int, int>();
 
+            // The PDL builder thread and the sending thread both raise progress events, so the
+            // held page progresses are only touched under this lock.
+            private object _lockObj = new object();
+
             // print progress time have two types.
             // one is send process start to end.
             // another is image to pdl data convert process includes image receive process start to end.
@@ -1085,16 +1092,19 @@ namespace Norvirex.AppDevKit.Print
                     // page ahead. Counting page N releases the value stored for page N + 1 and
                     // makes N + 1 the current page.
                     var newPage = currentPage + 1;
-                    if (_pageProgresses.ContainsKey(newPage))
+                    lock (_lockObj)
                     {
-                        // update print progress in the scope of setting page as whole.
-                        var measuredProgress = _pageProgresses[newPage];
-                        _pageProgresses.Remove(newPage);
-                        _printResultCallback?.PrintResultCallback(
-                            new PrintServiceResult() { State = PrintState.InProcessing }, measuredProgress);
-                    }
+                        if (_pageProgresses.ContainsKey(newPage))
+                        {
+                            // update print progress in the scope of setting page as whole.
+                            var measuredProgress = _pageProgresses[newPage];
+                            _pageProgresses.Remove(newPage);
+                            _printResultCallback?.PrintResultCallback(
+                                new PrintServiceResult() { State = PrintState.InProcessing }, measuredProgress);
+                        }
 
-                    _currentPage = newPage;
+                        _currentPage = newPage;
+                    }
                 }
             }
 
@@ -1125,21 +1135,24 @@ namespace Norvirex.AppDevKit.Print
 
                         // Page progress calculated using logical phase, might be earlier than actual result.
                         // So using dictionary, I got it to update last state progress at the exact timing.
-                        if (pageInTheEvent > pageInCountNow)
+                        lock (_lockObj)
                         {
-                            if (_pageProgresses.ContainsKey(pageInTheEvent))
+                            if (pageInTheEvent > pageInCountNow)
                             {
-                                _pageProgresses[pageInTheEvent] = postProgress;
+                                if (_pageProgresses.ContainsKey(pageInTheEvent))
+                                {
+                                    _pageProgresses[pageInTheEvent] = postProgress;
+                                }
+                                else
+                                {
+                                    _pageProgresses.Add(pageInTheEvent, postProgress);
+                                }
                             }
                             else
                             {
-                                _pageProgresses.Add(pageInTheEvent, postProgress);
+                                _printResultCallback?.PrintResultCallback(
+                                    new PrintServiceResult() { State = PrintState.InProcessing }, postProgress);
                             }
-                        }
-                        else
-                        {
-                            _printResultCallback?.PrintResultCallback(
-                                new PrintServiceResult() { State = PrintState.InProcessing }, postProgress);
                         }
                     }
                     else
