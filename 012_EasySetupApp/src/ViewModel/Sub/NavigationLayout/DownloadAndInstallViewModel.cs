@@ -142,6 +142,11 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
         private InstallQueue installQueue;
 
         /// <summary>
+        /// Lets one install task at a time take the package at the head of the install queue.
+        /// </summary>
+        private readonly System.Threading.SemaphoreSlim installSemaphore = new System.Threading.SemaphoreSlim(1, 1);
+
+        /// <summary>
         /// Configures the option data for the software installation.
         /// </summary>
         private InstallOption installOption;
@@ -712,10 +717,16 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 // this thread.
                 Task.Run(async () =>
                 {
+                    // Tasks started by callbacks close together wait here, so each one peeks the
+                    // head of the queue only after the task before it has dequeued that package.
+                    await installSemaphore.WaitAsync();
+
                     // This happens when the queue emptied between the callback and this task
-                    // running. Nothing more is started until the next Enqueue calls back.
+                    // running, or an earlier task took the package. Nothing more is started until
+                    // the next Enqueue calls back.
                     if (!installQueue.TryPeek(out var id))
                     {
+                        installSemaphore.Release();
                         return;
                     }
 
@@ -759,11 +770,12 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                             installQueue.Dequeue(result.ErrorType == RunErrorType.Success);
                             break;
                     }
+                    installSemaphore.Release();
                 });
             }
 
             //Processing is already completed
-            if (DownloadStatus == ProcessStatus.Completed && InstallStatus == ProcessStatus.Waiting)
+            if (DownloadStatus == ProcessStatus.Completed && InstallStatus == ProcessStatus.Waiting && installQueue.IsEmpty())
             {
                 InstallStatus = ProcessStatus.Completed;
             }
