@@ -404,9 +404,14 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                 await FetchBPlusServiceStatusAsync(d, methodName: "UnicastSearch");
                 dispObj?.Update(d, connected: true);
 
+                // The fail-safe below may already have listed the same object while this callback
+                // was still querying the device.
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    FoundDeviceInfoDispObjCollection.Add(dispObj);
+                    if (!FoundDeviceInfoDispObjCollection.Contains(dispObj))
+                    {
+                        FoundDeviceInfoDispObjCollection.Add(dispObj);
+                    }
                 });
             }
             await searchDeviceService.StartNetworkUnicast(action, new List<IPAddress> { ipAddr }, modelNameList);
