@@ -132,6 +132,12 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
             // navigation follows that chosen view.
             if (!CanSetPassword(SetupInformationContainer.SelectedDeviceInfo))
             {
+                // A skip branch has chosen a later view; only a return to device selection is a
+                // failure.
+                if (nextID != SubViewID.SelectDeviceView)
+                {
+                    return TransitionActionType.Normal;
+                }
                 // Nothing on the start state means the device could not be reached; any other
                 // start state means it cannot take a password now.
                 if (SetupInformationContainer.SelectedDeviceInfo.DeviceSetupStartState == DeviceInitialSetupState.ConnectionFailed)
@@ -144,8 +150,7 @@ namespace EasySetup.App.ViewModel.Sub.NavigationLayout
                     DebugLog.WriteLog("Failed to Set Password: InitialSetupStarted", DebugLog.LogTypeDebug);
                     OpenSetPassErrorDialog();
                 }
-                // The navigation uses the nextID CanSetPassword chose, e.g. SelectDeviceView on
-                // failure or SelectSoftwareView when setup is skipped.
+                // The navigation uses the nextID CanSetPassword chose, SelectDeviceView.
                 return TransitionActionType.Normal;
             }
             DisableMouseState();
